@@ -1,0 +1,10 @@
+namespace ObriNo.Scanning.Wpf.Models
+{
+    public enum EventState
+    {
+        None,
+        Importing,
+        ImportComplete,
+        ImportFailed
+    }
+}

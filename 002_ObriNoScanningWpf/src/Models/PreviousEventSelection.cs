@@ -1,0 +1,13 @@
+using System.ComponentModel;
+
+namespace ObriNo.Scanning.Wpf.Models
+{
+    public enum PreviousEventSelection
+    {
+        /// <summary>
+        /// The previously entered event.
+        /// </summary>
+        [Description("Previously entered event")]
+        PreviouslyEnteredEvent
+    }
+}

@@ -1,0 +1,10 @@
+namespace ObriNo.Scanning.Wpf.Reports
+{
+    public enum ReportTextAlignment
+    {
+        Left,
+        Center,
+        Right,
+        Justify
+    }
+}

@@ -1,0 +1,8 @@
+namespace ObriNo.Scanning.Wpf.Service.Contracts
+{
+    public enum SearchOn
+    {
+        Barcode,
+        Competitor
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+
+namespace ObriNo.Scanning.Wpf.Service.Contracts
+{
+    /// <summary>
+    /// Records when the tyre was unregistered.
+    /// </summary>
+    public class UnregisterTyreArgs : TyreHistoryIdArgs
+    {
+        public DateTime UnregisteredTimestamp { get; set; }
+    }
+
+    /// <summary>
+    /// New tyre type for an existing history entry.
+    /// </summary>
+    public class ChangeTyreTypeArgs : TyreHistoryIdArgs
+    {
+        public Models.TyreType TyreType { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
+{
+    public enum CompetitorTyreState
+    {
+        None,
+        Partial,
+        All
+    }
+}

@@ -1,0 +1,8 @@
+namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
+{
+    public enum DeviceType
+    {
+        Scanner,
+        Tms
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
+{
+    public interface IOverlayViewModel
+    {
+        Action Close { get; set; }
+    }
+}

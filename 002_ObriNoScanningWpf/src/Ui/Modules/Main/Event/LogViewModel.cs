@@ -1,0 +1,65 @@
+using ObriNo.Core;
+using ObriNo.Core.Extensions;
+using ObriNo.Scanning.Wpf.Infrastructure;
+using ObriNo.Scanning.Wpf.Messages;
+using Caliburn.Micro;
+using System;
+using System.Collections.Generic;
+using System.Reactive.Linq;
+
+namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
+{
+	/// <summary>
+	/// Live list of tyre registrations, newest first, each prefixed with the hour and minute.
+	/// </summary>
+	public class LogViewModel : ScreenEx
+	{
+		private readonly IMessenger _messenger;
+		private readonly List<IDisposable> _subscriptions = new List<IDisposable>();
+
+		public LogViewModel(IMessenger messenger)
+		{
+			_messenger = messenger;
+
+			Log = new BindableCollection<string>();
+		}
+
+		/// <summary>
+		/// Subscribes on each activation and disposes on deactivation, so messages arriving while
+		/// inactive are not logged.
+		/// </summary>
+		protected override void OnActivate()
+		{
+			_subscriptions.Add(
+				_messenger.Register<TyreRegistered>()
+					.ObserveOnDispatcher()
+					.Subscribe(x =>
+					{
+						AddMessage($"Tyre {x.Barcode} registered for {x.ClassCode} {x.CompetitorName}");
+					}));
+
+			base.OnActivate();
+		}
+
+		protected override void OnDeactivate(bool close)
+		{
+			_subscriptions.ForEach(d => d.SafeDispose());
+			_subscriptions.Clear();
+
+			base.OnDeactivate(close);
+		}
+
+		private void AddMessage(string msg)
+		{
+			var str = $"{DateTime.Now:HH:mm} {msg}";
+			// Newest entry goes to index 0; for example a registration at 14:05 appears above one
+			// at 13:58.
+			if (Log.Count == 0)
+				Log.Add(str);
+			else
+				Log.Insert(0, str);
+		}
+
+		public IObservableCollection<string> Log { get; }
+	}
+}

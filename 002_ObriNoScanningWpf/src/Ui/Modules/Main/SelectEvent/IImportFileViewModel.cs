@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+using ObriNo.Scanning.Wpf.Service.Contracts;
+
+namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.SelectEvent
+{
+    public interface IImportFileViewModel
+    {
+        Task<EventInfo> StartImport();
+    }
+}

@@ -1,0 +1,23 @@
+namespace TranxDecoderSimulator.Decoder.Tranx3
+{
+	public enum P3RecordType : ushort
+	{
+		Reset = 0,
+		Passing = 1,
+		Status = 2,
+		Version = 3,
+		Resend = 4,
+		ClearPassings = 5,
+		TimeSetting = 18,
+		Session = 21,
+		NetSettings = 22,
+		Ping = 32,
+		GetTime = 36,
+		GeneralSettings = 40,
+		GpsSettings = 48,
+		/// <summary>
+		/// 8192 * 8 - 1 = 65535, the top value of the ushort base type.
+		/// </summary>
+		Error = 8192 * 8 - 1		// Will function as the highest number
+	}
+}
