@@ -32,8 +32,8 @@ namespace ObriNoService.Contracts
                 try
                 {
                     // Camel-case naming means members like classIds and gridSettings match the
-                    // stored keys. Members typed as object come back as raw JTokens, so a JSON
-                    // array becomes a JArray and a JSON number a JValue, not an int.
+                    // stored keys. Members typed as object come back as a JArray for a JSON array
+                    // and as a boxed long, not an int, for a JSON whole number.
                     var settings = new JsonSerializerSettings
                     {
                         ContractResolver = new DefaultContractResolver
@@ -120,10 +120,10 @@ namespace ObriNoService.Contracts
                     // Can be empty when no element parses.
                     templateArgs.RaceClassIds = classIdsList.ToArray();
                 }
-                else if (eventTemplate.ClassIds is int)
+                else if (eventTemplate.ClassIds is long)
                 {
                     // parse class id
-                    templateArgs.RaceClassIds = new[] { (int)eventTemplate.ClassIds };
+                    templateArgs.RaceClassIds = new[] { (int)(long)eventTemplate.ClassIds };
                 }
                 else
                 {
@@ -159,10 +159,10 @@ namespace ObriNoService.Contracts
                     }
                     templateArgs.ChampionshipIds = champIdsList.ToArray();
                 }
-                else if (eventTemplate.ChampionshipIds is int)
+                else if (eventTemplate.ChampionshipIds is long)
                 {
                     // parse champ id
-                    templateArgs.ChampionshipIds = new[] { (int)eventTemplate.ChampionshipIds };
+                    templateArgs.ChampionshipIds = new[] { (int)(long)eventTemplate.ChampionshipIds };
                 }
                 else
                 {
@@ -386,10 +386,9 @@ namespace ObriNoService.Contracts
                 if (setting.PointsSchemeId != null)
                 {
                     // PointsSchemeId may be an array, a single number or a numeric string. A JSON
-                    // number comes back as a JValue, not a boxed int, so the "as int?" check
-                    // matches only when an int was set directly.
+                    // number comes back as a boxed long.
                     var ids = setting.PointsSchemeId as IEnumerable<object>;
-                    var id = setting.PointsSchemeId as int?;
+                    var id = (int?)(setting.PointsSchemeId as long?);
                     var str = setting.PointsSchemeId as string;
                     // List elements are parsed as text and bad ones dropped, so ["2", 5, "a"]
                     // gives {2, 5}.
@@ -426,7 +425,7 @@ namespace ObriNoService.Contracts
                 if (setting.ChampPointsId != null)
                 {
                     var ids = setting.ChampPointsId as IEnumerable<object>;
-                    int? id = setting.ChampPointsId as int?;
+                    int? id = (int?)(setting.ChampPointsId as long?);
                     var str = setting.ChampPointsId as string;
                     if (ids != null)
                     {
@@ -633,7 +632,7 @@ namespace ObriNoService.Contracts
                     }
                     else
                     {
-                        var id = merge.ChampPointsId as int?;
+                        var id = (int?)(merge.ChampPointsId as long?);
                         if (id != null)
                         {
                             mergeTemplateInfo.ChampPointsSchemeIds = new[] { id.Value };

@@ -5,7 +5,7 @@ namespace ObriNo.Core.Enums
 {
     /// <summary>
     /// Driver notification kinds. Values are not in declaration order (36 and 37 come before 29),
-    /// so treat each number as fixed and pick new values above the highest in use, 51.
+    /// so treat each number as fixed and pick new values above the highest in use, 53.
     /// </summary>
     public enum DriverNotificationType
     {
@@ -156,6 +156,10 @@ namespace ObriNo.Core.Enums
         NoBumping = 50,
 
         [Description("Warning - OTY")]
-        OtyWarning = 51
+        OtyWarning = 51,
+
+        Message = 52,
+
+        Incident = 53
     }
 }

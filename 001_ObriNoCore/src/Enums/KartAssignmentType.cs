@@ -7,6 +7,11 @@ namespace ObriNo.Core.Enums
     {
         None = 0,
         Manual = 1,
-        FirstLoopPassing = 2
+        FirstLoopPassing = 2,
+
+        /// <summary>
+        /// A template's "not chosen": the caller's default applies.
+        /// </summary>
+        Blank = None
     }
 }

@@ -7,6 +7,8 @@ namespace ObriNo.Core.Enums
 	{
 		None = 0,
 		Full = 1,
-		Compact = 2
+		Compact = 2,
+		SeparateGroups = 3,
+		Default = None
 	}
 }

@@ -49,7 +49,8 @@ namespace ObriNo.Core.Model
 		/// </summary>
 		public static RawTimeStamp Parse(string val)
 		{
-			string[] splittedValue = val.Split(new[] {'.'}, StringSplitOptions.RemoveEmptyEntries);
+			var negative = val.TrimStart().StartsWith("-");
+			string[] splittedValue = val.Trim().TrimStart('-').Split(new[] {'.'}, StringSplitOptions.RemoveEmptyEntries);
 			if (splittedValue.Length == 0 || splittedValue.Length > 2)
 			{
 				throw new FormatException("val is not a valid Time");
@@ -67,7 +68,7 @@ namespace ObriNo.Core.Model
 					fractional /= 10;
 				}
 			}
-			return new RawTimeStamp(milliseconds + fractional);
+			return new RawTimeStamp(negative ? -(milliseconds + fractional) : milliseconds + fractional);
 		}
 
 		/// <summary>
@@ -76,7 +77,8 @@ namespace ObriNo.Core.Model
 		public static RawTimeStamp ParseTime(string val)
 		{
 			// e.g 1:02:23.56
-			string[] splittedValue = val.Split(new[] {':'}, StringSplitOptions.RemoveEmptyEntries);
+			var negative = val.TrimStart().StartsWith("-");
+			string[] splittedValue = val.Trim().TrimStart('-').Split(new[] {':'}, StringSplitOptions.RemoveEmptyEntries);
 			if (splittedValue.Length == 0 || splittedValue.Length > 3)
 			{
 				throw new FormatException("val is not a valid Time");
@@ -106,7 +108,7 @@ namespace ObriNo.Core.Model
 				fractional /= 10;
 			}
 
-			return new RawTimeStamp(milliseconds + fractional);
+			return new RawTimeStamp(negative ? -(milliseconds + fractional) : milliseconds + fractional);
 		}
 
 		public TimeStamp ToTimeStamp(TimeStamp.Precision precision)

@@ -172,6 +172,7 @@ namespace ObriNo.Core.Model
 			var lastUnitFound = "UNKNOWN";
 			var currNumber = 0;
 			var timespanMinutes = TimeSpan.Zero;
+			var minutesGiven = false;
 
 			foreach (var c in value)
 			{
@@ -223,6 +224,7 @@ namespace ObriNo.Core.Model
 						timespanMinutes = timespanMinutes.Add(TimeSpan.FromMinutes(currNumber));
 						currNumber = 0;
 						lastUnitFound = "TIME";
+						minutesGiven = true;
 					}
 					else if (c == 's' || c == 'S')
 					{
@@ -254,7 +256,7 @@ namespace ObriNo.Core.Model
 				{
 					// A trailing bare number counts as seconds if minutes were already given,
 					// otherwise as minutes: "1h30" gives 1h30m and "5m30" gives 5m30s.
-					timespanMinutes = timespanMinutes.Add(timespanMinutes.Minutes > 0
+					timespanMinutes = timespanMinutes.Add(minutesGiven
 						? TimeSpan.FromSeconds(currNumber)
 						: TimeSpan.FromMinutes(currNumber));
 				}

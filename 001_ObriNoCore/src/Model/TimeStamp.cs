@@ -112,7 +112,8 @@ namespace ObriNo.Core.Model
         /// <returns>TimeStamp representing val</returns>
         public static TimeStamp ParseTime(String val)
         {
-            var time = val.Split(new[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
+            var neg = val.TrimStart().StartsWith("-");
+            var time = val.Trim().TrimStart('-').Split(new[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
             if (time.Length == 0 || time.Length > 3)
             {
                 throw new FormatException("val is not a valid Time");
@@ -132,7 +133,7 @@ namespace ObriNo.Core.Model
             while (ms > 999)
                 ms /= 10;
 
-            return new TimeStamp(totalMs + ms);
+            return new TimeStamp(neg ? -(totalMs + ms) : totalMs + ms);
         }
 
         /// <summary>
@@ -384,7 +385,7 @@ namespace ObriNo.Core.Model
                 return $"{(neg ? "-" : "")}{mm}:{ss2:00}";
             }
 
-            return $"{ss2}";
+            return $"{(neg ? "-" : "")}{ss2}";
         }
         /// <summary>
         /// Follows below logic:<br />
@@ -419,7 +420,7 @@ namespace ObriNo.Core.Model
                 return $"{(neg ? "-" : "")}{mm}:{ss2:00}.{cs}";
             }
 
-            return $"{ss2}";
+            return $"{(neg ? "-" : "")}{ss2}";
         }
 
         public String ToExportString()

@@ -132,7 +132,7 @@ namespace ObriNo.Core.MultiProcess
 						{
 							// Each line read counts as a check-in; the loop ends on a read
 							// timeout, an empty or null line (end of stream), or any read error.
-							while (retRead && !_isDisposing)
+							while (retRead)
 							{
 								if (_cancellationToken.IsCancellationRequested)
 								{
@@ -226,8 +226,8 @@ namespace ObriNo.Core.MultiProcess
 		}
 
 		/// <summary>
-		/// Sets a flag for the read loop and cancels the token, which the loop checks on each pass;
-		/// the child is killed only when a connection is open.
+		/// Sets a flag and cancels the token, which the read loop checks on each pass; the child is
+		/// killed only when a connection is open.
 		/// </summary>
 		public void Dispose()
 		{

@@ -49,7 +49,10 @@ namespace ObriNo.Core.Infrastructure.ServiceDiscovery
                             try
                             {
                                 _client.Client.ReceiveTimeout = 5000;
-                                _client.Client.IOControl((int)SIO_UDP_CONNRESET, new[] { Convert.ToByte(false) }, null);
+                                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                                {
+                                    _client.Client.IOControl((int)SIO_UDP_CONNRESET, new[] { Convert.ToByte(false) }, null);
+                                }
                                 while (_cancellationTokenSource != null && !_cancellationTokenSource.IsCancellationRequested)
                                 {
                                     try

@@ -1,0 +1,9 @@
+namespace ObriNoService.Contracts.Dto
+{
+    /// <summary>
+    /// An extra transponder carried by a competitor.
+    /// </summary>
+    public class AdditionalTransponderInfo
+    {
+    }
+}

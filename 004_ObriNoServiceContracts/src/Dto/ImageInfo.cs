@@ -1,0 +1,9 @@
+namespace ObriNoService.Contracts.Dto
+{
+    /// <summary>
+    /// A stored report or signature image.
+    /// </summary>
+    public class ImageInfo
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace ObriNoService.Contracts.Dto.Import
+{
+    /// <summary>
+    /// One tiebreak of the merge defaults.
+    /// </summary>
+    public class MergeTiebreakSettingInfo
+    {
+    }
+}

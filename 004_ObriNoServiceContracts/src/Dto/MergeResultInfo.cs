@@ -1,0 +1,9 @@
+namespace ObriNoService.Contracts.Dto
+{
+    /// <summary>
+    /// A calculated merge result.
+    /// </summary>
+    public class MergeResultInfo
+    {
+    }
+}

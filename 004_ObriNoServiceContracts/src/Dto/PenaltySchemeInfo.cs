@@ -1,0 +1,9 @@
+namespace ObriNoService.Contracts.Dto
+{
+    /// <summary>
+    /// A penalty scheme.
+    /// </summary>
+    public class PenaltySchemeInfo
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace ObriNoService.Contracts.Dto
+{
+    /// <summary>
+    /// A race class chosen to be added to an event.
+    /// </summary>
+    public class RaceClassSelectionDto
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace ObriNoService.Contracts.Dto
+{
+    /// <summary>
+    /// Grid type settings for a session.
+    /// </summary>
+    public class SessionGridTypeInfo
+    {
+    }
+}

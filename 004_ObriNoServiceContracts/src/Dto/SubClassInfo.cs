@@ -1,0 +1,9 @@
+namespace ObriNoService.Contracts.Dto
+{
+    /// <summary>
+    /// A sub class of a race class.
+    /// </summary>
+    public class SubClassInfo
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace ObriNoService.Contracts.Dto
+{
+    /// <summary>
+    /// A flag point on a track.
+    /// </summary>
+    public class TrackFlagPointInfo
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace ObriNoService.Contracts.Dto
+{
+    /// <summary>
+    /// A track record.
+    /// </summary>
+    public class TrackRecordInfo
+    {
+    }
+}
