@@ -17,7 +17,6 @@ namespace ObriNo.Core.MultiProcess
 	{
 		public const int BufferSize = 1024;
 
-		private bool _isDisposing;
 		private CancellationTokenSource _cancellationToken;
 		private readonly ILogger _logger;
 
@@ -226,12 +225,11 @@ namespace ObriNo.Core.MultiProcess
 		}
 
 		/// <summary>
-		/// Sets a flag and cancels the token, which the read loop checks on each pass; the child is
-		/// killed only when a connection is open.
+		/// Cancels the token, which the read loop checks on each pass; the child is killed only when
+		/// a connection is open.
 		/// </summary>
 		public void Dispose()
 		{
-			_isDisposing = true;
 			_cancellationToken.Cancel();
 		}
 	}
