@@ -7,6 +7,7 @@ using ObriNo.Core.Infrastructure.Logging;
 using ObriNo.Core.Infrastructure.ServiceDiscovery;
 using ObriNo.Core.Model;
 using ObriNoService.Contracts;
+using Privenex.Licencing;
 
 namespace ObriNo.Examples
 {
@@ -21,8 +22,11 @@ namespace ObriNo.Examples
             {
                 case "core":
                     return Core(args.Skip(1).ToArray());
+                case "licence":
+                    return Licence(args.Skip(1).ToArray());
                 default:
                     Console.WriteLine("usage: ObriNo.Examples core TIME DURATION [TEMPLATE.json]");
+                    Console.WriteLine("       ObriNo.Examples licence [LICENCE-SERVER-URL] [ACCESS-CODE]");
                     return 2;
             }
         }
@@ -70,6 +74,29 @@ namespace ObriNo.Examples
             {
                 Console.WriteLine($"  grids for {grid.GroupName}: {grid.HeatsPerDriver} heats a driver, {grid.MaxOnGrid} on a grid");
             }
+            return 0;
+        }
+
+        private static int Licence(string[] args)
+        {
+            var url = args.ElementAtOrDefault(0) ?? "http://127.0.0.1:8095/";
+            var code = args.ElementAtOrDefault(1) ?? "ABCD-1234";
+            var folder = Path.Combine(Path.GetTempPath(), "licence-example-" + Guid.NewGuid().ToString("N"));
+            var licence = new RhinoLicense(NullLogger.Instance, Path.Combine(folder, "legacy.lic"), Path.Combine(folder, "licence.json"), LicenceType.Timing);
+            licence.StatusChanged.Subscribe(_ => Console.WriteLine($"status changed: {licence.Status}"));
+            try
+            {
+                licence.Validate();
+                Console.WriteLine("validate: valid");
+            }
+            catch (LicenseException e)
+            {
+                Console.WriteLine($"validate: refused, status \"{licence.Status}\" ({e.Message}: {e.InnerException?.Message})");
+            }
+
+            var client = new LicenceServiceClient(licence, url, NullLogger.Instance);
+            var (success, message) = client.RedeemAccessCode(code).Result;
+            Console.WriteLine($"redeem {code} at {url}: {(success ? "accepted" : "refused")}: {message}");
             return 0;
         }
     }
