@@ -6,6 +6,8 @@ using ObriNo.Core.Enums;
 using ObriNo.Core.Infrastructure.Logging;
 using ObriNo.Core.Infrastructure.ServiceDiscovery;
 using ObriNo.Core.Model;
+using ObriNoService.Client;
+using ObriNoService.Client.Services.Import;
 using ObriNoService.Contracts;
 
 namespace ObriNo.Examples
@@ -21,8 +23,11 @@ namespace ObriNo.Examples
             {
                 case "core":
                     return Core(args.Skip(1).ToArray());
+                case "import":
+                    return Import(args.Skip(1).ToArray());
                 default:
                     Console.WriteLine("usage: ObriNo.Examples core TIME DURATION [TEMPLATE.json]");
+                    Console.WriteLine("       ObriNo.Examples import [HOST[:PORT]] [BOOKING_ID]");
                     return 2;
             }
         }
@@ -71,6 +76,34 @@ namespace ObriNo.Examples
                 Console.WriteLine($"  grids for {grid.GroupName}: {grid.HeatsPerDriver} heats a driver, {grid.MaxOnGrid} on a grid");
             }
             return 0;
+        }
+
+        private static int Import(string[] args)
+        {
+            var host = args.ElementAtOrDefault(0) ?? "127.0.0.1";
+            var bookingId = args.ElementAtOrDefault(1) ?? "";
+            using (var client = new TimingServiceClient(NullLogger.Instance, "Examples"))
+            {
+                if (!client.ConnectTo(host, 5000).GetAwaiter().GetResult())
+                {
+                    Console.WriteLine($"no timing service at {host}");
+                    return 1;
+                }
+
+                // Template 1 of the stand-in's seed is a general event, template 2 a Grand Prix.
+                var general = new GeneralEventImportService(client);
+                var settings = general.Initialize(bookingId, null, DateTime.Today, 1).GetAwaiter().GetResult();
+                var (created, eventId, error) = general.CreateEvent(settings.Template, settings.Booking, settings.EventName, settings.TrackId,
+                    settings.ImportDrivers, null, settings.NumberOfCompetitors, settings.ClassSettings, settings.CompetitorGroups).GetAwaiter().GetResult();
+                Console.WriteLine(created ? $"event \"{settings.EventName}\" created: id {eventId}" : $"event not created: {error}");
+
+                var grandPrix = new GrandPrixEventImportService(client);
+                var gpSettings = grandPrix.Initialize(bookingId, null, DateTime.Today, 2).GetAwaiter().GetResult();
+                gpSettings.NumberOfDrivers = gpSettings.NumberOfDrivers > 0 ? gpSettings.NumberOfDrivers : 12;
+                var (gpCreated, gpEventId, gpError) = grandPrix.CreateEvent(gpSettings).GetAwaiter().GetResult();
+                Console.WriteLine(gpCreated ? $"Grand Prix \"{gpSettings.EventName}\" created: id {gpEventId}" : $"Grand Prix not created: {gpError ?? gpSettings.Error}");
+                return created && gpCreated ? 0 : 1;
+            }
         }
     }
 }
