@@ -5,6 +5,10 @@ namespace ObriNo.Scanning.Wpf.Models
         None,
         Importing,
         ImportComplete,
-        ImportFailed
+        ImportFailed,
+        /// <summary>
+        /// Known only because imported tyres refer to it; the event itself was not imported.
+        /// </summary>
+        Initial
     }
 }

@@ -4,8 +4,8 @@ using System.Linq;
 using ObriNo.Scanning.Wpf.Extensions;
 using ObriNo.Scanning.Wpf.Models;
 using ObriNo.Scanning.Wpf.Service.Contracts;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Tables;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Tables;
 
 namespace ObriNo.Scanning.Wpf.Reports
 {

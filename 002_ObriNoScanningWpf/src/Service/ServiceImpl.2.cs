@@ -60,7 +60,7 @@ namespace ObriNo.Scanning.Wpf.Service
 
                 // A tyre counts as restricted only if an active (not unregistered) account row
                 // carries the restriction group set for this class at this event.
-                var isRestricted = rest.Any(x => x.IsAccountTyre && !x.Unregistered && x.Restricted && x.RestrictionGroupId == clsSettings.RestrictionGroupId);
+                var isRestricted = clsSettings != null && rest.Any(x => x.IsAccountTyre && !x.Unregistered && x.Restricted && x.RestrictionGroupId == clsSettings.RestrictionGroupId);
 
                 var accountTyre = new TyreInfo
                 {
@@ -70,6 +70,7 @@ namespace ObriNo.Scanning.Wpf.Service
                     ClassName = cls.RaceClassName,
                     TyreType = first.TyreType,
                     ItemType = first.ItemType,
+                    TmsEventId = first.TmsEventId,
                     History = rest.AsReadOnly(),
                     IsRestricted = isRestricted,
                     FirstRegistered = rest.Select(x => x.CreatedTimestamp).OrderBy(x => x).FirstOrDefault(),
@@ -104,6 +105,7 @@ namespace ObriNo.Scanning.Wpf.Service
                     ClassName = cls.RaceClassName,
                     TyreType = first.TyreType,
                     ItemType = first.ItemType,
+                    TmsEventId = first.TmsEventId,
                     History = rest.AsReadOnly(),
                     IsRestricted = false,
                     FirstRegistered = rest.Select(x => x.CreatedTimestamp).OrderBy(x => x).FirstOrDefault(),

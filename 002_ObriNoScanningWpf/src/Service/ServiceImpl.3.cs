@@ -282,8 +282,8 @@ namespace ObriNo.Scanning.Wpf.Service
             };
 
             tyreHistory.LastUpdate = DateTime.UtcNow;
-            // Unlike RegisterTyre, this insert does not pass autoIncrement=false.
-            db.Insert("AccountTyreHistory", "TyreHistoryId", history);
+            // The key is supplied by the caller, so the insert is told not to auto-increment it.
+            db.Insert("AccountTyreHistory", "TyreHistoryId", false, history);
 
             return history;
         }

@@ -89,7 +89,7 @@ namespace ObriNo.Scanning.Wpf.Service
                                 case SearchOn.Barcode:
                                     // Rows from the old table are appended after all rows from the
                                     // new table, so the combined list is not sorted as a whole.
-                                    sql2.Append("WHERE t.Barcode=@0 order by e.EventDate DESC");
+                                    sql2.Append("WHERE lower(t.Barcode)=lower(@0) order by e.EventDate DESC");
                                     result.AddRange(db.Fetch<SearchResultInfo>(sql2.ToString(), term));
                                     break;
 

@@ -131,8 +131,9 @@ namespace ObriNo.Scanning.Wpf.Service
                             // re-scans at later events stay flagged or unflagged consistently. A
                             // new barcode is over the limit once the distinct barcodes already
                             // counted reach the limit; with a limit of 4 and barcodes A, B, C, D
-                            // seen, a fifth barcode E is flagged while a repeat of B is not.
-                            exceedsRestrictionLimit = match != null && match.Any(x => x.ExceedsRestrictionLimit) || match == null && previous.Count >= limit;
+                            // seen, a fifth barcode E is flagged while a repeat of B is not. A
+                            // limit of 0 is no limit, as in ShouldRestrict.
+                            exceedsRestrictionLimit = match != null && match.Any(x => x.ExceedsRestrictionLimit) || match == null && limit > 0 && previous.Count >= limit;
                         }
 
                         eventItems.Tyres = (eventItems.Tyres ?? Enumerable.Empty<RestrictedItemInfo>()).Concat(new[]
@@ -349,6 +350,7 @@ namespace ObriNo.Scanning.Wpf.Service
                     }
 
                     record.TyreType = newTyreType;
+                    record.LastUpdate = DateTime.UtcNow;
 
                     db.Update("AccountTyreHistory", "TyreHistoryId", record);
 

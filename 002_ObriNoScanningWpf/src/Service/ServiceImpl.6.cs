@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using ObriNo.Core.Data;
 using ObriNo.Core.Infrastructure.Logging;
-using ObriNo.Scanning.Wpf.Collections;
 using ObriNo.Scanning.Wpf.Data;
 using ObriNo.Scanning.Wpf.Extensions;
 using ObriNo.Scanning.Wpf.Messages;
@@ -127,7 +126,7 @@ namespace ObriNo.Scanning.Wpf.Service
                     };
                     // ScanLogId comes from the caller rather than being generated here. Logging
                     // the same scan twice fails on insert and only reaches the log.
-                    db.Insert("ScanLog", "ScanLogId", scan);
+                    db.Insert("ScanLog", "ScanLogId", false, scan);
                     db.CompleteTransaction();
                 }
                 catch (Exception e)

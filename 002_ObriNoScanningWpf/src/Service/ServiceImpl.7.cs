@@ -12,7 +12,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 
 namespace ObriNo.Scanning.Wpf.Service
@@ -500,7 +499,7 @@ namespace ObriNo.Scanning.Wpf.Service
         private static IDictionary<int, Competitor> UpdateCompetitors(OmsEventWrapper evt, IDatabase db, int eventId)
         {
             var competitors = new Dictionary<int, Competitor>();
-            foreach (var entry in evt.Event.Entries)
+            foreach (var entry in evt.Event.Entries ?? new OmsEventEntry[0])
             {
                 // Classes are matched by code across all events. An unknown code creates a new
                 // class named from the entry.
@@ -578,7 +577,7 @@ namespace ObriNo.Scanning.Wpf.Service
         private void UpdateAccountTyres(OmsEventWrapper wrapper, IDictionary<int, Competitor> competitorMap, IDatabase db)
         {
             //Make sure every event the tyres refer to exists locally.
-            wrapper.Events
+            (wrapper.Events ?? new OmsEventDetails[0])
                 .Select(e => AddOrUpdateEvent(e, db, false, false))
                 .ToDictionary(x => x.TmsEventId);
 
@@ -587,7 +586,7 @@ namespace ObriNo.Scanning.Wpf.Service
                 .ToLookup(x => x.RaceClassCode, x => x.RaceClassId)
                 .ToDictionary(x => x.Key, x => x.FirstOrDefault());
 
-            foreach (var tyre in wrapper.Tyres)
+            foreach (var tyre in wrapper.Tyres ?? new OmsTyreInfo[0])
             {
                 // A tyre whose competitor is not in this import gets 0 here, and the fallback
                 // matcher is tried instead.

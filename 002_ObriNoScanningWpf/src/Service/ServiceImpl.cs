@@ -178,7 +178,7 @@ namespace ObriNo.Scanning.Wpf.Service
 FROM {DbTables.Competitor} c JOIN {DbTables.RaceClass} cls on cls.RaceClassId=c.RaceClassId
 WHERE c.EventId=@0 AND c.LastUpdate>=@1";
 
-			return db.Fetch<Service.Contracts.CompetitorInfo>(sql, eventId, fromDateTime).ToList();
+			return db.Fetch<Service.Contracts.CompetitorInfo>(sql, eventId, fromDateTime.ToUniversalTime()).ToList();
 		}
 
         public Task<IEnumerable<Service.Contracts.CompetitorInfo>> GetCompetitorsForClass(int eventId, int classId)
@@ -303,6 +303,7 @@ WHERE c.EventId=@0 AND c.RaceClassId=@1";
                             foreach (var th in tyreHist)
                             {
                                 th.LicenceNumber = newLicenceNumber;
+                                th.LastUpdate = DateTime.UtcNow;
                                 scope.Update("AccountTyreHistory", "TyreHistoryId", th);
                             }
 

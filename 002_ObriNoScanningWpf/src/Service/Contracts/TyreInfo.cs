@@ -2,6 +2,7 @@
 
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using ObriNo.Scanning.Wpf.Models;
 
 #endregion
@@ -27,6 +28,17 @@ namespace ObriNo.Scanning.Wpf.Service.Contracts
         /// CompetitorDetailReport.
         /// </summary>
         public IReadOnlyCollection<CompetitorTyreHistoryInfo> History { get; set; }
+
+        /// <summary>
+        /// The account rows of History that are still registered.
+        /// </summary>
+        public IEnumerable<CompetitorTyreHistoryInfo> RegisteredTyreHistory => (History ?? new CompetitorTyreHistoryInfo[0]).Where(h => h.IsAccountTyre && !h.Unregistered);
+
+        /// <summary>
+        /// The event of the history row that gave ItemType and TyreType: this event's row when
+        /// there is one, otherwise the latest.
+        /// </summary>
+        public int TmsEventId { get; set; }
 
         public bool IsAccountTyre { get; set; }
 

@@ -1,0 +1,9 @@
+namespace ObriNo.Scanning.Wpf.Messages
+{
+    /// <summary>
+    /// The app settings were saved.
+    /// </summary>
+    public class AppSettingsChanged
+    {
+    }
+}

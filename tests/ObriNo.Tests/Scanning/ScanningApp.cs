@@ -1,0 +1,141 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using ObriNo.Core;
+using ObriNo.Core.Data;
+using ObriNo.Core.Infrastructure.Logging;
+using ObriNo.Scanning.Wpf.Data;
+using ObriNo.Scanning.Wpf.Models;
+using ObriNo.Scanning.Wpf.OmsInterface;
+using ObriNo.Scanning.Wpf.Service;
+using ObriNo.Scanning.Wpf.Service.Contracts;
+using OmsServer;
+
+namespace ObriNo.Tests.Scanning
+{
+    /// <summary>
+    /// The scanning app's service layer joined as the app joins it: Db over the script runner on a
+    /// new SQLite file, OmsClient pointed (through the settings) at an OMS stand-in started on a
+    /// free loopback port, one messenger shared by both.
+    /// </summary>
+    public sealed class ScanningApp : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "obrino-scanning-" + Guid.NewGuid().ToString("N"));
+
+        public ScanningApp()
+        {
+            var seed = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "oms-seed.json");
+            Oms = new OmsHttpServer(OmsStore.FromFile(seed), FreePort());
+            Oms.Start();
+
+            Db = new Db(new DbScriptRunner(Path.Combine(_folder, "scanning.db")));
+            Db.PrepareDb();
+            Messenger = new Messenger();
+            OmsClient = new OmsClient(NullLogger.Instance, Db, Messenger);
+            Service = new ServiceImpl(Db, OmsClient, Messenger, NullLogger.Instance);
+
+            Service.SaveSettings(Oms.BaseUri, Oms.Store.Token, new TyreLimits(), Enumerable.Empty<AppItemSettings>()).Wait();
+        }
+
+        public OmsHttpServer Oms { get; }
+        public Db Db { get; }
+        public Messenger Messenger { get; }
+        public OmsClient OmsClient { get; }
+        public ServiceImpl Service { get; }
+
+        public string Folder => _folder;
+
+        /// <summary>
+        /// Imports the stand-in's round 2 (OMS event 502) and makes it the current event.
+        /// </summary>
+        public Task<EventInfo> ImportRound2()
+        {
+            return Service.ImportEvent(502);
+        }
+
+        /// <summary>
+        /// Saves every class of the event as racing, with the given changes, as the import's
+        /// settings step does.
+        /// </summary>
+        public async Task SaveClassSettings(int eventId, Action<ClassTyreLimitsInfo> change)
+        {
+            var settings = (await Service.GetEventClassSettings(eventId)).ToList();
+            foreach (var cls in settings)
+            {
+                cls.IsRacing = true;
+                change(cls);
+            }
+            await Service.SaveEventClassSettings(eventId, settings);
+        }
+
+        public async Task<CompetitorInfo> Competitor(int eventId, string name)
+        {
+            return (await Service.GetCompetitors(eventId, DateTime.MinValue)).Single(c => c.Name == name);
+        }
+
+        /// <summary>
+        /// A tyre as a scanner sends it to be registered.
+        /// </summary>
+        public static AccountTyreHistoryInfo Tyre(EventInfo evt, CompetitorInfo competitor, string barcode, TyreType tyreType, bool restricted = false)
+        {
+            return new AccountTyreHistoryInfo
+            {
+                TyreHistoryId = Guid.NewGuid(),
+                DeviceId = "scanner-1",
+                CreatedTimestamp = DateTime.UtcNow,
+                TmsEventId = evt.TmsEventId,
+                ItemType = ItemType.Tyre,
+                Barcode = barcode,
+                ClassCode = competitor.ClassCode,
+                TyreType = tyreType,
+                CompetitorId = competitor.CompetitorId,
+                CompetitorName = competitor.Name,
+                Restricted = restricted
+            };
+        }
+
+        /// <summary>
+        /// Waits until the condition holds, for at most 15 s.
+        /// </summary>
+        public static async Task<bool> Eventually(Func<bool> condition)
+        {
+            for (var i = 0; i < 150; i++)
+            {
+                if (condition())
+                {
+                    return true;
+                }
+                await Task.Delay(100);
+            }
+            return condition();
+        }
+
+        private static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        public void Dispose()
+        {
+            Oms.Dispose();
+            lock (Db.DbLock)
+            {
+                try
+                {
+                    Directory.Delete(_folder, true);
+                }
+                catch (IOException)
+                {
+                }
+            }
+        }
+    }
+}
