@@ -109,8 +109,17 @@ namespace ObriNoService.Client
                 return false;
             }
 
+            lock (_sync)
+            {
+                // Lost between the answer and here: the read loop has already ended it.
+                if (_tcpClient != tcpClient)
+                {
+                    return false;
+                }
+                _connected = true;
+            }
+
             _logger.InfoFormat("{0}: connected to the timing service at {1}:{2}", _clientName, parts[0], port);
-            _connected = true;
             _connectionStateChanged.OnNext(true);
             return true;
         }
@@ -250,18 +259,13 @@ namespace ObriNoService.Client
                 _logger.Debug($"{_clientName}: read ended: {ex.Message}");
             }
 
-            lock (_sync)
+            // Disconnect has already ended this connection, or a new one replaced it.
+            if (!Disconnect(tcpClient, out var wasConnected))
             {
-                // Disconnect has already ended this connection, or a new one replaced it.
-                if (_tcpClient != tcpClient)
-                {
-                    return;
-                }
+                return;
             }
 
             _logger.Warn($"{_clientName}: the connection to the timing service was lost");
-            var wasConnected = _connected;
-            Disconnect();
             if (wasConnected)
             {
                 _connectionStateChanged.OnNext(false);
@@ -295,18 +299,29 @@ namespace ObriNoService.Client
             }
         }
 
-        private void Disconnect()
+        private void Disconnect() => Disconnect(null, out _);
+
+        /// <summary>
+        /// Ends the current connection, or only the given one while it is still current; false when there
+        /// was none to end.
+        /// </summary>
+        private bool Disconnect(TcpClient? only, out bool wasConnected)
         {
             TcpClient? tcpClient;
             lock (_sync)
             {
+                wasConnected = _connected;
                 tcpClient = _tcpClient;
+                if (tcpClient == null || (only != null && tcpClient != only))
+                {
+                    return false;
+                }
                 _tcpClient = null;
                 _writer = null;
                 _connected = false;
             }
 
-            tcpClient?.Close();
+            tcpClient.Close();
             foreach (var requestId in _pending.Keys)
             {
                 if (_pending.TryRemove(requestId, out var reply))
@@ -314,6 +329,7 @@ namespace ObriNoService.Client
                     reply.TrySetException(new IOException("The connection to the timing service was closed"));
                 }
             }
+            return true;
         }
 
         public void Dispose()
