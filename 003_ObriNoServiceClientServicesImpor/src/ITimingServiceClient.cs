@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using ObriNo.Core.Enums;
 using ObriNoService.Contracts.Command;
+using ObriNoService.Contracts.Command.Import;
 using ObriNoService.Contracts.Dto.Import;
 using ObriNoService.Contracts.Notification;
 using EventTemplateArgs = ObriNoService.Contracts.Dto.Template.EventTemplateArgs;
@@ -77,8 +78,8 @@ namespace ObriNoService.Client
     /// </summary>
     public interface IImportClient
     {
-        Task<Contracts.Command.Import.LoadEventArgs.Response> LoadEvent(int promoterId, string bookingId, DateTime eventDate);
+        Task<LoadEventArgs.Response> LoadEvent(int promoterId, string bookingId, DateTime eventDate);
 
-        Task<Contracts.Command.Import.LoadCachedEventArgs.Response> LoadCachedEvent(int promoterId, Guid importId);
+        Task<LoadCachedEventArgs.Response> LoadCachedEvent(int promoterId, Guid importId);
     }
 }

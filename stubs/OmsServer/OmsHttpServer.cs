@@ -22,7 +22,7 @@ namespace OmsServer
     /// </summary>
     public class OmsHttpServer : IDisposable
     {
-        private static readonly Regex EventPath = new Regex(@"^/api/v1/events/(\d+)(\.json)?$");
+        private static readonly Regex EventPath = new Regex(@"^/api/v1/events/(\d+)$");
         private static readonly Regex RegistrationPath = new Regex(@"^/api/v1/tyre_registrations/([0-9a-fA-F-]+)$");
 
         private readonly HttpListener _listener = new HttpListener();

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace OmsServer
@@ -128,7 +127,7 @@ namespace OmsServer
             lock (_lock)
             {
                 _registrations[Key(registration["tyre_history_id"])] = registration;
-                return registration;
+                return (JObject)registration.DeepClone();
             }
         }
 
@@ -144,7 +143,7 @@ namespace OmsServer
                     return null;
                 }
                 registration.Merge(changes, new JsonMergeSettings { MergeNullValueHandling = MergeNullValueHandling.Merge });
-                return registration;
+                return (JObject)registration.DeepClone();
             }
         }
 

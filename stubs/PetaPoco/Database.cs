@@ -3,7 +3,6 @@
 // Parameters are positional (@0, @1, ...); columns map to properties by name, ignoring case.
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Data.Common;
 using System.Linq;
 
@@ -172,11 +171,6 @@ namespace PetaPoco
         #endregion
 
         #region Writes
-
-        public object Insert(string tableName, string primaryKeyName, object poco)
-        {
-            return Insert(tableName, primaryKeyName, true, poco);
-        }
 
         /// <summary>
         /// With autoIncrement the key column is left out and the new rowid is written back onto the

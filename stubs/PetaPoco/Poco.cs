@@ -2,6 +2,7 @@
 // column values. Columns are the public properties of simple types (numbers, bool, string, enums,
 // Guid, DateTime and their nullable forms), named by the property or by its [Column] attribute.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
@@ -26,6 +27,9 @@ namespace PetaPoco
 
     internal static class Poco
     {
+        private static readonly ConcurrentDictionary<Type, (string Name, PropertyInfo Property)[]> ColumnProperties =
+            new ConcurrentDictionary<Type, (string Name, PropertyInfo Property)[]>();
+
         private static string ColumnName(PropertyInfo property)
         {
             return property.GetCustomAttribute<ColumnAttribute>()?.Name ?? property.Name;
@@ -39,9 +43,17 @@ namespace PetaPoco
                     || type == typeof(Guid) || type == typeof(DateTime));
         }
 
+        /// <summary>
+        /// The column properties of a type with their column names, worked out once a type.
+        /// </summary>
+        private static (string Name, PropertyInfo Property)[] Columns(Type type)
+        {
+            return ColumnProperties.GetOrAdd(type, t => t.GetProperties().Where(IsColumn).Select(p => (ColumnName(p), p)).ToArray());
+        }
+
         public static PropertyInfo Property(Type type, string column)
         {
-            return type.GetProperties().FirstOrDefault(p => IsColumn(p) && string.Equals(ColumnName(p), column, StringComparison.OrdinalIgnoreCase));
+            return Columns(type).FirstOrDefault(c => string.Equals(c.Name, column, StringComparison.OrdinalIgnoreCase)).Property;
         }
 
         /// <summary>
@@ -49,8 +61,8 @@ namespace PetaPoco
         /// </summary>
         public static List<KeyValuePair<string, object>> Values(object poco)
         {
-            return poco.GetType().GetProperties().Where(IsColumn)
-                .Select(p => new KeyValuePair<string, object>(ColumnName(p), p.GetValue(poco)))
+            return Columns(poco.GetType())
+                .Select(c => new KeyValuePair<string, object>(c.Name, c.Property.GetValue(poco)))
                 .ToList();
         }
 

@@ -118,9 +118,10 @@ namespace TimingServer
             On<CreateGrandPrixArgs>(CreateGrandPrixArgs.Command, (a, c) =>
             {
                 var stored = AddEvent("grand prix", a, a.EventName, a.TrackId, a.RaceClassId, a.NumberOfDrivers, a.NumberDisplayMode);
-                var drivers = a.NumberOfDrivers;
-                AddStage(stored, "Practice", a.Practice.MaxPerPractice > 0 ? (drivers + a.Practice.MaxPerPractice - 1) / a.Practice.MaxPerPractice : 0, a.Practice.MaxPerPractice);
-                AddStage(stored, "Heat", a.Heats.MaxOnGrid > 0 ? (drivers * a.Heats.HeatsPerDriver + a.Heats.MaxOnGrid - 1) / a.Heats.MaxOnGrid : 0, a.Heats.MaxOnGrid);
+                // As many sessions as the entries need at the given size each.
+                int SessionsFor(int entries, int size) => size > 0 ? (entries + size - 1) / size : 0;
+                AddStage(stored, "Practice", SessionsFor(a.NumberOfDrivers, a.Practice.MaxPerPractice), a.Practice.MaxPerPractice);
+                AddStage(stored, "Heat", SessionsFor(a.NumberOfDrivers * a.Heats.HeatsPerDriver, a.Heats.MaxOnGrid), a.Heats.MaxOnGrid);
                 AddStage(stored, "Quarter Final", a.Finals.NumberOfQuarterFinals, a.Finals.MaxPerQuarterFinal);
                 AddStage(stored, "Semi Final", a.Finals.NumberOfSemiFinals, a.Finals.MaxPerSemiFinal);
                 AddStage(stored, "Final", a.Finals.NumberOfFinals, a.Finals.MaxPerFinal);

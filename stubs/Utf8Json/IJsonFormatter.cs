@@ -37,9 +37,11 @@ namespace Utf8Json
     {
         public static readonly BuiltinResolver Instance = new BuiltinResolver();
 
+        private static readonly Int64Formatter Int64 = new Int64Formatter();
+
         public IJsonFormatter<T> GetFormatter<T>()
         {
-            return typeof(T) == typeof(long) ? (IJsonFormatter<T>)(object)new Int64Formatter() : null;
+            return typeof(T) == typeof(long) ? (IJsonFormatter<T>)(object)Int64 : null;
         }
     }
 

@@ -20,11 +20,6 @@ namespace Utf8Json
             Buffer.Append(value.ToString(CultureInfo.InvariantCulture));
         }
 
-        public byte[] ToUtf8ByteArray()
-        {
-            return Encoding.UTF8.GetBytes(ToString());
-        }
-
         public override string ToString()
         {
             return _buffer?.ToString() ?? "";

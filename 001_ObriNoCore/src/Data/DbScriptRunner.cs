@@ -34,10 +34,7 @@ namespace ObriNo.Core.Data
 
             var folder = Path.GetDirectoryName(Path.GetFullPath(_databaseFile));
             Directory.CreateDirectory(folder);
-            using (var connection = new SQLiteConnection(new SQLiteConnectionStringBuilder { DataSource = _databaseFile }.ConnectionString))
-            {
-                connection.Open();
-            }
+            SQLiteConnection.CreateFile(_databaseFile);
         }
 
         public void UpgradeDb()
@@ -52,13 +49,17 @@ namespace ObriNo.Core.Data
             using (var connection = new SQLiteConnection(ConnectionString))
             {
                 connection.Open();
-                var current = Convert.ToInt32(Execute(connection, null, "PRAGMA user_version", true));
+                int current;
+                using (var command = new SQLiteCommand("PRAGMA user_version", connection))
+                {
+                    current = Convert.ToInt32(command.ExecuteScalar());
+                }
                 foreach (var script in scripts.Where(s => s.Version > current))
                 {
                     using (var transaction = connection.BeginTransaction())
                     {
-                        Execute(connection, transaction, Read(assembly, script.Name), false);
-                        Execute(connection, transaction, "PRAGMA user_version = " + script.Version, false);
+                        Execute(connection, transaction, Read(assembly, script.Name));
+                        Execute(connection, transaction, "PRAGMA user_version = " + script.Version);
                         transaction.Commit();
                     }
                 }
@@ -73,11 +74,11 @@ namespace ObriNo.Core.Data
             }
         }
 
-        private static object Execute(SQLiteConnection connection, SQLiteTransaction transaction, string sql, bool scalar)
+        private static void Execute(SQLiteConnection connection, SQLiteTransaction transaction, string sql)
         {
             using (var command = new SQLiteCommand(sql, connection, transaction))
             {
-                return scalar ? command.ExecuteScalar() : command.ExecuteNonQuery();
+                command.ExecuteNonQuery();
             }
         }
     }

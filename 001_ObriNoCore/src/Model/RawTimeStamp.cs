@@ -50,7 +50,7 @@ namespace ObriNo.Core.Model
 		public static RawTimeStamp Parse(string val)
 		{
 			var negative = val.TrimStart().StartsWith("-");
-			string[] splittedValue = val.Trim().TrimStart('-').Split(new[] {'.'}, StringSplitOptions.RemoveEmptyEntries);
+			string[] splittedValue = (negative ? val.TrimStart().Substring(1) : val).Split(new[] {'.'}, StringSplitOptions.RemoveEmptyEntries);
 			if (splittedValue.Length == 0 || splittedValue.Length > 2)
 			{
 				throw new FormatException("val is not a valid Time");
@@ -78,7 +78,7 @@ namespace ObriNo.Core.Model
 		{
 			// e.g 1:02:23.56
 			var negative = val.TrimStart().StartsWith("-");
-			string[] splittedValue = val.Trim().TrimStart('-').Split(new[] {':'}, StringSplitOptions.RemoveEmptyEntries);
+			string[] splittedValue = (negative ? val.TrimStart().Substring(1) : val).Split(new[] {':'}, StringSplitOptions.RemoveEmptyEntries);
 			if (splittedValue.Length == 0 || splittedValue.Length > 3)
 			{
 				throw new FormatException("val is not a valid Time");

@@ -113,7 +113,7 @@ namespace ObriNo.Core.Model
         public static TimeStamp ParseTime(String val)
         {
             var neg = val.TrimStart().StartsWith("-");
-            var time = val.Trim().TrimStart('-').Split(new[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
+            var time = (neg ? val.TrimStart().Substring(1) : val).Split(new[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
             if (time.Length == 0 || time.Length > 3)
             {
                 throw new FormatException("val is not a valid Time");

@@ -48,9 +48,9 @@ namespace ObriNo.Scanning.Wpf.OmsInterface
         [DataMember(Name = "event")]
         public OmsEventDetails Event { get; set; }
         [DataMember(Name = "events")]
-        public OmsEventDetails[] Events { get; set; }
+        public OmsEventDetails[] Events { get; set; } = new OmsEventDetails[0];
         [DataMember(Name = "tyres")]
-        public OmsTyreInfo[] Tyres { get; set; }
+        public OmsTyreInfo[] Tyres { get; set; } = new OmsTyreInfo[0];
 
         /// <summary>
         /// ImportUri and ImportFile have no DataMember, so they never come from the payload and
@@ -64,9 +64,9 @@ namespace ObriNo.Scanning.Wpf.OmsInterface
     public class OmsTyresWrapper
     {
         [DataMember(Name = "events")]
-        public OmsEventDetails[] Events { get; set; }
+        public OmsEventDetails[] Events { get; set; } = new OmsEventDetails[0];
         [DataMember(Name = "tyres")]
-        public OmsTyreHistoryInfo[] Tyres { get; set; }
+        public OmsTyreHistoryInfo[] Tyres { get; set; } = new OmsTyreHistoryInfo[0];
 
         public string ImportUri { get; set; }
         public string ImportFile { get; set; }
@@ -93,7 +93,7 @@ namespace ObriNo.Scanning.Wpf.OmsInterface
         public string Venue { get; set; }
 
         [DataMember(Name = "event_entries")]
-        public OmsEventEntry[] Entries { get; set; }        
+        public OmsEventEntry[] Entries { get; set; } = new OmsEventEntry[0];        
     }
 
 

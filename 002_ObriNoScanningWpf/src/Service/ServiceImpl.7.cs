@@ -499,7 +499,7 @@ namespace ObriNo.Scanning.Wpf.Service
         private static IDictionary<int, Competitor> UpdateCompetitors(OmsEventWrapper evt, IDatabase db, int eventId)
         {
             var competitors = new Dictionary<int, Competitor>();
-            foreach (var entry in evt.Event.Entries ?? new OmsEventEntry[0])
+            foreach (var entry in evt.Event.Entries)
             {
                 // Classes are matched by code across all events. An unknown code creates a new
                 // class named from the entry.
@@ -577,7 +577,7 @@ namespace ObriNo.Scanning.Wpf.Service
         private void UpdateAccountTyres(OmsEventWrapper wrapper, IDictionary<int, Competitor> competitorMap, IDatabase db)
         {
             //Make sure every event the tyres refer to exists locally.
-            (wrapper.Events ?? new OmsEventDetails[0])
+            wrapper.Events
                 .Select(e => AddOrUpdateEvent(e, db, false, false))
                 .ToDictionary(x => x.TmsEventId);
 
@@ -586,7 +586,7 @@ namespace ObriNo.Scanning.Wpf.Service
                 .ToLookup(x => x.RaceClassCode, x => x.RaceClassId)
                 .ToDictionary(x => x.Key, x => x.FirstOrDefault());
 
-            foreach (var tyre in wrapper.Tyres ?? new OmsTyreInfo[0])
+            foreach (var tyre in wrapper.Tyres)
             {
                 // A tyre whose competitor is not in this import gets 0 here, and the fallback
                 // matcher is tried instead.

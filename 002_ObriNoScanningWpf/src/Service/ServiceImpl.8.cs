@@ -101,9 +101,9 @@ namespace ObriNo.Scanning.Wpf.Service
         /// </summary>
         private static void UpdateTyreHistory(OmsTyresWrapper wrapper, IDatabase db)
         {
-            var events = (wrapper.Events ?? new OmsEventDetails[0]).Select(e => AddOrUpdateEvent(e, db, false, false)).ToDictionary(x => x.TmsEventId);
+            var events = wrapper.Events.Select(e => AddOrUpdateEvent(e, db, false, false)).ToDictionary(x => x.TmsEventId);
             
-            foreach (var tyre in wrapper.Tyres ?? new OmsTyreHistoryInfo[0])
+            foreach (var tyre in wrapper.Tyres)
             {
                 var existingHistory = db.SingleOrDefault<TyreHistory>("SELECT * FROM TyreHistory WHERE TyreHistoryId=@0", tyre.TyreHistoryId);
                 if (existingHistory == null)

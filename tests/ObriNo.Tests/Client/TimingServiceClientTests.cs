@@ -10,6 +10,7 @@ using ObriNo.Core.Infrastructure.Logging;
 using ObriNoService.Client;
 using ObriNoService.Client.Services.Import;
 using ObriNoService.Contracts.Notification;
+using TimingServer;
 using Xunit;
 
 namespace ObriNo.Tests.Client
@@ -22,16 +23,24 @@ namespace ObriNo.Tests.Client
             return source.Task.Result;
         }
 
+        /// <summary>
+        /// A Grand Prix from the stand-in's template 2, as the stand-in stored it.
+        /// </summary>
+        private static async Task<StoredEvent> AGrandPrix(StandIn standIn, int drivers)
+        {
+            var grandPrix = new GrandPrixEventImportService(standIn.Client);
+            var settings = await grandPrix.Initialize("", null, DateTime.Today, 2);
+            settings.NumberOfDrivers = drivers;
+            var (_, eventId, _) = await grandPrix.CreateEvent(settings);
+            return standIn.Service.Events.Single(e => e.EventId == eventId);
+        }
+
         [Fact]
         public async Task AClientSeesASessionAndItsCompetitorsAndItsNotificationsReachTheServer()
         {
             using (var standIn = await StandIn.Start())
             {
-                var grandPrix = new GrandPrixEventImportService(standIn.Client);
-                var settings = await grandPrix.Initialize("", null, DateTime.Today, 2);
-                settings.NumberOfDrivers = 8;
-                var (_, eventId, _) = await grandPrix.CreateEvent(settings);
-                var heat = standIn.Service.Events.Single(e => e.EventId == eventId).Sessions.First(s => s.Name == "Heat 1");
+                var heat = (await AGrandPrix(standIn, 8)).Sessions.First(s => s.Name == "Heat 1");
 
                 var changed = new TaskCompletionSource<ActiveSessionChanged>();
                 var result = new TaskCompletionSource<SessionResultChanged>();
@@ -66,11 +75,7 @@ namespace ObriNo.Tests.Client
         {
             using (var standIn = await StandIn.Start())
             {
-                var grandPrix = new GrandPrixEventImportService(standIn.Client);
-                var settings = await grandPrix.Initialize("", null, DateTime.Today, 2);
-                settings.NumberOfDrivers = 4;
-                var (_, eventId, _) = await grandPrix.CreateEvent(settings);
-                var sessionId = standIn.Service.Events.Single(e => e.EventId == eventId).Sessions[0].SessionId;
+                var sessionId = (await AGrandPrix(standIn, 4)).Sessions[0].SessionId;
                 standIn.Service.StartSession(sessionId);
 
                 using (var late = new TimingServiceClient(NullLogger.Instance, "Late"))

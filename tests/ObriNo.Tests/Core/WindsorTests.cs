@@ -4,7 +4,6 @@ using Castle.MicroKernel.Registration;
 using Castle.Windsor;
 using log4net.Appender;
 using log4net.Config;
-using log4net.Repository.Hierarchy;
 using ObriNo.Core.Infrastructure;
 using ObriNo.Core.Infrastructure.Logging;
 using Xunit;

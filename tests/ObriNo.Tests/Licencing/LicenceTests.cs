@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using ObriNo.Core.Infrastructure.Logging;
 using Privenex.Licencing;
@@ -16,20 +14,11 @@ namespace ObriNo.Tests.Licencing
 
         private string LegacyFile => Path.Combine(_dir, "licence.lic");
 
-        private string File => Path.Combine(_dir, "licence.json");
+        private string LicenceFile => Path.Combine(_dir, "licence.json");
 
-        private RhinoLicense Licence() => new RhinoLicense(NullLogger.Instance, LegacyFile, File, LicenceType.Scanning);
+        private RhinoLicense Licence() => new RhinoLicense(NullLogger.Instance, LegacyFile, LicenceFile, LicenceType.Scanning);
 
         public void Dispose() => Directory.Delete(_dir, true);
-
-        private static int FreeTcpPort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
 
         private const string Unsigned =
             "<license id=\"5f0a8f44-2e7b-4a53-9d0b-6f1c2f7e9a11\" expiration=\"2099-01-01T00:00:00.0000000\" type=\"Standard\"><name>Track</name></license>";
@@ -77,7 +66,7 @@ namespace ObriNo.Tests.Licencing
         [Fact]
         public async Task RedeemingAnAccessCodeIsRefusedWithTheServersReason()
         {
-            var port = FreeTcpPort();
+            var port = FreePort.Next();
             using (var server = new PrivenexServer.Server(port, Path.Combine(_dir, "releases.json")))
             {
                 server.Start();
@@ -87,7 +76,7 @@ namespace ObriNo.Tests.Licencing
 
                 Assert.False(success);
                 Assert.Contains("Access code 'ABCD-1234' is not valid", message);
-                Assert.False(System.IO.File.Exists(File));
+                Assert.False(File.Exists(LicenceFile));
             }
         }
 
@@ -111,7 +100,7 @@ namespace ObriNo.Tests.Licencing
         [Fact]
         public void ARevokedLicenceStaysRevoked()
         {
-            System.IO.File.WriteAllText(LegacyFile, Unsigned);
+            File.WriteAllText(LegacyFile, Unsigned);
 
             Assert.Throws<LicenseException>(() => Licence().Revoke());
             var again = Licence();
@@ -126,7 +115,7 @@ namespace ObriNo.Tests.Licencing
         {
             var check = new DateTimeOffset(2024, 5, 1, 10, 0, 0, TimeSpan.Zero);
             var renew = new DateTimeOffset(2024, 4, 1, 10, 0, 0, TimeSpan.Zero);
-            System.IO.File.WriteAllText(LegacyFile, Unsigned);
+            File.WriteAllText(LegacyFile, Unsigned);
 
             Assert.Throws<LicenseException>(() => Licence().UpdateStats(check, renew));
             var again = Licence();
@@ -144,14 +133,14 @@ namespace ObriNo.Tests.Licencing
             var client = new LicenceServiceClient(Licence(), "http://127.0.0.1:1/", NullLogger.Instance);
             Assert.Equal((false, "No license found", false), await client.ValidateLocalLicence());
 
-            System.IO.File.WriteAllText(File, "{ not json");
+            File.WriteAllText(LicenceFile, "{ not json");
             Assert.Equal((false, "Unable to read license", true), await client.ValidateLocalLicence());
         }
 
         [Fact]
         public async Task RedeemingWithNoServerReportsIt()
         {
-            var client = new LicenceServiceClient(Licence(), $"http://127.0.0.1:{FreeTcpPort()}/", NullLogger.Instance);
+            var client = new LicenceServiceClient(Licence(), $"http://127.0.0.1:{FreePort.Next()}/", NullLogger.Instance);
 
             var (success, message) = await client.RedeemAccessCode("ABCD-1234");
 

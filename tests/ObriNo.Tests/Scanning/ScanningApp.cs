@@ -1,9 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using System.Threading.Tasks;
 using ObriNo.Core;
 using ObriNo.Core.Data;
@@ -29,7 +26,7 @@ namespace ObriNo.Tests.Scanning
         public ScanningApp()
         {
             var seed = Path.Combine(Path.GetDirectoryName(typeof(ScanningApp).Assembly.Location), "oms-seed.json");
-            Oms = new OmsHttpServer(OmsStore.FromFile(seed), FreePort());
+            Oms = new OmsHttpServer(OmsStore.FromFile(seed), FreePort.Next());
             Oms.Start();
 
             Db = new Db(new DbScriptRunner(Path.Combine(_folder, "scanning.db")));
@@ -112,15 +109,6 @@ namespace ObriNo.Tests.Scanning
                 await Task.Delay(100);
             }
             return condition();
-        }
-
-        private static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
         }
 
         public void Dispose()

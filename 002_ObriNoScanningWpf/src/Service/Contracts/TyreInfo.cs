@@ -32,7 +32,7 @@ namespace ObriNo.Scanning.Wpf.Service.Contracts
         /// <summary>
         /// The account rows of History that are still registered.
         /// </summary>
-        public IEnumerable<CompetitorTyreHistoryInfo> RegisteredTyreHistory => (History ?? new CompetitorTyreHistoryInfo[0]).Where(h => h.IsAccountTyre && !h.Unregistered);
+        public IEnumerable<CompetitorTyreHistoryInfo> RegisteredTyreHistory => History.Where(h => h.IsAccountTyre && !h.Unregistered);
 
         /// <summary>
         /// The event of the history row that gave ItemType and TyreType: this event's row when
