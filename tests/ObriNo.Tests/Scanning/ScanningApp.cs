@@ -2,14 +2,17 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Castle.Windsor;
 using ObriNo.Core;
 using ObriNo.Core.Data;
 using ObriNo.Core.Infrastructure.Logging;
 using ObriNo.Scanning.Wpf.Data;
+using ObriNo.Scanning.Wpf.Infrastructure;
 using ObriNo.Scanning.Wpf.Models;
 using ObriNo.Scanning.Wpf.OmsInterface;
 using ObriNo.Scanning.Wpf.Service;
 using ObriNo.Scanning.Wpf.Service.Contracts;
+using ObriNo.Scanning.Wpf.Web;
 using OmsServer;
 
 namespace ObriNo.Tests.Scanning
@@ -17,23 +20,38 @@ namespace ObriNo.Tests.Scanning
     /// <summary>
     /// The scanning app's service layer joined as the app joins it: Db over the script runner on a
     /// new SQLite file, OmsClient pointed (through the settings) at an OMS stand-in started on a
-    /// free loopback port, one messenger shared by both.
+    /// free loopback port, one messenger shared by both. With web, the app's own installer builds
+    /// them in a container and its web API is started on a free loopback port (WebUrl).
     /// </summary>
     public sealed class ScanningApp : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "obrino-scanning-" + Guid.NewGuid().ToString("N"));
 
-        public ScanningApp()
+        public ScanningApp(bool web = false)
         {
             var seed = Path.Combine(Path.GetDirectoryName(typeof(ScanningApp).Assembly.Location), "oms-seed.json");
             Oms = new OmsHttpServer(OmsStore.FromFile(seed), FreePort.Next());
             Oms.Start();
 
-            Db = new Db(new DbScriptRunner(Path.Combine(_folder, "scanning.db")));
-            Db.PrepareDb();
-            Messenger = new Messenger();
-            OmsClient = new OmsClient(NullLogger.Instance, Db, Messenger);
-            Service = new ServiceImpl(Db, OmsClient, Messenger, NullLogger.Instance);
+            var databaseFile = Path.Combine(_folder, "scanning.db");
+            if (web)
+            {
+                WebUrl = $"http://127.0.0.1:{FreePort.Next()}/";
+                Container = new WindsorContainer().Install(new ScanningInstaller(databaseFile, WebUrl));
+                Db = (Db)Container.Resolve<IDb>();
+                Messenger = (Messenger)Container.Resolve<IMessenger>();
+                OmsClient = (OmsClient)Container.Resolve<IOmsClient>();
+                Service = (ServiceImpl)Container.Resolve<IService>();
+                Container.Resolve<WebHost>().Start();
+            }
+            else
+            {
+                Db = new Db(new DbScriptRunner(databaseFile));
+                Db.PrepareDb();
+                Messenger = new Messenger();
+                OmsClient = new OmsClient(NullLogger.Instance, Db, Messenger);
+                Service = new ServiceImpl(Db, OmsClient, Messenger, NullLogger.Instance);
+            }
 
             Service.SaveSettings(Oms.BaseUri, Oms.Store.Token, new TyreLimits(), Enumerable.Empty<AppItemSettings>()).Wait();
         }
@@ -43,6 +61,10 @@ namespace ObriNo.Tests.Scanning
         public Messenger Messenger { get; }
         public OmsClient OmsClient { get; }
         public ServiceImpl Service { get; }
+
+        public IWindsorContainer Container { get; }
+
+        public string WebUrl { get; }
 
         public string Folder => _folder;
 
@@ -113,6 +135,7 @@ namespace ObriNo.Tests.Scanning
 
         public void Dispose()
         {
+            Container?.Dispose();
             Oms.Dispose();
             lock (Db.DbLock)
             {

@@ -3,11 +3,11 @@ using System;
 namespace ObriNo.Scanning.Wpf.Service.Contracts
 {
     /// <summary>
-    /// Records when the tyre was unregistered.
+    /// Records when the tyre was unregistered; a scanner that leaves the time out gets the current time.
     /// </summary>
     public class UnregisterTyreArgs : TyreHistoryIdArgs
     {
-        public DateTime UnregisteredTimestamp { get; set; }
+        public DateTime? UnregisteredTimestamp { get; set; }
     }
 
     /// <summary>
