@@ -100,7 +100,7 @@ namespace TranxDecoderSimulator
             // 
             // dgLaps
             // 
-            this.dgLaps.AutoSizeColumnsMode = System.Windows.Forms.DataGridViewAutoSizeColumnsMode.AllCells;
+            this.dgLaps.AutoSizeColumnsMode = System.Windows.Forms.DataGridViewAutoSizeColumnsMode.None;
             this.dgLaps.ColumnHeadersHeightSizeMode = System.Windows.Forms.DataGridViewColumnHeadersHeightSizeMode.AutoSize;
             this.dgLaps.Dock = System.Windows.Forms.DockStyle.Fill;
             this.dgLaps.Location = new System.Drawing.Point(3, 3);

@@ -117,6 +117,7 @@ namespace TranxDecoderSimulator
 
         protected override void OnClosed(EventArgs e)
         {
+            StopRace();
             _decoderSubscriptions.ForEach(d => d.Dispose());
             base.OnClosed(e);
         }
@@ -186,10 +187,10 @@ namespace TranxDecoderSimulator
                 data.Rows[i]["ix"] = i + 1;
                 if (notifications.Any())
                 {
-                    // Only the first row's PassingTime is kept, and only when there are
-                    // notifications to place.
+                    // The first row's PassingTime less its ZRaceTime is the laps' zero, kept only
+                    // when there are notifications to place.
                     if (!raceStartUtc.HasValue)
-                        raceStartUtc = Convert.ToDateTime(data.Rows[i]["PassingTime"]);
+                        raceStartUtc = Convert.ToDateTime(data.Rows[i]["PassingTime"]).AddMilliseconds(-(long)data.Rows[i]["ZRaceTime"]);
                     var status = Convert.ToInt32(data.Rows[i]["Status"]);
                     var raceTimeReqOffset = (long)data.Rows[i]["ZRaceTime"];
                     if (status == 2 && raceStartTime == 0 || raceStartTime > raceTimeReqOffset)
@@ -200,9 +201,9 @@ namespace TranxDecoderSimulator
             foreach (var n in notifications)
             {
                 var row = data.NewRow();
-                // Offset of the notification from the first loaded passing, in ms. With no rows,
-                // the notification's own race start is used instead. Example: a first passing at
-                // 14:00:00.000 and a request at 14:02:30.500 give 150500 ms.
+                // Offset of the notification from the laps' zero, in ms. With no rows, the
+                // notification's own race start is used instead. Example: a zero at 14:00:00.000
+                // and a request at 14:02:30.500 give 150500 ms.
                 var timeOff = (n.RequestedTime - (raceStartUtc ?? n.RaceStartTime)).TotalMilliseconds;
                 // The empty Loop is what makes RunRace treat this row as a notification rather
                 // than a passing.
@@ -341,8 +342,8 @@ namespace TranxDecoderSimulator
 
         private void SetColumnWidths()
         {
-            // Fixed widths only take effect with auto-sizing off, since the designer sets
-            // AllCells. Columns 0 to 12 must exist.
+            // Fixed widths only take effect with auto-sizing off (the designer sets None too:
+            // Mono throws binding this grid with AllCells). Columns 0 to 12 must exist.
             dgLaps.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.None;
             dgLaps.Columns[0].Width = 45;
             dgLaps.Columns[1].Width = 40;
@@ -641,9 +642,11 @@ namespace TranxDecoderSimulator
             finally
             {
                 // Whatever ends the run (cancellation, the last row or an exception), the
-                // photocell is stopped and the run state reset.
+                // photocell is stopped; the run state is reset unless a stop (or a new run's
+                // start) has already done so.
                 StopPhotocell();
-                StopRace();
+                if (!ct.IsCancellationRequested)
+                    StopRace();
             }
         }
 
@@ -890,12 +893,12 @@ namespace TranxDecoderSimulator
 
         private void SendNotification(string number, DriverNotificationType notificationType)
         {
-            if (_timingServiceClient != null)
+            if (_timingServiceClient != null && _currentTimingSession != null)
             {
                 // Exactly one competitor with this number gets a driver notification. None or
                 // several fall back to a session-wide flag, sent only when the type's value is
                 // also a NotificationFlagTypeInfo and it is not Message or Incident. Without a
-                // timing connection nothing is sent.
+                // timing connection or an active session nothing is sent.
                 var drivers = _currentSessionCompetitors.Where(x => x.Value.Number == number).ToList();
                 if (drivers.Count == 1)
                 {

@@ -435,6 +435,10 @@ namespace TranxDecoderSimulator
 
         private void SetupDecoders_Click(object sender, EventArgs e)
         {
+            // Unticking turns the current decoder's loops off, so a new one can take their ports.
+            foreach (var box in new[] { StartFinishEnabled, PitInEnabled, PitOutEnabled, Split1Enabled, Split2Enabled, Split3Enabled })
+                box.Checked = false;
+
             if(DecoderTypes.SelectedItem.ToString() == "Tranx2")
             {
                 _decoders = new Decoder.TranxDecoder(RndClocks.Checked);

@@ -8,6 +8,8 @@ namespace TranxDecoderSimulator.Decoder
 		ResendRecord = 2,
 		SetTime = 9,
 		GetTime = 10,
+		IdentifyBoard = 11,
+		EchoText = 12,
 		ResendPassing = 13,
 		AskVersion = 33
 	}

@@ -31,7 +31,7 @@ namespace TranxDecoderSimulator.Decoder
 		/// <summary>
 		/// A null timestamp leaves the time choice to the implementation.
 		/// </summary>
-		void SendAux(Loop loop, AuxChannel channel, long? timestamp);
+		void SendAux(Loop loop, AuxChannel channel, long? timestamp = null);
 		void UseGpsTime();
 		TimeSpan CurrentTime { get; }
 		double GetTimestamp();

@@ -92,13 +92,14 @@ namespace TranxDecoderSimulator.Decoder
 
         public void Stop()
         {
+            // Cleared first, so the accept callback that the listener's stop completes does not re-arm.
+            _running = false;
             foreach (var client in _clients)
             {
                 client.Close();
             }
 
             _listener.Stop();
-            _running = false;
         }
 
         public void ResetTime(DateTime? time = null)

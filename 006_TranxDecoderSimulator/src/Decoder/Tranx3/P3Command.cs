@@ -116,17 +116,17 @@ namespace TranxDecoderSimulator.Decoder.Tranx3
         {
             int length = msgLength;
 
-            // Escape handling writes the decoded byte over the escape byte in place and shrinks
-            // length by one, but it does not shift the bytes that follow. Field offsets later
-            // therefore still include the escape pairs.
-            for (int i = msgStart; i < msgLength && i < buffer.Length; i++)
+            // Escape handling undoes each escape pair in place, moving the bytes that follow down,
+            // and shrinks length by one per pair.
+            for (int i = msgStart, j = msgStart; i < msgStart + msgLength && i < buffer.Length; i++, j++)
             {
                 if (buffer[i] == Esc && i + 1 < buffer.Length)
                 {
-                    buffer[i] = (byte) (buffer[i + 1] - 32);
+                    buffer[j] = (byte) (buffer[i + 1] - 32);
                     i++;
                     length--;
                 }
+                else buffer[j] = buffer[i];
             }
 
             if (msgStart < 0 || msgStart + 10 > buffer.Length)
@@ -151,7 +151,7 @@ namespace TranxDecoderSimulator.Decoder.Tranx3
             var commandType = (P3RecordType)type;
             if (_commandFieldMap.TryGetValue(commandType, out var fieldMap))
             {
-                return new P3Command(commandType, flags, ParseFields(flags, buffer, msgStart + 10, msgLength - 10, fieldMap));
+                return new P3Command(commandType, flags, ParseFields(flags, buffer, msgStart + 10, length - 10, fieldMap));
             }
             else
             {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TranxDecoderSimulator.Common;
-using TranxDecoderSimulator.Decoder.Common;
 
 namespace TranxDecoderSimulator.Decoder.Tranx3 {
     /// <summary>
@@ -29,7 +27,7 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
             // Bytes 4 and 5 are zero while the CRC is computed and are filled in afterwards; the
             // flags word is 1 when any field needs long lengths.
             var msgBytes = new byte[] {Sor, 0x02, 0, 0, 0, 0}
-                .Concat((ushort) (hasLongFields ? 1 : 0).ToBytes())
+                .Concat(((ushort) (hasLongFields ? 1 : 0)).ToBytes())
                 .Concat(_recordType.ToBytes())
                 .Concat(_fields.SelectMany(f => f.GetBytes(hasLongFields)));
 

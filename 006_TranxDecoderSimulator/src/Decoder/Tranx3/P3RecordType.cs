@@ -15,6 +15,11 @@ namespace TranxDecoderSimulator.Decoder.Tranx3
 		GetTime = 36,
 		GeneralSettings = 40,
 		GpsSettings = 48,
+		// The names P3Command's field maps use for the requests the decoder answers.
+		SystemStatus = GetTime,
+		VersionInfo = Version,
+		SetWorkingTimes = Session,
+		GetTranspondersByTime = Resend,
 		/// <summary>
 		/// 8192 * 8 - 1 = 65535, the top value of the ushort base type.
 		/// </summary>

@@ -12,7 +12,6 @@ using ObriNo.Core.Extensions;
 using ObriNo.Core.Infrastructure.Logging;
 using log4net;
 using log4net.Config;
-using TranxDecoderSimulator.Common;
 using Timer = System.Timers.Timer;
 
 #pragma warning disable 4014
@@ -110,9 +109,10 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
         }
 
         public void Stop() {
+            // Cleared first, so the accept callback that the listener's stop completes does not re-arm.
+            IsRunning = false;
             foreach (var client in _clients) client.Close();
             _listener.Stop();
-            IsRunning = false;
         }
 
         public void ResetTime(DateTime? time = null) {

@@ -1,4 +1,3 @@
-using ObriNo.Core.TxpMessage;
 using System;
 using System.Collections.Generic;
 using System.Linq;

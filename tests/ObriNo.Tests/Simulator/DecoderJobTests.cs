@@ -1,0 +1,102 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using TranxDecoderSimulator;
+using TranxDecoderSimulator.Decoder;
+using TranxDecoderSimulator.Decoder.Tranx3;
+using Xunit;
+
+namespace ObriNo.Tests.Simulator
+{
+    public class DecoderJobTests
+    {
+        [Fact]
+        public void Tranx2LoopSendsPassingsWithValidCrcAndAnswersCommands()
+        {
+            var port = FreePort.Next();
+            using (var decoder = new Tranx2Decoder(port, 15, TimeSpan.Zero))
+            {
+                decoder.Start();
+                using (var peer = new Peer(port, (byte)'\n'))
+                {
+                    Assert.Equal(new[] { "$", "15", "1", "10" }, peer.AskTranx2Time(15).Take(4));
+
+                    decoder.SendPassing(1234, 40, 120, 12.5);
+                    Assert.Equal(new[] { "@", "15", "2", "1234", "12.5", "40", "120", "0" }, peer.NextTranx2().Take(8));
+                }
+            }
+        }
+
+        private static byte[] Unescape(byte[] record)
+        {
+            var bytes = new System.Collections.Generic.List<byte>();
+            for (var i = 0; i < record.Length; i++)
+                bytes.Add(record[i] == P3Message.Esc ? (byte)(record[++i] - 32) : record[i]);
+            return bytes.ToArray();
+        }
+
+        [Fact]
+        public void Tranx3RecordsCarryValidCrcAndRequestsAreAnswered()
+        {
+            var port = FreePort.Next();
+            var decoder = new Tranx3Decoder(port, 270050);
+            try
+            {
+                decoder.Start();
+                using (var peer = new Peer(port, P3Message.Eor))
+                {
+                    // The GetTime request's CRC holds 8F, so it goes escaped; both requests come in one write.
+                    var getTime = new P3Message(P3RecordType.GetTime, new P3Field[] { new P3RequestField("", 1), new P3RequestField("", 4) }).GetBytes(0);
+                    Assert.Contains(P3Message.Esc, getTime.Skip(1).Take(getTime.Length - 2));
+                    var version = new P3Message(P3RecordType.Version, new P3Field[] { new P3RequestField("", 3) }).GetBytes(0);
+                    peer.Send(getTime.Concat(version).ToArray());
+                    var types = new[] { peer.Next(), peer.Next() }.Select(r => Unescape(r)).Select(r => new[] { r[8], r[9] }.UShortValue());
+                    Assert.Equal(new[] { (ushort)P3RecordType.GetTime, (ushort)P3RecordType.Version }, types);
+
+                    decoder.SendPassing(4100001, 40, 120, 36000000UL);
+                    var passing = Unescape(peer.Next());
+                    var crc = passing[4] | passing[5] << 8;
+                    passing[4] = passing[5] = 0;
+                    Assert.Equal(crc, CrcCalculator.CalcCrc16(passing));
+                    Assert.Equal((ushort)P3RecordType.Passing, new[] { passing[8], passing[9] }.UShortValue());
+                }
+            }
+            finally
+            {
+                decoder.Dispose();
+            }
+        }
+
+        [Fact]
+        public async Task ChronelecUdpAnswersStartAndResendsAPassingUntilAcknowledged()
+        {
+            int FreeUdpPort() { using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0))) return ((IPEndPoint)probe.Client.LocalEndPoint).Port; }
+            var decoderPort = FreeUdpPort();
+            var clientPort = FreeUdpPort();
+            var decoder = new ChronelecV3Decoder(new ChronelecV3UdpDecoder(decoderPort, clientPort));
+            using (var client = new UdpClient(new IPEndPoint(IPAddress.Loopback, clientPort)))
+            {
+                var to = new IPEndPoint(IPAddress.Loopback, decoderPort);
+                async Task<string> Ask(params byte[] command)
+                {
+                    if (command.Length > 0) await client.SendAsync(command, command.Length, to);
+                    var reply = client.ReceiveAsync();
+                    Assert.Same(reply, await Task.WhenAny(reply, Task.Delay(4000)));
+                    return Encoding.ASCII.GetString(reply.Result.Buffer);
+                }
+
+                decoder.EnableStartFinish();
+                Assert.StartsWith("DEPART_", await Ask(0x1b, 0x07));
+                decoder.SendPassing(Loop.SF, 42);
+                var passing = await Ask();
+                Assert.StartsWith("<STA 000042 00:00'0", passing);
+                Assert.Equal(passing, await Ask());
+                await client.SendAsync(new byte[] { 0x1b, 0x11 }, 2, to);
+                Assert.StartsWith("[00:00'0", await Ask(0x1b, 0x05));
+            }
+        }
+    }
+}
