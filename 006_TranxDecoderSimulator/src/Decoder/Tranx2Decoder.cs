@@ -92,9 +92,10 @@ namespace TranxDecoderSimulator.Decoder
 
         public void Stop()
         {
-            // Cleared first, so the accept callback that the listener's stop completes does not re-arm.
+            // Cleared first, so the accept callback that the listener's stop completes does not re-arm; the
+            // clients are closed from a copy, since the reader of each closed client removes it from the list.
             _running = false;
-            foreach (var client in _clients)
+            foreach (var client in _clients.ToList())
             {
                 client.Close();
             }
@@ -603,7 +604,7 @@ namespace TranxDecoderSimulator.Decoder
         public void Dispose()
         {
             _running = false;
-            foreach (var client in _clients)
+            foreach (var client in _clients.ToList())
             {
                 client.Close();
             }

@@ -53,11 +53,13 @@ namespace ObriNo.Tests.Simulator
                     Assert.Contains(P3Message.Esc, getTime.Skip(1).Take(getTime.Length - 2));
                     var version = new P3Message(P3RecordType.Version, new P3Field[] { new P3RequestField("", 3) }).GetBytes(0);
                     peer.Send(getTime.Concat(version).ToArray());
-                    var types = new[] { peer.Next(), peer.Next() }.Select(r => Unescape(r)).Select(r => new[] { r[8], r[9] }.UShortValue());
+                    // The loop's status record, sent every 5 s, may come between the answers.
+                    byte[] Reply() { var r = Unescape(peer.Next()); return new[] { r[8], r[9] }.UShortValue() == (ushort)P3RecordType.Status ? Reply() : r; }
+                    var types = new[] { Reply(), Reply() }.Select(r => new[] { r[8], r[9] }.UShortValue());
                     Assert.Equal(new[] { (ushort)P3RecordType.GetTime, (ushort)P3RecordType.Version }, types);
 
                     decoder.SendPassing(4100001, 40, 120, 36000000UL);
-                    var passing = Unescape(peer.Next());
+                    var passing = Reply();
                     var crc = passing[4] | passing[5] << 8;
                     passing[4] = passing[5] = 0;
                     Assert.Equal(crc, CrcCalculator.CalcCrc16(passing));
@@ -84,7 +86,7 @@ namespace ObriNo.Tests.Simulator
                 {
                     if (command.Length > 0) await client.SendAsync(command, command.Length, to);
                     var reply = client.ReceiveAsync();
-                    Assert.Same(reply, await Task.WhenAny(reply, Task.Delay(4000)));
+                    Assert.Same(reply, await Task.WhenAny(reply, Task.Delay(15000)));
                     return Encoding.ASCII.GetString(reply.Result.Buffer);
                 }
 

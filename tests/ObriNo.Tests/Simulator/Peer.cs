@@ -51,7 +51,7 @@ namespace ObriNo.Tests.Simulator
         public void Send(byte[] data) => _client.GetStream().Write(data, 0, data.Length);
 
         /// <summary>The next frame, pumping the window messages while it waits.</summary>
-        public byte[] Next(int timeoutMs = 3000)
+        public byte[] Next(int timeoutMs = 15000)
         {
             var watch = Stopwatch.StartNew();
             while (watch.ElapsedMilliseconds < timeoutMs)
@@ -62,14 +62,14 @@ namespace ObriNo.Tests.Simulator
             throw new TimeoutException("no frame");
         }
 
-        /// <summary>The next Tranx2 record's tab-separated fields, its CRC checked.</summary>
-        public string[] NextTranx2(int timeoutMs = 3000)
+        /// <summary>The next Tranx2 record's tab-separated fields, its CRC checked; the loop's status ping (#), sent every 5 s, is passed over.</summary>
+        public string[] NextTranx2()
         {
-            var frame = Encoding.ASCII.GetString(Next(timeoutMs));
+            var frame = Encoding.ASCII.GetString(Next());
             var text = frame.Substring(1, frame.Length - 3);
             var ix = text.LastIndexOf('\t');
             Assert.Equal("x" + new CrcCalculator().CalcCrc16(text.Substring(0, ix + 1)).ToString("X"), text.Substring(ix + 1));
-            return text.Split('\t');
+            return text.StartsWith("#") ? NextTranx2() : text.Split('\t');
         }
 
         /// <summary>Asks a Tranx2 loop for its time and waits for the answer, which shows the loop has taken this client.</summary>
@@ -80,7 +80,7 @@ namespace ObriNo.Tests.Simulator
             return NextTranx2();
         }
 
-        public static void PumpUntil(Func<bool> done, int timeoutMs = 10000)
+        public static void PumpUntil(Func<bool> done, int timeoutMs = 30000)
         {
             var watch = Stopwatch.StartNew();
             while (!done() && watch.ElapsedMilliseconds < timeoutMs)

@@ -120,7 +120,7 @@ namespace ObriNo.Tests.Simulator
                     var got = new List<string>();
                     while (got.Count < expected.Count)
                     {
-                        var record = sf.NextTranx2(8000);
+                        var record = sf.NextTranx2();
                         if (record[0] == "@") got.Add(record[3]);
                     }
                     if (until != null) Peer.PumpUntil(until);

@@ -94,7 +94,7 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
 
         public void Dispose() {
             IsRunning = false;
-            foreach (var client in _clients) client.Close();
+            foreach (var client in _clients.ToList()) client.Close();
             _listener.Stop();
         }
 
@@ -109,9 +109,10 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
         }
 
         public void Stop() {
-            // Cleared first, so the accept callback that the listener's stop completes does not re-arm.
+            // Cleared first, so the accept callback that the listener's stop completes does not re-arm; the
+            // clients are closed from a copy, since the reader of each closed client removes it from the list.
             IsRunning = false;
-            foreach (var client in _clients) client.Close();
+            foreach (var client in _clients.ToList()) client.Close();
             _listener.Stop();
         }
 
