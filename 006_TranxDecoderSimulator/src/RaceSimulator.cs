@@ -117,7 +117,10 @@ namespace TranxDecoderSimulator
 
         protected override void OnClosed(EventArgs e)
         {
+            // The stopped run is waited for, so that it does not reach the form once it is gone.
+            var runners = _raceRunners.Select(r => r.thread).ToList();
             StopRace();
+            runners.ForEach(t => t.Join(1000));
             _decoderSubscriptions.ForEach(d => d.Dispose());
             base.OnClosed(e);
         }

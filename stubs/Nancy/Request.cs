@@ -52,7 +52,7 @@ namespace Nancy
     }
 
     /// <summary>
-    /// Reads the query string, and the form and files of a url-encoded or multipart/form-data
+    /// Reads the query string, and the form and files of a multipart/form-data
     /// body; the body stays readable from its start.
     /// </summary>
     public class Request
@@ -74,11 +74,7 @@ namespace Nancy
             var files = new List<HttpFile>();
 
             var contentType = Headers["Content-Type"].FirstOrDefault() ?? string.Empty;
-            if (contentType.StartsWith("application/x-www-form-urlencoded", StringComparison.OrdinalIgnoreCase))
-            {
-                form = ToDictionary(HttpUtility.ParseQueryString(Encoding.UTF8.GetString(Body.ToArray())));
-            }
-            else if (contentType.StartsWith("multipart/form-data", StringComparison.OrdinalIgnoreCase) && Boundary.IsMatch(contentType))
+            if (contentType.StartsWith("multipart/form-data", StringComparison.OrdinalIgnoreCase) && Boundary.IsMatch(contentType))
             {
                 ReadMultipart(Body.ToArray(), Boundary.Match(contentType).Groups[1].Value, form, files);
             }
@@ -159,7 +155,8 @@ namespace Nancy
                     }
                 }
 
-                if (fileName != null)
+                // A file input left empty sends an empty file name: it is a plain field then.
+                if (!string.IsNullOrEmpty(fileName))
                 {
                     files.Add(new HttpFile(fileName, new MemoryStream(content)));
                 }

@@ -1,6 +1,7 @@
 // Stand-in for the Nancy web framework (not served here): a route's path pattern, matched
 // ignoring case, with "{name}" and "{name:int}" segments captured into the handler's argument.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -12,6 +13,7 @@ namespace Nancy
     {
         private static readonly Regex Capture = new Regex(@"^\{(\w+)(?::(\w+))?\}$");
         private readonly Regex _pattern;
+        private readonly List<string> _intNames = new List<string>();
 
         public Route(string method, string modulePath, string path, Func<dynamic, CancellationToken, Task<dynamic>> action)
         {
@@ -28,6 +30,10 @@ namespace Nancy
                 if (constraint.Length > 0 && constraint != "int")
                 {
                     throw new NotSupportedException("Only the int route constraint is supported: " + segment);
+                }
+                if (constraint == "int")
+                {
+                    _intNames.Add(capture.Groups[1].Value);
                 }
                 return $"(?<{capture.Groups[1].Value}>{(constraint == "int" ? @"-?\d+" : "[^/]+")})";
             });
@@ -48,7 +54,8 @@ namespace Nancy
                 return null;
             }
             var match = _pattern.Match("/" + string.Join("/", Segments(path)));
-            if (!match.Success)
+            // An int segment must also fit an int.
+            if (!match.Success || _intNames.Any(n => !int.TryParse(match.Groups[n].Value, out _)))
             {
                 return null;
             }

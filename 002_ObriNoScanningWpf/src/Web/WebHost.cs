@@ -27,8 +27,9 @@ namespace ObriNo.Scanning.Wpf.Web
             {
                 return;
             }
-            _host = new NancyHost(_bootstrapper, Url);
-            _host.Start();
+            var host = new NancyHost(_bootstrapper, Url);
+            host.Start();
+            _host = host;
         }
 
         public void Stop()

@@ -1,5 +1,5 @@
 // Stand-in for the Nancy web framework's self-host (Nancy.Hosting.Self, not served here): serves
-// the bootstrapper's engine over HttpListener on the given base addresses.
+// the bootstrapper's engine over HttpListener at the given base address.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,28 +18,25 @@ namespace Nancy.Bootstrapper
 
 namespace Nancy.Hosting.Self
 {
-    public class NancyHost : IDisposable
+    public class NancyHost
     {
         private readonly INancyBootstrapper _bootstrapper;
-        private readonly Uri[] _baseUris;
+        private readonly Uri _baseUri;
         private HttpListener _listener;
         private INancyEngine _engine;
 
-        public NancyHost(INancyBootstrapper bootstrapper, params Uri[] baseUris)
+        public NancyHost(INancyBootstrapper bootstrapper, Uri baseUri)
         {
             _bootstrapper = bootstrapper;
-            _baseUris = baseUris;
+            _baseUri = baseUri;
         }
 
         public void Start()
         {
             _engine = _bootstrapper.GetEngine();
             _listener = new HttpListener();
-            foreach (var uri in _baseUris)
-            {
-                var prefix = uri.ToString();
-                _listener.Prefixes.Add(prefix.EndsWith("/") ? prefix : prefix + "/");
-            }
+            var prefix = _baseUri.ToString();
+            _listener.Prefixes.Add(prefix.EndsWith("/") ? prefix : prefix + "/");
             _listener.Start();
             var listener = _listener;
             Task.Run(() => Listen(listener));
@@ -49,11 +46,6 @@ namespace Nancy.Hosting.Self
         {
             _listener?.Close();
             _listener = null;
-        }
-
-        public void Dispose()
-        {
-            Stop();
         }
 
         private async Task Listen(HttpListener listener)
@@ -98,15 +90,12 @@ namespace Nancy.Hosting.Self
             }
         }
 
-        /// <summary>The request's path below the base address it came in on.</summary>
+        /// <summary>The request's path below the base address.</summary>
         private string RelativePath(Uri url)
         {
             var path = Uri.UnescapeDataString(url.AbsolutePath);
-            var basePath = _baseUris.Select(u => u.AbsolutePath.TrimEnd('/'))
-                .Where(b => b.Length > 0 && path.StartsWith(b + "/", StringComparison.OrdinalIgnoreCase))
-                .OrderByDescending(b => b.Length)
-                .FirstOrDefault();
-            return basePath == null ? path : path.Substring(basePath.Length);
+            var basePath = _baseUri.AbsolutePath.TrimEnd('/');
+            return basePath.Length > 0 && path.StartsWith(basePath + "/", StringComparison.OrdinalIgnoreCase) ? path.Substring(basePath.Length) : path;
         }
     }
 }

@@ -22,10 +22,11 @@ namespace ObriNo.Tests.Simulator
                 decoder.Start();
                 using (var peer = new Peer(port, (byte)'\n'))
                 {
-                    Assert.Equal(new[] { "$", "15", "1", "10" }, peer.AskTranx2Time(15).Take(4));
+                    // Field 2, the sequence number, is also taken by each 5 s status ping, so it is not compared.
+                    Assert.Equal(new[] { "$", "15", "10" }, peer.AskTranx2Time(15).Where((f, i) => i != 2).Take(3));
 
                     decoder.SendPassing(1234, 40, 120, 12.5);
-                    Assert.Equal(new[] { "@", "15", "2", "1234", "12.5", "40", "120", "0" }, peer.NextTranx2().Take(8));
+                    Assert.Equal(new[] { "@", "15", "1234", "12.5", "40", "120", "0" }, peer.NextTranx2().Where((f, i) => i != 2).Take(7));
                 }
             }
         }

@@ -45,7 +45,6 @@ namespace ObriNo.Tests.Simulator
                 }
                 catch (Exception) { }
             }) { IsBackground = true }.Start();
-            Thread.Sleep(200);
         }
 
         public void Send(byte[] data) => _client.GetStream().Write(data, 0, data.Length);

@@ -18,10 +18,17 @@ using Xunit;
 
 namespace ObriNo.Tests.Simulator
 {
+    [CollectionDefinition(nameof(WindowJobs), DisableParallelization = true)]
+    public class WindowJobs
+    {
+    }
+
     /// <summary>
     /// The jobs that run through the windows; the Tranx2 loops listen on their fixed ports (start/finish
-    /// 5100, split 1 5300), so these tests run one after another.
+    /// 5100, split 1 5300) and the race simulator's data folder is set for the whole process
+    /// (XDG_CONFIG_HOME), so these tests run alone.
     /// </summary>
+    [Collection(nameof(WindowJobs))]
     public class WindowJobTests
     {
         private static T Field<T>(object owner, string name) =>
@@ -44,7 +51,7 @@ namespace ObriNo.Tests.Simulator
                     sf.AskTranx2Time(15);
                     s2.AskTranx2Time(45);
                     decoder.SendPassing(Loop.S2, 501);
-                    Assert.Equal(new[] { "@", "45", "2", "501" }, s2.NextTranx2().Take(4));
+                    Assert.Equal(new[] { "@", "45", "501" }, s2.NextTranx2().Where((f, i) => i != 2).Take(3));
                     decoder.Suspend(501);
                     decoder.SendPassing(Loop.SF, 501);
                     decoder.SendAux(Loop.SF, AuxChannel.Photocell1);
