@@ -17,7 +17,7 @@ namespace Nancy
         public dynamic this[string name]
         {
             get { return new DynamicDictionaryValue(_values.TryGetValue(name, out var value) ? value : null); }
-            set { _values[name] = value is DynamicDictionaryValue wrapped ? wrapped.Value : (object)value; }
+            set { _values[name] = value; }
         }
 
         public override bool TryGetMember(GetMemberBinder binder, out object result)

@@ -100,9 +100,9 @@ namespace Nancy
     public class ViewRenderer
     {
         /// <summary>
-        /// The engine renders the view "Views/{viewName}.html" under the root path.
+        /// The engine renders the view "Views/{viewName}.html" under the root path; the model is not used.
         /// </summary>
-        public Negotiator this[string viewName, dynamic model] => new Negotiator(viewName, model);
+        public Negotiator this[string viewName, dynamic model] => new Negotiator(viewName);
     }
 }
 
@@ -110,14 +110,11 @@ namespace Nancy.Responses.Negotiation
 {
     public class Negotiator
     {
-        public Negotiator(string viewName, object model)
+        public Negotiator(string viewName)
         {
             ViewName = viewName;
-            Model = model;
         }
 
         public string ViewName { get; }
-
-        public object Model { get; }
     }
 }
