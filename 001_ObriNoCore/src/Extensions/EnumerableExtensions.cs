@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -8,6 +9,14 @@ namespace ObriNo.Core.Extensions
         public static bool IsEmpty<T>(this IEnumerable<T> source)
         {
             return !source.Any();
+        }
+
+        public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
+        {
+            foreach (var item in source)
+            {
+                action(item);
+            }
         }
     }
 }

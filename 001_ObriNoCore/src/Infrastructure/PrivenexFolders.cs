@@ -30,7 +30,7 @@ namespace ObriNo.Core.Infrastructure
             return string.IsNullOrWhiteSpace(imageName) ? "" : Path.Combine(GetAppDataPath("signatures"), Path.GetFileName(imageName));
         }
 
-        public static String GetMyDocumentsPath(String fileName)
+        public static String GetMyDocumentsPath(String fileName = null)
         {
             var dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "ObriNo");
             return string.IsNullOrWhiteSpace(fileName) ? dir : Path.Combine(dir, fileName.Trim());

@@ -15,6 +15,8 @@ using ObriNo.Scanning.Wpf.Service;
 using ObriNo.Scanning.Wpf.Web;
 using ObriNo.Scanning.Wpf.Web.Bootstrappers.Windsor;
 using ObriNo.Scanning.Wpf.Web.Infrastructure.Upload;
+using ObriNo.Scanning.Wpf.Web.Modules;
+using ObriNo.Scanning.Wpf.Web.Modules.api;
 using ObriNo.Scanning.Wpf.Web.Requests.Binding;
 
 namespace ObriNo.Scanning.Wpf.Infrastructure
@@ -62,7 +64,9 @@ namespace ObriNo.Scanning.Wpf.Infrastructure
 
                 Component.For<IFileUploadHandler>().ImplementedBy<LocalStorageHandler>(),
                 Component.For<IModelBinder>().ImplementedBy<FileUploadRequestBinder>(),
-                Classes.FromThisAssembly().BasedOn<INancyModule>().WithServiceBase().LifestyleScoped<NancyPerWebRequestScopeAccessor>(),
+                // The modules are named, not looked for in the assembly: its WPF types cannot be loaded under Mono.
+                Classes.From(typeof(MainModule), typeof(EventModule), typeof(FileUploadModule), typeof(PingModule))
+                    .BasedOn<INancyModule>().WithServiceBase().LifestyleScoped<NancyPerWebRequestScopeAccessor>(),
                 Component.For<NancyRequestScopeInterceptor>().LifestyleTransient(),
                 Component.For<INancyEngine>().ImplementedBy<NancyEngine>(),
                 Component.For<INancyBootstrapper, INancyModuleCatalog, IRootPathProvider, IModelBinderLocator>().ImplementedBy<WindsorNancyBootstrapper>(),

@@ -15,5 +15,26 @@ namespace ObriNo.Scanning.Wpf.Properties
         [ApplicationScopedSetting]
         [DefaultSettingValue("http://127.0.0.1:8088/")]
         public string WebHostUrl => (string)this[nameof(WebHostUrl)];
+
+        /// <summary>
+        /// The licence server that redeems access codes.
+        /// </summary>
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("http://127.0.0.1:8095/")]
+        public string LicenceServerUrl => (string)this[nameof(LicenceServerUrl)];
+
+        /// <summary>
+        /// The update server that lists the releases.
+        /// </summary>
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("http://127.0.0.1:8095/")]
+        public string UpdateServerUrl => (string)this[nameof(UpdateServerUrl)];
+
+        /// <summary>
+        /// The program that installs an accepted update, beside the app unless a full path is given.
+        /// </summary>
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("Updater.exe")]
+        public string UpdaterPath => (string)this[nameof(UpdaterPath)];
     }
 }

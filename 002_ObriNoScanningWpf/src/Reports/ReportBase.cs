@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using MigraDocCore.DocumentObjectModel;
@@ -42,6 +43,26 @@ namespace ObriNo.Scanning.Wpf.Reports
             renderer.RenderDocument();
             renderer.PdfDocument.Save(file);
             return file;
+        }
+
+        /// <summary>
+        /// Prints the prepared document on the named printer: it is written to a PDF in the temp folder, which
+        /// the system's PDF handler prints once per copy.
+        /// </summary>
+        public void Print(string printer, short copies)
+        {
+            var file = ExportToPdf(Path.Combine(Path.GetTempPath(), Path.ChangeExtension(Path.GetRandomFileName(), ".pdf")));
+            for (var copy = 0; copy < copies; copy++)
+            {
+                Process.Start(new ProcessStartInfo(file)
+                {
+                    Verb = "printto",
+                    Arguments = "\"" + printer + "\"",
+                    UseShellExecute = true,
+                    CreateNoWindow = true,
+                    WindowStyle = ProcessWindowStyle.Hidden
+                });
+            }
         }
 
         /// <summary>

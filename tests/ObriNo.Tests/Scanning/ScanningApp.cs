@@ -21,28 +21,41 @@ namespace ObriNo.Tests.Scanning
     /// The scanning app's service layer joined as the app joins it: Db over the script runner on a
     /// new SQLite file, OmsClient pointed (through the settings) at an OMS stand-in started on a
     /// free loopback port, one messenger shared by both. With web, the app's own installer builds
-    /// them in a container and its web API is started on a free loopback port (WebUrl).
+    /// them in a container and its web API is started on a free loopback port (WebUrl). With ui, the
+    /// container also holds the app's UI installer, its licence and update servers being a stand-in
+    /// started on a free loopback port (Privenex).
     /// </summary>
     public sealed class ScanningApp : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "obrino-scanning-" + Guid.NewGuid().ToString("N"));
 
-        public ScanningApp(bool web = false)
+        public ScanningApp(bool web = false, bool ui = false)
         {
             var seed = Path.Combine(Path.GetDirectoryName(typeof(ScanningApp).Assembly.Location), "oms-seed.json");
             Oms = new OmsHttpServer(OmsStore.FromFile(seed), FreePort.Next());
             Oms.Start();
 
             var databaseFile = Path.Combine(_folder, "scanning.db");
-            if (web)
+            if (web || ui)
             {
                 WebUrl = $"http://127.0.0.1:{FreePort.Next()}/";
                 Container = new WindsorContainer().Install(new ScanningInstaller(databaseFile, WebUrl));
+                if (ui)
+                {
+                    var port = FreePort.Next();
+                    var releases = Path.Combine(Path.GetDirectoryName(typeof(ScanningApp).Assembly.Location), "releases.json");
+                    Privenex = new PrivenexServer.Server(port, releases);
+                    Privenex.Start();
+                    Container.Install(new UiInstaller($"http://127.0.0.1:{port}/", $"http://127.0.0.1:{port}/", _folder));
+                }
                 Db = (Db)Container.Resolve<IDb>();
                 Messenger = (Messenger)Container.Resolve<IMessenger>();
                 OmsClient = (OmsClient)Container.Resolve<IOmsClient>();
                 Service = (ServiceImpl)Container.Resolve<IService>();
-                Container.Resolve<WebHost>().Start();
+                if (web)
+                {
+                    Container.Resolve<WebHost>().Start();
+                }
             }
             else
             {
@@ -63,6 +76,8 @@ namespace ObriNo.Tests.Scanning
         public ServiceImpl Service { get; }
 
         public IWindsorContainer Container { get; }
+
+        public PrivenexServer.Server Privenex { get; }
 
         public string WebUrl { get; }
 
@@ -136,6 +151,7 @@ namespace ObriNo.Tests.Scanning
         public void Dispose()
         {
             Container?.Dispose();
+            Privenex?.Dispose();
             Oms.Dispose();
             lock (Db.DbLock)
             {

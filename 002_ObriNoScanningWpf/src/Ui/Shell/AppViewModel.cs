@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Concurrency;
@@ -133,9 +134,9 @@ namespace ObriNo.Scanning.Wpf.Ui.Shell
             set => Set(ref _accessCode, value);
         }
 
-        protected override void OnInitialize()
+        protected override async Task OnInitializeAsync(CancellationToken cancellationToken)
         {
-            base.OnInitialize();
+            await base.OnInitializeAsync(cancellationToken);
 
             try
             {
@@ -156,9 +157,9 @@ namespace ObriNo.Scanning.Wpf.Ui.Shell
             }
         }
 
-        protected override void OnActivate()
+        protected override async Task OnActivateAsync(CancellationToken cancellationToken)
         {
-            base.OnActivate();
+            await base.OnActivateAsync(cancellationToken);
 
             LoadModules();
 
@@ -189,9 +190,9 @@ namespace ObriNo.Scanning.Wpf.Ui.Shell
             _publicNetworks.AddRange(publicNetworks.Select(pn => PublicNetworkViewModel.FromPublicNetwork(_networkMonitor, pn)));
         }
 
-        protected override void OnDeactivate(bool close)
+        protected override async Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
         {
-            base.OnDeactivate(close);
+            await base.OnDeactivateAsync(close, cancellationToken);
 
             // Reactivation creates fresh subscriptions, so these must be disposed here or timers
             // would stack up.
@@ -211,7 +212,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Shell
 
             // Throws when no modules are registered, because First has nothing to return on an
             // empty sequence.
-            ActivateItem(Items.First());
+            ActivateItemAsync(Items.First());
         }
 
         private async Task PreStartupChecks()

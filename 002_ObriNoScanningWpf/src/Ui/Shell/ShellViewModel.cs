@@ -1,5 +1,7 @@
 using Caliburn.Micro;
-using Microsoft.Practices.ServiceLocation;
+using System.Threading;
+using System.Threading.Tasks;
+using CommonServiceLocator;
 
 namespace ObriNo.Scanning.Wpf.Ui.Shell
 {
@@ -15,24 +17,24 @@ namespace ObriNo.Scanning.Wpf.Ui.Shell
             _serviceLocator = serviceLocator;
         }
 
-        protected override void OnInitialize()
+        protected override async Task OnInitializeAsync(CancellationToken cancellationToken)
         {
             // Set before base.OnInitialize so the title is in place when the window first shows.
             DisplayName = "ObriNo Scanning";
 
-            base.OnInitialize();
+            await base.OnInitializeAsync(cancellationToken);
 
-            ActivateItem<IAppViewModel>();
+            await ActivateItem<IAppViewModel>();
         }
 
         /// <summary>
         /// Resolves T through the service locator, so the activated instance depends on how T is
         /// registered.
         /// </summary>
-        public void ActivateItem<T>()
+        public Task ActivateItem<T>()
         {
             var activeItem = _serviceLocator.GetInstance<T>();
-            base.ActivateItem(activeItem);
+            return base.ActivateItemAsync(activeItem);
         }
     }
 }

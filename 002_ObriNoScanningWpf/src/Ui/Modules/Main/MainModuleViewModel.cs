@@ -1,4 +1,6 @@
 using System;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Reactive;
 using System.Reactive.Linq;
 using ObriNo.Scanning.Wpf.Infrastructure;
@@ -7,7 +9,7 @@ using ObriNo.Scanning.Wpf.Service.Contracts;
 using ObriNo.Scanning.Wpf.Ui.Modules.Main.Event;
 using ObriNo.Scanning.Wpf.Ui.Modules.Main.SelectEvent;
 using Caliburn.Micro;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace ObriNo.Scanning.Wpf.Ui.Modules.Main
 {
@@ -29,11 +31,11 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main
         public object Icon { get { return new MainIconViewModel(); } }
         public int Order { get { return 1; } }
 
-        protected override void OnActivate()
+        protected override async Task OnActivateAsync(CancellationToken cancellationToken)
         {
             // Always returns to the event picker on activation, even if an event was open before.
             ShowEventSelection();
-            base.OnActivate();
+            await base.OnActivateAsync(cancellationToken);
 
         }
 
@@ -51,17 +53,17 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main
 
             model.SetEvet(evt);
 
-            ActivateItem(model);
+            ActivateItemAsync(model);
         }
 
         private void ShowEventSelection()
         {
             var model = _serviceLocator.GetInstance<SelectEventViewModel>();
 
-            // Selecting an event replaces this picker with the event screen through ActivateItem.
+            // Selecting an event replaces this picker with the event screen through ActivateItemAsync.
             model.EventSelected.Take(1).Subscribe(OpenEvent);
 
-            ActivateItem(model);
+            ActivateItemAsync(model);
         }
     }
 }

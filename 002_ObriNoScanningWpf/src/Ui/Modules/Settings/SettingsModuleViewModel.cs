@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Linq;
 using System.Threading.Tasks;
 using ObriNo.Core.UI.Infrastructure;
@@ -247,7 +248,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Settings
         /// trigger a save. Item rows are set through their properties, which does schedule one
         /// debounced save of the values just loaded.
         /// </summary>
-        protected override async void OnActivate()
+        protected override async Task OnActivateAsync(CancellationToken cancellationToken)
         {
             try
             {
@@ -286,21 +287,17 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Settings
                     item.BarcodeFormat = existing == null ? string.Empty : existing.BarcodeFormat;
                 }
 
-                // Fields were written around the property setters, so the bindings are refreshed
-                // with a notification under this name.
-                NotifyOfPropertyChange("OnActivate");
+                // Fields were written around the property setters, so every binding is refreshed.
+                Refresh();
             }
             catch (Exception exc)
             {
+                // What the screen shows is left as it was: clearing the address and token through their setters
+                // would schedule a save that overwrites the stored settings.
                 Error = "Unable to load settings, " + exc.Message;
-
-                // Going through the setters schedules a save of the cleared address and token
-                // along with all other fields as they stand.
-                ImportUrl = null;
-                ImportToken = null;
             }
 
-            base.OnActivate();
+            await base.OnActivateAsync(cancellationToken);
         }
 
         /// <summary>

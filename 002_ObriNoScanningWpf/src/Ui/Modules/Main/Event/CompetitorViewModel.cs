@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -90,7 +91,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
                 {
                     // "Manual" is passed as the device id, marking changes made from this screen.
                     // Registration below uses it too.
-                    return _service.UnregisterTyre(Event.TmsEventId, tyre.Barcode, _competitorInfo.ClassCode, _competitorInfo.CompetitorId, "Manual");
+                    return _service.UnregisterTyre(Event.TmsEventId, tyre.Barcode, _competitorInfo.ClassCode, _competitorInfo.CompetitorId, "Manual", null);
                 });
             }
             catch (Exception exception)
@@ -152,7 +153,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
         /// <summary>
         /// Called when the ViewModel is activated
         /// </summary>
-        protected override void OnActivate()
+        protected override async Task OnActivateAsync(CancellationToken cancellationToken)
         {
             // Subscriptions are created on every activation and disposed on deactivation, so
             // reactivating the screen does not add duplicate handlers. The list is then reloaded
@@ -163,37 +164,41 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
                                          .Subscribe(async x => await LoadTyres()));
 
             _subscriptions.Add(_messenger.Register<TyreUnregistered>()
-                                         .Where(x => x.CompetitorId == TmsCompetitorId)
+                                         .Where(x => x.CompetitorId == CompetitorId)
                                          .ObserveOnDispatcher()
                                          .Subscribe(async x => await LoadTyres()));
             _subscriptions.Add(_messenger.Register<TyreUpdated>()
-                                         .Where(x => x.CompetitorId == TmsCompetitorId)
+                                         .Where(x => x.CompetitorId == CompetitorId)
                                          .ObserveOnDispatcher()
                                          .Subscribe(async x => await LoadTyres()));
 
             _subscriptions.Add(_messenger.Register<TyreDeleted>()
-                                         .Where(x => x.CompetitorId == TmsCompetitorId)
+                                         .Where(x => x.CompetitorId == CompetitorId)
                                          .ObserveOnDispatcher()
                                          .Subscribe(async x => await LoadTyres()));
 
             
 
-            base.OnActivate();
+            await base.OnActivateAsync(cancellationToken);
         }
 
         /// <summary>
         /// Called when the ViewModel is deactivated
         /// </summary>
-        protected override void OnDeactivate(bool close)
+        protected override async Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
         {
             // The list is cleared after disposal so the next activation starts empty.
             _subscriptions.ForEach(d => d.Dispose());
             _subscriptions.Clear();
-            base.OnDeactivate(close);
+            await base.OnDeactivateAsync(close, cancellationToken);
         }
         
 
-        public ListCollectionView Tyres { get; }
+        /// <summary>
+        /// A ListCollectionView, typed by its interface so that the class loads without WPF (the app's container
+        /// is checked under Mono).
+        /// </summary>
+        public ICollectionView Tyres { get; }
 
         public EventInfo Event { get; set; }
 

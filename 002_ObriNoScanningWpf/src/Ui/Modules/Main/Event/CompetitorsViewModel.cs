@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
@@ -108,14 +109,14 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
                     // Load the competitor information page
                     if (ActiveItem != _competitorViewModel)
                     {
-                        ActivateItem(_competitorViewModel);
+                        ActivateItemAsync(_competitorViewModel);
                     }
 
                     _competitorViewModel.LoadCompetitor(value.CompetitorId);
                 }
                 else
                 {
-                    ActivateItem(null);
+                    ActivateItemAsync(null);
                 }
             }
         }
@@ -136,7 +137,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
             }
         }
 
-        protected override async void OnActivate()
+        protected override async Task OnActivateAsync(CancellationToken cancellationToken)
         {
             try
             {
@@ -218,7 +219,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
             {
             }
 
-            base.OnActivate();
+            await base.OnActivateAsync(cancellationToken);
         }
 
        
@@ -269,13 +270,13 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
             SelectedClasse = Classes.FirstOrDefault(c => c.ClassId == selectedCls) ?? Classes.FirstOrDefault();
         }
 
-        protected override void OnDeactivate(bool close)
+        protected override async Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
         {
             // Subscriptions are disposed here and made again on each activation, so handlers never
             // pile up across activations.
             _subscriptions.ForEach(d => d.Dispose());
             _subscriptions.Clear();
-            base.OnDeactivate(close);
+            await base.OnDeactivateAsync(close, cancellationToken);
         }
 
         private async Task LoadCompetitors(int classId)
@@ -502,14 +503,14 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
             // Clearing the selection first lets the add screen replace the detail screen as the
             // active item.
             SelectedCompetitor = null;
-            await _addCompetitorViewModel.Initialize(SelectedClasse.ClassId, _eventInfo, () => ActivateItem(null));
-            ActivateItem(_addCompetitorViewModel);
+            await _addCompetitorViewModel.Initialize(SelectedClasse.ClassId, _eventInfo, () => ActivateItemAsync(null));
+            await ActivateItemAsync(_addCompetitorViewModel);
         }
 
         public async Task Reregister()
         {
-            await _reregisterItemsViewModel.Initialize(_eventInfo, () => ActivateItem(null));
-            ActivateItem(_reregisterItemsViewModel);
+            await _reregisterItemsViewModel.Initialize(_eventInfo, () => ActivateItemAsync(null));
+            await ActivateItemAsync(_reregisterItemsViewModel);
         }
     }
 }

@@ -1,4 +1,5 @@
 using ObriNo.Core;
+using System.Threading;
 using ObriNo.Core.Extensions;
 using ObriNo.Scanning.Wpf.Infrastructure;
 using ObriNo.Scanning.Wpf.Messages;
@@ -40,7 +41,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
 
 		public Action<IOverlayViewModel> ShowOverlay { get; set; }
 
-		protected override void OnInitialize()
+		protected override async Task OnInitializeAsync(CancellationToken cancellationToken)
 		{
 			// Subscriptions are made on initialize but disposed on deactivate, so after a
 			// deactivate they are not recreated by a later activation.
@@ -72,7 +73,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
 							})
 			});
 
-			base.OnInitialize();
+			await base.OnInitializeAsync(cancellationToken);
 		}
 
 		private void UpdateStatuses()
@@ -88,11 +89,11 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
 			}
 		}
 
-		protected override void OnDeactivate(bool close)
+		protected override async Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
 		{
 			_subscriptions.ForEach(d => d.SafeDispose());
 			_subscriptions.Clear();
-			base.OnDeactivate(close);
+			await base.OnDeactivateAsync(close, cancellationToken);
 		}
 
 		private void OnDeviceConnected(string deviceId, int scannerId, string scannerName)

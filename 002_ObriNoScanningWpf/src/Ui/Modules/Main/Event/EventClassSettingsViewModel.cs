@@ -115,6 +115,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
                     IsRacing = x.IsRacing,
                     Class = x.Class,
                     RestrictTyres = ApplyRestrictionsForThisEvent && x.RestrictTyres,
+                    RestrictionGroupId = x.RestrictionGroupId,
                     RequireTyreType = RecordTyrePosition,
                     RecordWetTyres = ShowWetTyres,
                     RecordPracticeTyres = ShowPracticeTyres,

@@ -1,4 +1,6 @@
 using ObriNo.Core;
+using System.Threading;
+using System.Threading.Tasks;
 using ObriNo.Core.Extensions;
 using ObriNo.Scanning.Wpf.Infrastructure;
 using ObriNo.Scanning.Wpf.Messages;
@@ -28,7 +30,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
 		/// Subscribes on each activation and disposes on deactivation, so messages arriving while
 		/// inactive are not logged.
 		/// </summary>
-		protected override void OnActivate()
+		protected override async Task OnActivateAsync(CancellationToken cancellationToken)
 		{
 			_subscriptions.Add(
 				_messenger.Register<TyreRegistered>()
@@ -38,15 +40,15 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
 						AddMessage($"Tyre {x.Barcode} registered for {x.ClassCode} {x.CompetitorName}");
 					}));
 
-			base.OnActivate();
+			await base.OnActivateAsync(cancellationToken);
 		}
 
-		protected override void OnDeactivate(bool close)
+		protected override async Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
 		{
 			_subscriptions.ForEach(d => d.SafeDispose());
 			_subscriptions.Clear();
 
-			base.OnDeactivate(close);
+			await base.OnDeactivateAsync(close, cancellationToken);
 		}
 
 		private void AddMessage(string msg)

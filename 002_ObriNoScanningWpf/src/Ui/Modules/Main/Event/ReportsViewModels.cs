@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Caliburn.Micro;
 using ObriNo.Scanning.Wpf.Extensions;
 using ObriNo.Core;
-using ObriNo.Scanning.Wpf.Helpers;
 using ObriNo.Scanning.Wpf.Infrastructure;
 using ObriNo.Scanning.Wpf.Models;
 using ObriNo.Scanning.Wpf.Service;
@@ -415,7 +414,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
                 // otherwise name.
                 var results = await Task.Run(() => _service.Search(SearchTerm, BarcodeSearch
                     ? Service.Contracts.SearchOn.Barcode
-                    : Service.Contracts.SearchOn.Name));
+                    : Service.Contracts.SearchOn.Competitor));
 
                 SearchResults.Clear();
 

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
@@ -7,7 +8,6 @@ using System.Windows;
 using ObriNo.Core;
 using ObriNo.Core.Extensions;
 using ObriNo.Scanning.Wpf.Infrastructure;
-using ObriNo.Scanning.Wpf.Logging;
 using ObriNo.Scanning.Wpf.Messages;
 using ObriNo.Scanning.Wpf.Models;
 using ObriNo.Scanning.Wpf.Service;
@@ -42,7 +42,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
         /// Any exception during setup, including from the first count, is swallowed, and base
         /// initialization is then skipped.
         /// </summary>
-        protected override async void OnInitialize()
+        protected override async Task OnInitializeAsync(CancellationToken cancellationToken)
         {
             try
             {
@@ -62,21 +62,21 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
 
                 await UpdateTmsMessageCounts();
 
-                base.OnInitialize();
+                await base.OnInitializeAsync(cancellationToken);
             }
             catch (Exception)
             {
             }
         }
 
-        protected override void OnDeactivate(bool close)
+        protected override async Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
         {
             // Subscriptions are disposed and the list cleared on deactivation, so no recount runs
             // while the screen is inactive.
             _subscriptions.ForEach(d => d.SafeDispose());
             _subscriptions.Clear();
 
-            base.OnDeactivate(close);
+            await base.OnDeactivateAsync(close, cancellationToken);
         }
 
         private async Task UpdateTmsMessageCounts()

@@ -1,4 +1,5 @@
 using ObriNo.Scanning.Wpf.Infrastructure;
+using System.Threading;
 using ObriNo.Scanning.Wpf.Models;
 using ObriNo.Scanning.Wpf.OmsInterface;
 using ObriNo.Scanning.Wpf.Service;
@@ -74,9 +75,9 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.SelectEvent
             set => Set(ref _importError, value);
         }
 
-        protected override async void OnActivate()
+        protected override async Task OnActivateAsync(CancellationToken cancellationToken)
         {
-            base.OnActivate();
+            await base.OnActivateAsync(cancellationToken);
             try
             {
                 ShowImportingOverlay = false;
@@ -217,8 +218,9 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.SelectEvent
                 ShowImportingOverlay = true;
                 var result = await _service.ImportEvent(omsEventId);
                 await ImportEventSettings.Show(result);
-                // Reached only after the settings panel's Show task completes.
-                OpenEvent(result);
+                // Reached only after the settings panel's Show task completes; the event is read again, as the
+                // settings step has changed its class limits.
+                await OpenEvent(result.EventId);
             }
             catch (Exception e)
             {
@@ -239,14 +241,25 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.SelectEvent
             ShowImportingOverlay = false;
             // The file overlay replaces the importing overlay while the user picks a file.
             ShowFileImportOverlay = true;
-            var evt = await FileImport.StartImport();
+            try
+            {
+                var evt = await FileImport.StartImport();
 
-            // Nothing in this method clears this flag after the file import.
-            ShowImportingOverlay = true;
-            ShowFileImportOverlay = false;
+                ShowImportingOverlay = true;
+                ShowFileImportOverlay = false;
 
-            await ImportEventSettings.Show(evt);
-            OpenEvent(evt);
+                await ImportEventSettings.Show(evt);
+                await OpenEvent(evt.EventId);
+            }
+            catch (Exception)
+            {
+                ImportError = "There was an error importing the file. Please re-try.";
+            }
+            finally
+            {
+                ShowImportingOverlay = false;
+                ShowFileImportOverlay = false;
+            }
         }
         
         /// <summary>

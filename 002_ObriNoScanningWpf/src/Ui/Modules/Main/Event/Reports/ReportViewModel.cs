@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using System.Windows.Controls;
@@ -156,11 +157,11 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event.Reports
         /// <summary>
         /// Clears any print flag left from a previous activation.
         /// </summary>
-        protected override void OnActivate()
+        protected override async Task OnActivateAsync(CancellationToken cancellationToken)
         {
             Printing = false;
 
-            base.OnActivate();
+            await base.OnActivateAsync(cancellationToken);
         }
     }
 }

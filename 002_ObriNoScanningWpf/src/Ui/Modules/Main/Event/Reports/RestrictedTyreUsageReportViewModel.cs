@@ -1,4 +1,5 @@
 using Caliburn.Micro;
+using System.Threading;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -177,11 +178,11 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event.Reports
         /// Async void so activation is not blocked; loads classes in the background and clears old
         /// results.
         /// </summary>
-        protected override async void OnActivate()
+        protected override async Task OnActivateAsync(CancellationToken cancellationToken)
         {
             try
             {
-                base.OnActivate();
+                await base.OnActivateAsync(cancellationToken);
 
                 var classes = await Task.Run(() => _service.GetRestrictedClasses());
 

@@ -1,4 +1,5 @@
 using ObriNo.Scanning.Wpf.Reports;
+using System.Threading;
 using ObriNo.Scanning.Wpf.Service;
 using Caliburn.Micro;
 using System;
@@ -98,9 +99,9 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event.Reports
             return report;
         }
 
-        protected override void OnActivate()
+        protected override async Task OnActivateAsync(CancellationToken cancellationToken)
         {
-            base.OnActivate();
+            await base.OnActivateAsync(cancellationToken);
             // The default range runs from midnight today up to the moment of activation, so scans
             // logged after activation fall outside it until ToDate is changed.
             FromDate = DateTime.Today;

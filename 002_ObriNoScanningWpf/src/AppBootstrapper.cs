@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using Caliburn.Micro;
+using Castle.Windsor;
+using log4net.Config;
+using ObriNo.Core.Infrastructure;
+using ObriNo.Scanning.Wpf.Infrastructure;
+using ObriNo.Scanning.Wpf.Ui.Shell;
+using ObriNo.Scanning.Wpf.Web;
+
+namespace ObriNo.Scanning.Wpf
+{
+    /// <summary>
+    /// The app's start: builds the Windsor container from the scanning installer (the database under the
+    /// application-data folder) and the UI installer, which Caliburn resolves from; on start-up it starts the
+    /// scanners' web API and shows the shell, and on exit stops the API and disposes the container.
+    /// </summary>
+    public class AppBootstrapper : BootstrapperBase
+    {
+        private WindsorContainer _container;
+
+        public AppBootstrapper()
+        {
+            Initialize();
+        }
+
+        protected override void Configure()
+        {
+            XmlConfigurator.Configure();
+            _container = new WindsorContainer();
+            _container.Install(new ScanningInstaller(PrivenexFolders.GetDbPath("Scanning.db3", null)), new UiInstaller());
+        }
+
+        protected override object GetInstance(Type service, string key)
+        {
+            return key == null ? _container.Resolve(service) : _container.Resolve(key, service);
+        }
+
+        protected override IEnumerable<object> GetAllInstances(Type service)
+        {
+            return _container.ResolveAll(service).Cast<object>();
+        }
+
+        /// <summary>
+        /// Sets each writable property whose type the container holds.
+        /// </summary>
+        protected override void BuildUp(object instance)
+        {
+            foreach (var property in instance.GetType().GetProperties().Where(p => p.CanWrite && _container.Kernel.HasComponent(p.PropertyType)))
+            {
+                property.SetValue(instance, _container.Resolve(property.PropertyType));
+            }
+        }
+
+        protected override async void OnStartup(object sender, StartupEventArgs e)
+        {
+            _container.Resolve<WebHost>().Start();
+            await DisplayRootViewForAsync<IShell>();
+        }
+
+        protected override void OnExit(object sender, EventArgs e)
+        {
+            _container.Resolve<WebHost>().Stop();
+            _container.Dispose();
+        }
+    }
+}

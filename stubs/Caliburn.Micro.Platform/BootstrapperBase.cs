@@ -1,0 +1,132 @@
+// Stand-in for Caliburn.Micro's WPF platform assembly (not served here): the bootstrapper base that the app's
+// start derives from. It installs the WPF platform provider, hands IoC to the derived container, hooks the
+// application's start, exit and unhandled exceptions, and shows the root view for a view model.
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Data;
+using System.Windows.Threading;
+
+namespace Caliburn.Micro
+{
+    public abstract class BootstrapperBase
+    {
+        private readonly bool _useApplication;
+        private bool _isInitialized;
+
+        protected BootstrapperBase(bool useApplication = true)
+        {
+            _useApplication = useApplication;
+        }
+
+        public void Initialize()
+        {
+            if (_isInitialized)
+            {
+                return;
+            }
+
+            _isInitialized = true;
+            PlatformProvider.Current = new XamlPlatformProvider();
+            IoC.GetInstance = GetInstance;
+            IoC.GetAllInstances = GetAllInstances;
+            IoC.BuildUp = BuildUp;
+            Configure();
+
+            if (!_useApplication)
+            {
+                return;
+            }
+
+            var application = Application.Current
+                              ?? throw new InvalidOperationException("The bootstrapper needs a running Application.");
+            application.Startup += OnStartup;
+            application.Exit += OnExit;
+            application.DispatcherUnhandledException += OnUnhandledException;
+        }
+
+        protected virtual void Configure()
+        {
+        }
+
+        protected virtual object GetInstance(Type service, string key)
+        {
+            if (service == null || service.IsAbstract)
+            {
+                throw new InvalidOperationException(
+                    $"No instance of {service?.FullName ?? key}: override GetInstance to supply one.");
+            }
+
+            return Activator.CreateInstance(service);
+        }
+
+        protected virtual IEnumerable<object> GetAllInstances(Type service)
+        {
+            return new[] { GetInstance(service, null) };
+        }
+
+        protected virtual void BuildUp(object instance)
+        {
+        }
+
+        protected virtual void OnStartup(object sender, StartupEventArgs e)
+        {
+        }
+
+        protected virtual void OnExit(object sender, EventArgs e)
+        {
+        }
+
+        protected virtual void OnUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
+        {
+        }
+
+        protected Task DisplayRootViewForAsync<TViewModel>()
+        {
+            return DisplayRootViewForAsync(typeof(TViewModel));
+        }
+
+        protected async Task DisplayRootViewForAsync(Type viewModelType)
+        {
+            var viewModel = IoC.GetInstance(viewModelType, null);
+            var view = ViewLocator.LocateForModel(viewModel, null, null);
+            ViewModelBinder.Bind(viewModel, view, null);
+
+            var window = view as Window;
+            if (window == null)
+            {
+                window = new Window
+                {
+                    Content = view,
+                    SizeToContent = SizeToContent.WidthAndHeight,
+                    WindowStartupLocation = WindowStartupLocation.CenterScreen
+                };
+                View.SetIsGenerated(window, true);
+                window.DataContext = viewModel;
+                if (viewModel is IHaveDisplayName)
+                {
+                    window.SetBinding(Window.TitleProperty, new Binding(nameof(IHaveDisplayName.DisplayName)));
+                }
+            }
+
+            if (_useApplication && Application.Current != null)
+            {
+                Application.Current.MainWindow = window;
+            }
+
+            if (viewModel is IDeactivate deactivate)
+            {
+                window.Closed += async (s, e) => await deactivate.DeactivateAsync(true, CancellationToken.None);
+            }
+
+            if (viewModel is IActivate activate)
+            {
+                await activate.ActivateAsync(CancellationToken.None);
+            }
+
+            window.Show();
+        }
+    }
+}

@@ -1,0 +1,244 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Runtime.Serialization;
+using System.Threading;
+using System.Threading.Tasks;
+using Castle.MicroKernel;
+using Castle.Windsor.Diagnostics;
+using ObriNo.Core.Comparers;
+using ObriNo.Core.Infrastructure.Logging;
+using ObriNo.Scanning.Wpf.Infrastructure;
+using ObriNo.Scanning.Wpf.Models;
+using ObriNo.Scanning.Wpf.Service.Contracts;
+using ObriNo.Scanning.Wpf.Ui.Modules;
+using ObriNo.Scanning.Wpf.Ui.Modules.Main;
+using ObriNo.Scanning.Wpf.Ui.Modules.Main.Event;
+using ObriNo.Scanning.Wpf.Ui.Modules.Main.SelectEvent;
+using ObriNo.Scanning.Wpf.Ui.Modules.Settings;
+using ObriNo.Scanning.Wpf.Ui.Shell;
+using Privenex.Licencing;
+using Privenex.Updater;
+using Xunit;
+
+namespace ObriNo.Tests.Scanning
+{
+    /// <summary>
+    /// The scanning app's UI rules that run without WPF, on view models resolved from the app's own
+    /// installers over a new SQLite file, the OMS stand-in and the licence and update stand-in.
+    /// </summary>
+    public class ScanningUiTests
+    {
+        [Fact]
+        public void TheContainerResolvesTheShellTheModulesAndTheScreens()
+        {
+            using (var app = new ScanningApp(ui: true))
+            {
+                var container = app.Container;
+                Assert.IsType<ShellViewModel>(container.Resolve<IShell>());
+                Assert.Same(container.Resolve<IShell>(), container.Resolve<IShell>());
+                Assert.Equal(new[] { typeof(MainModuleViewModel), typeof(SettingsModuleViewModel) },
+                    container.ResolveAll<IModule>().OrderBy(m => m.Order).Select(m => m.GetType()));
+
+                // The event screens subscribe when activated, so each must be a new one.
+                foreach (var screen in new[]
+                {
+                    typeof(SelectEventViewModel), typeof(IImportEventSettingsViewModel), typeof(IImportFileViewModel),
+                    typeof(MainHeaderViewModel), typeof(LogViewModel), typeof(AddCompetitorViewModel), typeof(ReRegisterItemsViewModel), typeof(EventClassSettingsViewModel),
+                    typeof(SearchViewModel), typeof(ReportsViewModel)
+                })
+                {
+                    Assert.NotSame(container.Resolve(screen), container.Resolve(screen));
+                }
+                Assert.Equal(new[] { "Scan log", "Restricted tyre usage" },
+                    container.Resolve<ReportsViewModel>().Items.Select(r => r.Name));
+
+                // Every component's constructor arguments are registered, WPF ones included.
+                var host = (IDiagnosticsHost)container.Kernel.GetSubSystem(SubSystemConstants.DiagnosticsKey);
+                Assert.Empty(host.GetDiagnostic<IPotentiallyMisconfiguredComponentsDiagnostic>().Inspect());
+            }
+        }
+
+        [Fact]
+        public async Task TheLicenceCheckIsRefusedAndSoIsAnAccessCode()
+        {
+            using (var app = new ScanningApp(ui: true))
+            {
+                // The dispatcher and the dialog are WPF's; neither is used before a valid licence.
+                var shell = new AppViewModel(app.Container.ResolveAll<IModule>(), null,
+                    app.Container.Resolve<ILicenceServiceClient>(), app.Container.Resolve<IUpdateProcessor>(),
+                    app.Container.Resolve<INetworkMonitor>(), NullLogger.Instance, null);
+
+                await shell.RetryLicenceValidation();
+                Assert.True(shell.IsLicenseInvalid);
+                Assert.False(string.IsNullOrEmpty(shell.LicenseError));
+
+                shell.AccessCode = "ABCD-1234";
+                await shell.RedeemAccessCode();
+                Assert.True(shell.ShowImportedLicenseInvalid);
+                Assert.False(shell.ShowImportedLicenseValid);
+                Assert.Contains("'ABCD-1234' is not valid", shell.AccessCodeError);
+                Assert.True(shell.IsLicenseInvalid);
+            }
+        }
+
+        [Fact]
+        public void TheUpdateServerOffersTheNewestRelease()
+        {
+            using (var app = new ScanningApp(ui: true))
+            {
+                var update = app.Container.Resolve<IUpdateProcessor>().IsReleaseAvailable();
+                Assert.True(update.Item1);
+                Assert.Equal("1.4.0", update.Item2.Version);
+                Assert.Equal(new DateTime(2024, 3, 1), update.Item2.CreatedAt.Date);
+            }
+        }
+
+        [Fact]
+        public async Task AddingACompetitorNeedsANumberAndAName()
+        {
+            using (var app = new ScanningApp(ui: true))
+            {
+                var evt = await app.ImportRound2();
+                await app.SaveClassSettings(evt.EventId, c => { });
+                var jr = (await app.Service.GetClasses(evt.EventId, true)).Single(c => c.ClassCode == "JR");
+                var closed = false;
+                var add = app.Container.Resolve<AddCompetitorViewModel>();
+
+                await add.Initialize(jr.ClassId, evt, () => closed = true);
+                Assert.Equal("Please enter the driver's number", add["Number"]);
+                Assert.Equal("Please enter the driver's name", add["Name"]);
+                add.Number = " ";
+                add.Name = "Fay Hill";
+                Assert.False(add.CanSaveChanges);
+
+                add.Number = "99";
+                Assert.Null(add["Number"]);
+                Assert.True(add.CanSaveChanges);
+                await add.SaveChanges();
+                Assert.True(closed);
+                Assert.Contains(await app.Service.GetCompetitorsForClass(evt.EventId, jr.ClassId), c => c.Name == "Fay Hill" && c.Number == "99");
+            }
+        }
+
+        [Fact]
+        public async Task TheBulkTyreTypeChangeBlocksWetAndDry()
+        {
+            using (var app = new ScanningApp(ui: true))
+            {
+                await app.Service.SaveSettings(app.Oms.BaseUri, app.Oms.Store.Token,
+                    new TyreLimits { RecordWetTyres = true, RecordPracticeTyres = true }, Enumerable.Empty<AppItemSettings>());
+                var evt = await app.ImportRound2();
+                await app.SaveClassSettings(evt.EventId, c => { });
+                var closed = false;
+                var change = app.Container.Resolve<ReRegisterItemsViewModel>();
+                await change.Initialize(evt, () => closed = true);
+                var types = change.PreviousTyreTypes.ToDictionary(t => t.ItemType);
+                Assert.Equal("Dry, Wet, Practice", string.Join(", ", types.Keys));
+
+                change.SelectedPreviousTyreType = types[TyreType.Wet];
+                change.SelectedNewTyreType = types[TyreType.Dry];
+                change.Reregister();
+                Assert.Equal("Cannot change a wet tyre to a dry tyre", change.ValidationMessage);
+                change.SelectedPreviousTyreType = types[TyreType.Practice];
+                change.SelectedNewTyreType = types[TyreType.Wet];
+                change.Reregister();
+                Assert.Equal("Cannot change a dry tyre to a wet tyre", change.ValidationMessage);
+                Assert.False(change.ShowConfirmation);
+
+                change.SelectedPreviousTyreType = types[TyreType.Dry];
+                change.SelectedNewTyreType = types[TyreType.Practice];
+                change.Reregister();
+                Assert.True(change.ShowConfirmation);
+                await change.Confirm();
+                Assert.True(closed);
+            }
+        }
+
+        [Fact]
+        public async Task ThePseudoClassesListUnscannedDriversAndMissingCardsInNumberOrder()
+        {
+            using (var app = new ScanningApp(ui: true))
+            {
+                var evt = await app.ImportRound2();
+                await app.SaveClassSettings(evt.EventId, c => { });
+                var ben = await app.Competitor(evt.EventId, "Ben Carter");
+                await app.Service.RegisterTyre(evt.EventId, ScanningApp.Tyre(evt, ben, "MG200001", TyreType.Dry), "scanner-1");
+                // The detail screen's tyre list is a WPF collection view, which Mono lacks: it is made without its
+                // constructor, as no competitor is opened here; the rest come from the app's container.
+                var detail = (CompetitorViewModel)FormatterServices.GetUninitializedObject(typeof(CompetitorViewModel));
+                var competitors = new CompetitorsViewModel(app.Service, app.Messenger, detail,
+                    app.Container.Resolve<AddCompetitorViewModel>(), app.Container.Resolve<ReRegisterItemsViewModel>(),
+                    app.Container.Resolve<EventClassSettingsViewModel>());
+                competitors.SetEvent(await app.Service.GetEvent(evt.EventId));
+
+                // Activation watches the messages through WPF's dispatcher, which Mono lacks, then shows the cards
+                // column as the settings say and builds the lists as Reload does when the settings overlay closes.
+                competitors.ShowScColumn = true;
+                OnOneThread(competitors.Reload);
+                Assert.Equal(new[] { "Unscanned drivers", "Missing scrutineering cards" }, competitors.Classes.Take(2).Select(c => c.Name));
+                Assert.Equal(new[] { 3, 4 }, competitors.Classes.Take(2).Select(c => c.CompetitorCount));
+                Assert.Equal(-1, competitors.SelectedClasse.ClassId);
+                // Numbers in natural order: 5, 12, 44 (as text 12 would come first).
+                Assert.Equal(new[] { "Cara Singh", "Amy Walker", "Dan Moss" }, competitors.Competitors.Select(c => c.Name));
+
+                competitors.SelectedClasse = competitors.Classes[1];
+                OnOneThread(competitors.Reload);
+                Assert.Equal(-2, competitors.SelectedClasse.ClassId);
+                Assert.Equal(new[] { "5", "12", "27", "44" }, competitors.Competitors.Select(c => c.Number));
+            }
+        }
+
+        /// <summary>
+        /// Runs the work as on WPF's UI thread: each continuation on this thread, one after another (the screens
+        /// start loads they do not await, whose lists would otherwise be filled at once on two threads).
+        /// </summary>
+        private static void OnOneThread(Func<Task> work)
+        {
+            var previous = SynchronizationContext.Current;
+            var context = new OneThreadContext();
+            SynchronizationContext.SetSynchronizationContext(context);
+            try
+            {
+                var task = work();
+                task.ContinueWith(_ => context.Queue.CompleteAdding(), TaskScheduler.Default);
+                foreach (var (callback, state) in context.Queue.GetConsumingEnumerable())
+                {
+                    callback(state);
+                }
+                task.GetAwaiter().GetResult();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+        }
+
+        private sealed class OneThreadContext : SynchronizationContext
+        {
+            public BlockingCollection<(SendOrPostCallback, object)> Queue { get; } = new BlockingCollection<(SendOrPostCallback, object)>();
+
+            /// <summary>
+            /// A continuation posted after the work ended is dropped, as the window would be gone.
+            /// </summary>
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                try
+                {
+                    Queue.Add((d, state));
+                }
+                catch (InvalidOperationException)
+                {
+                }
+            }
+        }
+
+        [Fact]
+        public void CompetitorNumbersSortNaturally()
+        {
+            var numbers = new[] { "10", "b7", "7A", null, "2", "007", "7", "B6", "100" };
+            Assert.Equal(new[] { null, "2", "007", "7", "7A", "10", "100", "B6", "b7" },
+                numbers.OrderBy(n => n, new NumberComparer()));
+        }
+    }
+}
