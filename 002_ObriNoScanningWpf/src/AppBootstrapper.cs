@@ -43,17 +43,6 @@ namespace ObriNo.Scanning.Wpf
             return _container.ResolveAll(service).Cast<object>();
         }
 
-        /// <summary>
-        /// Sets each writable property whose type the container holds.
-        /// </summary>
-        protected override void BuildUp(object instance)
-        {
-            foreach (var property in instance.GetType().GetProperties().Where(p => p.CanWrite && _container.Kernel.HasComponent(p.PropertyType)))
-            {
-                property.SetValue(instance, _container.Resolve(property.PropertyType));
-            }
-        }
-
         protected override async void OnStartup(object sender, StartupEventArgs e)
         {
             _container.Resolve<WebHost>().Start();

@@ -50,8 +50,7 @@ namespace ObriNo.Scanning.Wpf.Infrastructure
 
         public List<NetworkAdapter> FindPrivateNetworks()
         {
-            var categories = ReadCategories();
-            return FindAdapters().Where(a => !IsPublic(a, categories)).ToList();
+            return FindAdapters(false);
         }
 
         public void Dispose()
@@ -67,8 +66,7 @@ namespace ObriNo.Scanning.Wpf.Infrastructure
 
         private void ReportPublicNetworks()
         {
-            var categories = ReadCategories();
-            _publicNetworksFound.OnNext(FindAdapters().Where(a => IsPublic(a, categories)).ToList());
+            _publicNetworksFound.OnNext(FindAdapters(true));
         }
 
         private static bool IsPublic(NetworkAdapter adapter, Dictionary<string, uint> categories)
@@ -77,11 +75,13 @@ namespace ObriNo.Scanning.Wpf.Infrastructure
         }
 
         /// <summary>
-        /// The adapters that are up and have an IPv4 address, loopback left out.
+        /// The adapters that are up and have an IPv4 address, loopback left out, on a Public network or not.
         /// </summary>
-        private static IEnumerable<NetworkAdapter> FindAdapters()
+        private List<NetworkAdapter> FindAdapters(bool onPublic)
         {
-            return NetworkInterface.GetAllNetworkInterfaces()
+            var interfaces = NetworkInterface.GetAllNetworkInterfaces();
+            var categories = ReadCategories(interfaces);
+            return interfaces
                 .Where(n => n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback)
                 .Select(n => new NetworkAdapter
                 {
@@ -91,18 +91,19 @@ namespace ObriNo.Scanning.Wpf.Infrastructure
                     Addresses = n.GetIPProperties().UnicastAddresses.Select(u => u.Address).ToList()
                 })
                 .Where(a => a.Addresses.Any(ip => ip.AddressFamily == AddressFamily.InterNetwork))
+                .Where(a => IsPublic(a, categories) == onPublic)
                 .ToList();
         }
 
         /// <summary>
         /// The network category of each connected adapter, by the adapter's id (its interface GUID).
         /// </summary>
-        private Dictionary<string, uint> ReadCategories()
+        private Dictionary<string, uint> ReadCategories(NetworkInterface[] interfaces)
         {
             var categories = new Dictionary<string, uint>(StringComparer.OrdinalIgnoreCase);
             try
             {
-                var guids = NetworkInterface.GetAllNetworkInterfaces()
+                var guids = interfaces
                     .Where(n => n.Supports(NetworkInterfaceComponent.IPv4))
                     .ToDictionary(n => n.GetIPProperties().GetIPv4Properties().Index, n => n.Id);
                 using (var searcher = new ManagementObjectSearcher(@"root\StandardCimv2", "SELECT InterfaceIndex, NetworkCategory FROM MSFT_NetConnectionProfile"))

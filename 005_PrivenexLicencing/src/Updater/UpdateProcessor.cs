@@ -69,8 +69,11 @@ namespace Privenex.Updater
                     }
 
                     _available = JsonConvert.DeserializeObject<List<Release>>(body)
-                        .Where(r => r.Product == _product && System.Version.Parse(r.Version) > _currentVersion)
-                        .OrderByDescending(r => System.Version.Parse(r.Version))
+                        .Where(r => r.Product == _product)
+                        .Select(r => (Release: r, Version: Version.TryParse(r.Version, out var version) ? version : null))
+                        .Where(r => r.Version > _currentVersion)
+                        .OrderByDescending(r => r.Version)
+                        .Select(r => r.Release)
                         .FirstOrDefault();
                     if (_available != null)
                     {

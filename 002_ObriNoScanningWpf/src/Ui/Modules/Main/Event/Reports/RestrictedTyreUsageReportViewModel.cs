@@ -175,8 +175,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event.Reports
         }
 
         /// <summary>
-        /// Async void so activation is not blocked; loads classes in the background and clears old
-        /// results.
+        /// Loads the classes and clears old results; activation waits for it.
         /// </summary>
         protected override async Task OnActivateAsync(CancellationToken cancellationToken)
         {
