@@ -20,8 +20,9 @@ namespace ObriNo.Tests.Scanning
         private static readonly XNamespace Xaml = "http://schemas.microsoft.com/winfx/2006/xaml";
         private static readonly XNamespace Cal = "http://www.caliburnproject.org";
         // Elements that are named but not meant to bind: the add form's panel, always shown, keeps the name of
-        // the edit form's panel (whose view model shows it through ShowEditPanel).
-        private static readonly string[] Unbound = { "AddCompetitorView.EditPanel" };
+        // the edit form's panel; the competitor view keeps the names its first code-behind gave its two panels,
+        // which bind ShowEditPanel and ShowConfirmDelete by hand.
+        private static readonly string[] Unbound = { "AddCompetitorView.EditPanel", "CompetitorView.EditPanel", "CompetitorView.ConfirmDeleteOverlay" };
 
         private static readonly Regex LongForm = new Regex(@"^\[\s*Event\s+\w+\s*\]\s*=\s*\[\s*Action\s+(?<action>.+)\]$", RegexOptions.IgnoreCase);
         private static readonly Regex ActionForm = new Regex(@"^(?<method>\w+)\s*(\((?<args>.*)\))?$");
