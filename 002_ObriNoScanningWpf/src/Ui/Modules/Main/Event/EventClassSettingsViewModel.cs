@@ -67,9 +67,10 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
             ShowWetTyres = appSettings.GeneralTyreLimits.RecordWetTyres;
             ShowPracticeTyres = appSettings.GeneralTyreLimits.RecordPracticeTyres;
 
-            // General and specific panels use the same condition: both need tyre positions
-            // recorded and restrictions applied. The wet variants also need wet tyres shown.
-            ShowGeneralRestrictions = RecordTyrePosition && ApplyRestrictionsForThisEvent;
+            // Both need restrictions applied: the general (per-championship) limits when tyre
+            // positions are not recorded, the specific ones when they are, as Save keeps them.
+            // The wet variants also need wet tyres shown.
+            ShowGeneralRestrictions = !RecordTyrePosition && ApplyRestrictionsForThisEvent;
             ShowGeneralWetRestrictions = ShowGeneralRestrictions && ShowWetTyres;
 
             ShowSpecificRestrictions = RecordTyrePosition && ApplyRestrictionsForThisEvent;
