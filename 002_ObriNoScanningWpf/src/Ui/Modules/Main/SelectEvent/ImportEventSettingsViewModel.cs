@@ -92,6 +92,8 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.SelectEvent
                 {
                     ctrl.RestrictTyres = value;
                 }
+                // The rows raise no changes of their own: the grid is told to read them again.
+                TyreRestrictions.Refresh();
             } 
         }
 
