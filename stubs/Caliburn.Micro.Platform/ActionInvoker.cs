@@ -21,8 +21,8 @@ namespace Caliburn.Micro
         public static async void Invoke(object target, MethodInfo method, DependencyObject source, EventArgs e,
             string[] args)
         {
-            var guard = FindProperty(target.GetType(), "Can" + method.Name);
-            if (guard != null && guard.PropertyType == typeof(bool) && !(bool)guard.GetValue(target))
+            var guard = FindGuard(target.GetType(), method.Name);
+            if (guard != null && !(bool)guard.GetValue(target))
             {
                 return;
             }
@@ -61,12 +61,24 @@ namespace Caliburn.Micro
                 .FirstOrDefault(p => p.Name == name && p.GetIndexParameters().Length == 0);
         }
 
+        // The Can{Method} property that guards a method, when it is a bool.
+        internal static PropertyInfo FindGuard(Type type, string methodName)
+        {
+            var guard = FindProperty(type, "Can" + methodName);
+            return guard != null && guard.PropertyType == typeof(bool) ? guard : null;
+        }
+
+        internal static object DataContextOf(DependencyObject element)
+        {
+            return (element as FrameworkElement)?.DataContext ?? (element as FrameworkContentElement)?.DataContext;
+        }
+
         private static object ResolveArgument(string arg, DependencyObject source, EventArgs e)
         {
             switch (arg.ToLowerInvariant())
             {
                 case "$datacontext":
-                    return (source as FrameworkElement)?.DataContext ?? (source as FrameworkContentElement)?.DataContext;
+                    return DataContextOf(source);
                 case "$eventargs":
                     return e;
                 case "$source":

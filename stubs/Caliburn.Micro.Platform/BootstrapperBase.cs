@@ -1,25 +1,17 @@
 // Stand-in for Caliburn.Micro's WPF platform assembly (not served here): the bootstrapper base that the app's
 // start derives from. It installs the WPF platform provider, hands IoC to the derived container, hooks the
-// application's start, exit and unhandled exceptions, and shows the root view for a view model.
+// application's start and exit, and shows the root view for a view model.
 using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using System.Windows.Data;
-using System.Windows.Threading;
 
 namespace Caliburn.Micro
 {
     public abstract class BootstrapperBase
     {
-        private readonly bool _useApplication;
         private bool _isInitialized;
-
-        protected BootstrapperBase(bool useApplication = true)
-        {
-            _useApplication = useApplication;
-        }
 
         public void Initialize()
         {
@@ -35,16 +27,10 @@ namespace Caliburn.Micro
             IoC.BuildUp = BuildUp;
             Configure();
 
-            if (!_useApplication)
-            {
-                return;
-            }
-
             var application = Application.Current
                               ?? throw new InvalidOperationException("The bootstrapper needs a running Application.");
             application.Startup += OnStartup;
             application.Exit += OnExit;
-            application.DispatcherUnhandledException += OnUnhandledException;
         }
 
         protected virtual void Configure()
@@ -79,10 +65,6 @@ namespace Caliburn.Micro
         {
         }
 
-        protected virtual void OnUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
-        {
-        }
-
         protected Task DisplayRootViewForAsync<TViewModel>()
         {
             return DisplayRootViewForAsync(typeof(TViewModel));
@@ -94,24 +76,10 @@ namespace Caliburn.Micro
             var view = ViewLocator.LocateForModel(viewModel, null, null);
             ViewModelBinder.Bind(viewModel, view, null);
 
-            var window = view as Window;
-            if (window == null)
-            {
-                window = new Window
-                {
-                    Content = view,
-                    SizeToContent = SizeToContent.WidthAndHeight,
-                    WindowStartupLocation = WindowStartupLocation.CenterScreen
-                };
-                View.SetIsGenerated(window, true);
-                window.DataContext = viewModel;
-                if (viewModel is IHaveDisplayName)
-                {
-                    window.SetBinding(Window.TitleProperty, new Binding(nameof(IHaveDisplayName.DisplayName)));
-                }
-            }
+            var window = view as Window
+                         ?? throw new InvalidOperationException($"The root view of {viewModelType} is not a window.");
 
-            if (_useApplication && Application.Current != null)
+            if (Application.Current != null)
             {
                 Application.Current.MainWindow = window;
             }

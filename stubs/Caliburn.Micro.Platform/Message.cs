@@ -98,8 +98,7 @@ namespace Caliburn.Micro
             {
                 for (var current = _element; current != null; current = Parent(current))
                 {
-                    var target = (current as FrameworkElement)?.DataContext
-                                 ?? (current as FrameworkContentElement)?.DataContext;
+                    var target = ActionInvoker.DataContextOf(current);
                     var method = target?.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
                         .FirstOrDefault(m => m.Name == _methodName
                                              && (_args == null || m.GetParameters().Length == _args.Length));

@@ -10,10 +10,6 @@ namespace Caliburn.Micro
         public static readonly DependencyProperty ModelProperty = DependencyProperty.RegisterAttached(
             "Model", typeof(object), typeof(View), new PropertyMetadata(null, OnModelChanged));
 
-        // Marks a window that the bootstrapper made around a view that is not a window.
-        internal static readonly DependencyProperty IsGeneratedProperty = DependencyProperty.RegisterAttached(
-            "IsGenerated", typeof(bool), typeof(View), new PropertyMetadata(false));
-
         public static object GetModel(DependencyObject d)
         {
             return d.GetValue(ModelProperty);
@@ -24,19 +20,9 @@ namespace Caliburn.Micro
             d.SetValue(ModelProperty, value);
         }
 
-        internal static bool GetIsGenerated(DependencyObject d)
-        {
-            return (bool)d.GetValue(IsGeneratedProperty);
-        }
-
-        internal static void SetIsGenerated(DependencyObject d, bool value)
-        {
-            d.SetValue(IsGeneratedProperty, value);
-        }
-
         private static void OnModelChanged(DependencyObject host, DependencyPropertyChangedEventArgs e)
         {
-            if (e.OldValue == e.NewValue || PlatformProvider.Current.InDesignMode)
+            if (PlatformProvider.Current.InDesignMode)
             {
                 return;
             }

@@ -31,35 +31,15 @@ namespace Caliburn.Micro
 
         private static Type LocateTypeForModelType(Type modelType)
         {
-            // Base types are tried too, so that a proxy of a view model finds the view model's view.
-            for (var type = modelType; type != null && type != typeof(object); type = type.BaseType)
+            var name = modelType.FullName;
+            if (name == null || !name.EndsWith("ViewModel", StringComparison.Ordinal))
             {
-                var name = type.FullName;
-                if (name == null)
-                {
-                    continue;
-                }
-
-                var tick = name.IndexOf('`');
-                if (tick >= 0)
-                {
-                    name = name.Substring(0, tick);
-                }
-
-                if (!name.EndsWith("ViewModel", StringComparison.Ordinal))
-                {
-                    continue;
-                }
-
-                name = name.Substring(0, name.Length - "Model".Length).Replace(".ViewModels.", ".Views.");
-                var viewType = type.Assembly.GetType(name);
-                if (viewType != null && typeof(UIElement).IsAssignableFrom(viewType))
-                {
-                    return viewType;
-                }
+                return null;
             }
 
-            return null;
+            name = name.Substring(0, name.Length - "Model".Length).Replace(".ViewModels.", ".Views.");
+            var viewType = modelType.Assembly.GetType(name);
+            return viewType != null && typeof(UIElement).IsAssignableFrom(viewType) ? viewType : null;
         }
     }
 }

@@ -41,6 +41,7 @@ namespace Caliburn.Micro
             }
 
             var type = viewModel.GetType();
+            var methods = type.GetMethods(BindingFlags.Public | BindingFlags.Instance);
             foreach (var named in NamedElements(view))
             {
                 if (named.Name.Contains("_"))
@@ -55,8 +56,7 @@ namespace Caliburn.Micro
                     continue;
                 }
 
-                var method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance)
-                    .FirstOrDefault(m => m.Name == named.Name && !m.IsSpecialName);
+                var method = methods.FirstOrDefault(m => m.Name == named.Name && !m.IsSpecialName);
                 if (method != null)
                 {
                     BindMethod(named, viewModel, method);
@@ -212,11 +212,6 @@ namespace Caliburn.Micro
                 yield return "Selected" + singular;
                 yield return "Active" + singular;
             }
-
-            if (name == "Items")
-            {
-                yield return "ActiveItem";
-            }
         }
 
         private static void BindMethod(FrameworkElement element, object viewModel, MethodInfo method)
@@ -230,8 +225,8 @@ namespace Caliburn.Micro
 
             button.Click += (s, e) => ActionInvoker.Invoke(viewModel, method, button, e, null);
 
-            var guard = ActionInvoker.FindProperty(viewModel.GetType(), "Can" + method.Name);
-            if (guard != null && guard.PropertyType == typeof(bool))
+            var guard = ActionInvoker.FindGuard(viewModel.GetType(), method.Name);
+            if (guard != null)
             {
                 SetBinding(button, UIElement.IsEnabledProperty, guard, BindingMode.OneWay);
             }

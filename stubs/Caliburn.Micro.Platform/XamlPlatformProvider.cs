@@ -49,12 +49,6 @@ namespace Caliburn.Micro
 
         public object GetFirstNonGeneratedView(object view)
         {
-            // A window that the bootstrapper made around a user control is generated: the view is its content.
-            if (view is Window window && View.GetIsGenerated(window))
-            {
-                return window.Content;
-            }
-
             return view;
         }
 

@@ -2,8 +2,6 @@
 // scanning app's ConnectScannerViewModel calls. It hands the encoding on to QRCoder and exposes the module
 // matrix without a quiet zone.
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using QRCoder;
 
 namespace Net.Codecrete.QrCodeGenerator
@@ -40,10 +38,9 @@ namespace Net.Codecrete.QrCodeGenerator
         {
             if (text == null) throw new ArgumentNullException(nameof(text));
 
-            using (var generator = new QRCodeGenerator())
-            using (var data = generator.CreateQrCode(text, ToLevel(ecc)))
+            using (var data = QRCodeGenerator.GenerateQrCode(text, ToLevel(ecc)))
             {
-                List<BitArray> matrix = data.ModuleMatrix;
+                var matrix = data.ModuleMatrix;
                 // QRCoder adds a quiet zone around the symbol, whose side is 17 + 4 * version modules.
                 var size = 17 + 4 * data.Version;
                 var quietZone = (matrix.Count - size) / 2;

@@ -18,7 +18,6 @@ namespace MahApps.Metro.Controls.Dialogs
         private static MessageDialogResult Show(Window owner, string title, string message, MessageDialogStyle style,
             MetroDialogSettings settings)
         {
-            var result = MessageDialogResult.Negative;
             var dialog = new Window
             {
                 Title = title,
@@ -47,11 +46,7 @@ namespace MahApps.Metro.Controls.Dialogs
                 MinWidth = 80,
                 Padding = new Thickness(10, 2, 10, 2)
             };
-            affirmative.Click += (s, e) =>
-            {
-                result = MessageDialogResult.Affirmative;
-                dialog.Close();
-            };
+            affirmative.Click += (s, e) => dialog.DialogResult = true;
             buttons.Children.Add(affirmative);
 
             if (style == MessageDialogStyle.AffirmativeAndNegative)
@@ -64,7 +59,6 @@ namespace MahApps.Metro.Controls.Dialogs
                     Margin = new Thickness(10, 0, 0, 0),
                     Padding = new Thickness(10, 2, 10, 2)
                 };
-                negative.Click += (s, e) => dialog.Close();
                 buttons.Children.Add(negative);
             }
 
@@ -73,9 +67,11 @@ namespace MahApps.Metro.Controls.Dialogs
             panel.Children.Add(buttons);
             dialog.Content = panel;
 
-            // Closing the window any other way counts as the negative answer.
-            dialog.ShowDialog();
-            return style == MessageDialogStyle.Affirmative ? MessageDialogResult.Affirmative : result;
+            // The negative button (IsCancel), Esc or closing the window counts as the negative answer.
+            var affirmed = dialog.ShowDialog() == true;
+            return style == MessageDialogStyle.Affirmative || affirmed
+                ? MessageDialogResult.Affirmative
+                : MessageDialogResult.Negative;
         }
     }
 }
