@@ -58,8 +58,7 @@ namespace ObriNo.Tests.Scanning
                 }
 
                 var xaml = XDocument.Load(view.Value);
-                var codeBehind = view.Value + ".cs";
-                problems.AddRange(Drift(view.Key, xaml, model, shapes, File.Exists(codeBehind) ? File.ReadAllText(codeBehind) : ""));
+                problems.AddRange(Drift(view.Key, xaml, model));
 
                 // A view model that the view composes (by a content control's name, or as the items of a list
                 // shown through View.Model) must have a view of its own; screens are checked below.
@@ -80,21 +79,15 @@ namespace ObriNo.Tests.Scanning
             Assert.True(found.Count == 0, string.Join(Environment.NewLine, found));
         }
 
-        private static IEnumerable<string> Drift(string view, XDocument xaml, Shape model, List<Shape> shapes, string codeBehind)
+        private static IEnumerable<string> Drift(string view, XDocument xaml, Shape model)
         {
-            // An element may also stand for a parameter of an action, or be read by the code-behind or by the XAML.
-            var code = Regex.Replace(codeBehind, @"//.*|/\*[\s\S]*?\*/", "");
-            var text = xaml.ToString();
             foreach (var element in xaml.Descendants())
             {
                 var name = (string)element.Attribute(Xaml + "Name") ?? (string)element.Attribute("Name");
                 // Names inside templates, names with "_" and grid columns (no framework elements) are not bound
                 // by convention.
                 if (name != null && !InTemplate(element) && !name.Contains("_") && !element.Name.LocalName.Contains("Column")
-                    && !model.Members.Contains(name) && !Unbound.Contains(view.Split('.').Last() + "." + name)
-                    && !model.Parameters.Contains(name.ToLowerInvariant())
-                    && !Regex.IsMatch(code, $@"\b{name}\b")
-                    && !Regex.IsMatch(text, $@"(ElementName=|x:Reference\s+|Message\.Attach=""[^""]*[(,]\s*){name}\b"))
+                    && !model.Members.Contains(name) && !Unbound.Contains(view.Split('.').Last() + "." + name))
                 {
                     yield return $"{view}: x:Name {name} names no member of {model.Type.Name}";
                 }
@@ -108,10 +101,7 @@ namespace ObriNo.Tests.Scanning
                     var arity = action.Groups["args"].Success
                         ? action.Groups["args"].Value.Split(',').Count(a => a.Trim().Length > 0)
                         : (int?)null;
-                    // The action goes to the first data context up the tree that has it: in a template, the item
-                    // or the view's model; in a row's view, the row or the model that lists it.
-                    var targets = new[] { model }.Concat(shapes.Where(s => model.Listed.Contains(s.Type) || s.Listed.Contains(model.Type)));
-                    if (!action.Success || !targets.Any(t => t.Arities.Any(m => m.Key == method && (arity == null || m.Value == null || m.Value == arity))))
+                    if (!action.Success || !model.Arities.Any(m => m.Key == method && (arity == null || m.Value == null || m.Value == arity)))
                     {
                         yield return $"{view}: Message.Attach \"{part.Trim()}\" names no method of {model.Type.Name}";
                     }
@@ -214,8 +204,6 @@ namespace ObriNo.Tests.Scanning
             public HashSet<string> Members;
             public Dictionary<string, Type> Properties;
             public List<KeyValuePair<string, int?>> Arities;
-            public HashSet<string> Parameters;
-            public HashSet<Type> Listed;
 
             public bool Is(Type type, List<Shape> shapes)
             {
@@ -248,8 +236,7 @@ namespace ObriNo.Tests.Scanning
                 {
                     Type = t,
                     Properties = Safe(() => t.GetProperties(members), new PropertyInfo[0]).Where(p => Safe(() => p.GetIndexParameters().Length == 0, true)).ToArray(),
-                    Methods = Safe(() => t.GetMethods(members), new MethodInfo[0]),
-                    Own = Safe(() => t.GetMethods(members | BindingFlags.DeclaredOnly), new MethodInfo[0])
+                    Methods = Safe(() => t.GetMethods(members), new MethodInfo[0])
                 }).ToList();
 
                 var shapes = new List<Shape>();
@@ -262,8 +249,6 @@ namespace ObriNo.Tests.Scanning
                         Members = new HashSet<string>(r.Properties.Select(p => p.Name).Concat(r.Methods.Select(m => m.Name))),
                         Properties = r.Properties.GroupBy(p => p.Name).ToDictionary(p => p.Key, p => Safe(() => p.First().PropertyType, null)),
                         Arities = r.Methods.Select(m => new KeyValuePair<string, int?>(m.Name, Safe(() => (int?)m.GetParameters().Length, null))).ToList(),
-                        // Values by parameter name come to the app's own actions only.
-                        Parameters = new HashSet<string>(r.Own.SelectMany(m => Safe(() => m.GetParameters().Select(p => p.Name.ToLowerInvariant()).ToArray(), new string[0]))),
                         Interfaces = Safe(t.GetInterfaces, new Type[0]),
                         BaseType = Safe(() => t.BaseType, null),
                         IsConcrete = Safe(() => t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters, false)
@@ -271,17 +256,7 @@ namespace ObriNo.Tests.Scanning
                     // A screen, or a type that implements one of the app's own "…ViewModel" interfaces (overlays,
                     // import steps).
                     shape.IsScreen = shape.Interfaces.Any(i => i == typeof(IScreen) || i.Assembly == assembly && i.Name.EndsWith("ViewModel"));
-                    shape.Listed = new HashSet<Type>(shape.Properties.Values.Where(p => p != null && p != typeof(string)).SelectMany(ElementTypes));
                     shapes.Add(shape);
-                }
-
-                // A parameter of an inherited action of the app counts too.
-                foreach (var shape in shapes)
-                {
-                    for (var b = shapes.FirstOrDefault(s => s.Type == shape.BaseType); b != null; b = shapes.FirstOrDefault(s => s.Type == b.BaseType))
-                    {
-                        shape.Parameters.UnionWith(b.Parameters);
-                    }
                 }
 
                 return shapes;
