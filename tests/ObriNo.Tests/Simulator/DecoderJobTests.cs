@@ -98,7 +98,10 @@ namespace ObriNo.Tests.Simulator
                 Assert.StartsWith("<STA 000042 00:00'0", passing);
                 Assert.Equal(passing, await Ask());
                 await client.SendAsync(new byte[] { 0x1b, 0x11 }, 2, to);
-                Assert.StartsWith("[00:00'0", await Ask(0x1b, 0x05));
+                // Under load the ACK may come after the next resend's 2 s: the status answer follows it.
+                var status = await Ask(0x1b, 0x05);
+                while (status == passing) status = await Ask();
+                Assert.StartsWith("[00:00'0", status);
             }
         }
     }
