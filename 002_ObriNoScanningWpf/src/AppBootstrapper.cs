@@ -8,14 +8,14 @@ using log4net.Config;
 using ObriNo.Core.Infrastructure;
 using ObriNo.Scanning.Wpf.Infrastructure;
 using ObriNo.Scanning.Wpf.Ui.Shell;
-using ObriNo.Scanning.Wpf.Web;
 
 namespace ObriNo.Scanning.Wpf
 {
     /// <summary>
     /// The app's start: builds the Windsor container from the scanning installer (the database under the
-    /// application-data folder) and the UI installer, which Caliburn resolves from; on start-up it starts the
-    /// scanners' web API and shows the shell, and on exit stops the API and disposes the container.
+    /// application-data folder) and the UI installer, which Caliburn resolves from; on start-up it shows the
+    /// shell, whose licence check starts the scanners' web API once the licence is valid (see UiInstaller), and
+    /// on exit disposes the container, which stops the API if it was started.
     /// </summary>
     public class AppBootstrapper : BootstrapperBase
     {
@@ -45,13 +45,12 @@ namespace ObriNo.Scanning.Wpf
 
         protected override async void OnStartup(object sender, StartupEventArgs e)
         {
-            _container.Resolve<WebHost>().Start();
             await DisplayRootViewForAsync<IShell>();
         }
 
         protected override void OnExit(object sender, EventArgs e)
         {
-            _container.Resolve<WebHost>().Stop();
+            // Disposing the container stops the web API where the licence started it.
             _container.Dispose();
         }
     }

@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Reactive.Linq;
 using Castle.MicroKernel.ModelBuilder.Inspectors;
 using Castle.MicroKernel.Registration;
 using Castle.MicroKernel.Resolvers.SpecializedResolvers;
@@ -14,14 +16,16 @@ using ObriNo.Scanning.Wpf.Ui.Modules.Main.Event.Reports;
 using ObriNo.Scanning.Wpf.Ui.Modules.Main.SelectEvent;
 using ObriNo.Scanning.Wpf.Ui.Modules.Settings;
 using ObriNo.Scanning.Wpf.Ui.Shell;
+using ObriNo.Scanning.Wpf.Web;
 using Privenex.Licencing;
 using Privenex.Updater;
 
 namespace ObriNo.Scanning.Wpf.Infrastructure
 {
     /// <summary>
-    /// Registers the UI over ScanningInstaller's services: the UI services, the licence client and the updater
-    /// (their servers' URLs are settings), and every view model. The shell, the app screen and the modules live
+    /// Registers the UI over ScanningInstaller's services: the UI services, the licence client (which starts
+    /// ScanningInstaller's web API once the licence is valid) and the updater (their servers' URLs are settings),
+    /// and every view model. The shell, the app screen and the modules live
     /// as long as the app; the event picker, the event screen and all its panels, reports and import steps are
     /// made anew each time, as they subscribe when activated and drop their subscriptions when deactivated.
     /// </summary>
@@ -60,8 +64,12 @@ namespace ObriNo.Scanning.Wpf.Infrastructure
                     Dependency.OnValue("legacyFileName", System.IO.Path.Combine(_licenceFolder, "Scanning.lic")),
                     Dependency.OnValue("fileName", System.IO.Path.Combine(_licenceFolder, "Scanning.licence.json")),
                     Dependency.OnValue("licenceType", LicenceType.Scanning)),
+                // The scanners' web API serves only under a valid licence: it starts once a validation, an access
+                // code or an imported licence file makes the licence valid, and never while it is refused.
                 Component.For<ILicenceServiceClient>().ImplementedBy<LicenceServiceClient>()
-                    .DependsOn(Dependency.OnValue("licenceServerUrl", _licenceServerUrl)),
+                    .DependsOn(Dependency.OnValue("licenceServerUrl", _licenceServerUrl))
+                    .OnCreate((kernel, client) => client.LicenceStateChanged.Where(_ => client.IsLicenceValid)
+                        .Subscribe(_ => kernel.Resolve<WebHost>().Start())),
                 Component.For<IUpdateProcessor>().ImplementedBy<UpdateProcessor>().DependsOn(
                     Dependency.OnValue("product", "Scanning"),
                     Dependency.OnValue("currentVersion", typeof(UiInstaller).Assembly.GetName().Version),

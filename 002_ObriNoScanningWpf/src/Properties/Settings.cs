@@ -10,10 +10,11 @@ namespace ObriNo.Scanning.Wpf.Properties
         public static Settings Default { get; } = (Settings)Synchronized(new Settings());
 
         /// <summary>
-        /// Where the scanners' web API listens.
+        /// Where the scanners' web API listens: localhost serves every address of this machine, the connect-scanner
+        /// screen's too.
         /// </summary>
         [ApplicationScopedSetting]
-        [DefaultSettingValue("http://127.0.0.1:8088/")]
+        [DefaultSettingValue("http://localhost:8088/")]
         public string WebHostUrl => (string)this[nameof(WebHostUrl)];
 
         /// <summary>

@@ -1,5 +1,5 @@
 // Stand-in for the Nancy web framework's self-host (Nancy.Hosting.Self, not served here): serves
-// the bootstrapper's engine over HttpListener at the given base address.
+// the bootstrapper's engine over HttpListener at the given base address (a localhost one on every address).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -35,7 +35,9 @@ namespace Nancy.Hosting.Self
         {
             _engine = _bootstrapper.GetEngine();
             _listener = new HttpListener();
-            var prefix = _baseUri.ToString();
+            // A localhost base address is served on every address of this machine (http://+:PORT/), as Nancy's
+            // default host configuration does.
+            var prefix = _baseUri.Host == "localhost" ? $"{_baseUri.Scheme}://+:{_baseUri.Port}{_baseUri.AbsolutePath}" : _baseUri.ToString();
             _listener.Prefixes.Add(prefix.EndsWith("/") ? prefix : prefix + "/");
             _listener.Start();
             var listener = _listener;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
+using System.Net.Http;
 using System.Runtime.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
@@ -60,7 +61,7 @@ namespace ObriNo.Tests.Scanning
         }
 
         [Fact]
-        public async Task TheLicenceCheckIsRefusedAndSoIsAnAccessCode()
+        public async Task TheLicenceCheckIsRefusedAndSoIsAnAccessCodeAndTheWebApiStaysDown()
         {
             using (var app = new ScanningApp(ui: true))
             {
@@ -79,6 +80,12 @@ namespace ObriNo.Tests.Scanning
                 Assert.False(shell.ShowImportedLicenseValid);
                 Assert.Contains("'ABCD-1234' is not valid", shell.AccessCodeError);
                 Assert.True(shell.IsLicenseInvalid);
+
+                // The scanners' web API starts only under a valid licence: nothing answers at its address.
+                using (var http = new HttpClient())
+                {
+                    await Assert.ThrowsAsync<HttpRequestException>(() => http.GetAsync(app.WebUrl + "api/ping"));
+                }
             }
         }
 

@@ -9,9 +9,11 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
+using Nancy.Bootstrapper;
 using ObriNo.Scanning.Wpf.Messages;
 using ObriNo.Scanning.Wpf.Models;
 using ObriNo.Scanning.Wpf.Service.Contracts;
+using ObriNo.Scanning.Wpf.Web;
 using Xunit;
 
 namespace ObriNo.Tests.Scanning
@@ -197,6 +199,21 @@ namespace ObriNo.Tests.Scanning
                         Directory.Delete(folder, true);
                     }
                 }
+            }
+        }
+
+        [Fact]
+        public async Task AHostGivenLocalhostAnswersOnEveryAddress()
+        {
+            // The default WebHostUrl is localhost, and the scanners call this machine's network address.
+            using (var app = new ScanningApp(web: true))
+            using (var host = new WebHost(app.Container.Resolve<INancyBootstrapper>(), $"http://localhost:{FreePort.Next()}/"))
+            using (var http = new HttpClient())
+            {
+                host.Start();
+                http.DefaultRequestHeaders.Add("deviceId", "scanner-1");
+                var ping = await http.GetAsync($"http://127.0.0.1:{host.Url.Port}/api/ping");
+                Assert.Equal(HttpStatusCode.OK, ping.StatusCode);
             }
         }
 
