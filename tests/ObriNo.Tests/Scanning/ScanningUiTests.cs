@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
@@ -9,8 +10,10 @@ using Castle.MicroKernel;
 using Castle.Windsor.Diagnostics;
 using ObriNo.Core.Comparers;
 using ObriNo.Core.Infrastructure.Logging;
+using ObriNo.Core.UI;
 using ObriNo.Scanning.Wpf.Infrastructure;
 using ObriNo.Scanning.Wpf.Models;
+using ObriNo.Scanning.Wpf.Service;
 using ObriNo.Scanning.Wpf.Service.Contracts;
 using ObriNo.Scanning.Wpf.Ui.Modules;
 using ObriNo.Scanning.Wpf.Ui.Modules.Main;
@@ -159,6 +162,41 @@ namespace ObriNo.Tests.Scanning
                 Assert.True(change.ShowConfirmation);
                 await change.Confirm();
                 Assert.True(closed);
+            }
+        }
+
+        [Fact]
+        public async Task RegisteringATyreAgainFromTheCompetitorScreenBringsBackItsRow()
+        {
+            using (var app = new ScanningApp(ui: true))
+            {
+                var evt = await app.ImportRound2();
+                await app.SaveClassSettings(evt.EventId, c => { });
+                var cara = await app.Service.GetCompetitor((await app.Competitor(evt.EventId, "Cara Singh")).CompetitorId);
+                // The screen's tyre list is a WPF collection view, which Mono lacks: the screen is made without its
+                // constructor and given the app's service, the event and the competitor, as LoadCompetitor gives them.
+                var screen = (CompetitorViewModel)FormatterServices.GetUninitializedObject(typeof(CompetitorViewModel));
+                const BindingFlags field = BindingFlags.NonPublic | BindingFlags.Instance;
+                typeof(CompetitorViewModel).GetField("_service", field).SetValue(screen, app.Container.Resolve<IService>());
+                typeof(CompetitorViewModel).GetField("_competitorInfo", field).SetValue(screen, cara);
+                screen.Event = await app.Service.GetEvent(evt.EventId);
+                screen.SelectedTyreLocation = new SelectionItem<TyreType> { Item = TyreType.Front };
+                var oms = app.Oms.Store;
+
+                screen.TyreBarcode = "MG400001";
+                await screen.RegisterTyre();
+                var id = Assert.Single(await app.Service.GetAccountTyresForCompetitor(cara.CompetitorId, "MG400001")).TyreHistoryId;
+                Assert.True(await ScanningApp.Eventually(() => (bool?)oms.Registration(id)?["unregistered"] == false));
+                // Unregister as the screen's command does (its tyre rows are WPF's too).
+                await app.Service.UnregisterTyre(evt.TmsEventId, "MG400001", cara.ClassCode, cara.CompetitorId, "Manual", null);
+                Assert.True(await ScanningApp.Eventually(() => (bool?)oms.Registration(id)?["unregistered"] == true));
+                screen.TyreBarcode = "MG400001";
+                await screen.RegisterTyre();
+
+                var row = Assert.Single(await app.Service.GetAccountTyresForCompetitor(cara.CompetitorId, "MG400001"));
+                Assert.Equal((id, false), (row.TyreHistoryId, row.Unregistered));
+                Assert.False((await app.Service.GetCompetitorTyres(cara.CompetitorId)).Single(t => t.Barcode == "MG400001").IsUnregistered);
+                Assert.True(await ScanningApp.Eventually(() => (bool?)oms.Registration(id)?["unregistered"] == false));
             }
         }
 

@@ -490,7 +490,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
                 {
                     var newTyreHistory = new AccountTyreHistoryInfo
                                          {
-                                             TyreHistoryId = Guid.NewGuid(),
+                                             TyreHistoryId = currentEvent.TyreHistoryId,
                                              ItemType = ItemType.Tyre,
                                              Barcode = TyreBarcode,
                                              TyreType = SelectedTyreLocation.Item,
