@@ -428,6 +428,8 @@ namespace TranxDecoderSimulator
                 _running = true;
                 this.BeginInvoke(new Action(() => tbTxDelay.Enabled = false));
                 int txDelay = int.TryParse(tbTxDelay.Text, out var td) ? td : 0;
+                // "Transponder passings only" leaves the photocell rows out of this run.
+                var transponderPassingsOnly = txpOnly.Checked;
                 if (highlightGrid)
                 {
                     ResetRowColours();
@@ -562,6 +564,8 @@ namespace TranxDecoderSimulator
                                     switch (src)
                                     {
                                         case "pc":
+                                            if (transponderPassingsOnly)
+                                                break;
                                             var auxFlags = (AuxInputFlag)Convert.ToInt32(r["auxFlags"]);
                                             {
                                                 // Chip detection starts the photocell at the row's

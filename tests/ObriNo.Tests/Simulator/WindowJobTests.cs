@@ -87,7 +87,7 @@ namespace ObriNo.Tests.Simulator
         /// <summary>
         /// Opens the race simulator on the sample database (made from timing.sql in a temp app-data
         /// folder) with start/finish and split 1 enabled, picks the event and Heat 1, and runs it with
-        /// no delays; returns the transponders start/finish got, in order.
+        /// no delays; returns the transponders start/finish got, in order (photocell passings as 9991).
         /// </summary>
         private static List<string> Replay(Action<RaceSimulator> beforeRun = null, Func<bool> until = null)
         {
@@ -121,8 +121,10 @@ namespace ObriNo.Tests.Simulator
                     var rows = Field<DataGridView>(sim, "dgLaps").Rows.Cast<DataGridViewRow>().Select(r => (DataRowView)r.DataBoundItem).Where(r => r != null).ToList();
                     beforeRun?.Invoke(sim);
                     Call(sim, "RunNoDelays_Click");
-                    // A chip detection (aux flags 2) starts the photocell and sends nothing.
-                    var expected = rows.Where(r => (string)r["Loop"] == "SF" && Convert.ToInt64(r["auxFlags"]) != 2)
+                    // A chip detection (aux flags 2) starts the photocell and sends nothing; with "Transponder
+                    // passings only" ticked no photocell row is sent.
+                    var txpOnly = Field<CheckBox>(sim, "txpOnly").Checked;
+                    var expected = rows.Where(r => (string)r["Loop"] == "SF" && Convert.ToInt64(r["auxFlags"]) != 2 && !(txpOnly && (string)r["src"] == "pc"))
                         .Select(r => (string)r["src"] == "pc" ? "9991" : r["LongCode"].ToString()).ToList();
                     var got = new List<string>();
                     while (got.Count < expected.Count)
@@ -149,6 +151,14 @@ namespace ObriNo.Tests.Simulator
         public void TheRaceSimulatorReplaysTheRecordedPassingsInOrder()
         {
             Assert.Equal(14, Replay().Count);
+        }
+
+        [Fact]
+        public void TransponderPassingsOnlyLeavesThePhotocellRowsOut()
+        {
+            var got = Replay(sim => Field<CheckBox>(sim, "txpOnly").Checked = true);
+            Assert.NotEmpty(got);
+            Assert.DoesNotContain("9991", got);
         }
 
         [Fact]
