@@ -212,8 +212,8 @@ namespace ObriNo.Scanning.Wpf.Service
                                     LastUpdate = tyre.LastUpdate
                                 });
 
-                            // The competitor's race number is looked up per changed tyre and
-                            // passed as the licence number for the online record.
+                            // The competitor's race number is looked up per changed tyre for the
+                            // online record's race number; its licence number comes from the tyre.
                             var licNo = db.ExecuteScalar<string>("select Number from Competitor where CompetitorId=@0", tyre.CompetitorId);
                             var omsTyre = MapTmsTyreInfo(tyre, licNo);
                             // The push to the online system is given this transaction, so a
@@ -482,8 +482,8 @@ namespace ObriNo.Scanning.Wpf.Service
                     try
                     {
                         db.BeginTransaction();
-                        // CanDelete is cleared along with the failed state.
-                        db.Update("Event", "EventId", new { EventState = EventState.ImportFailed, CanDelete = false }, eventId);
+                        // A failed import stays deletable, so it can be removed.
+                        db.Update("Event", "EventId", new { EventState = EventState.ImportFailed, CanDelete = true }, eventId);
                         db.CompleteTransaction();
                     }
                     catch (Exception e)
@@ -552,6 +552,7 @@ namespace ObriNo.Scanning.Wpf.Service
                     // A locally added competitor matched by the fallback takes the imported id
                     // here, so later imports match it directly.
                     competitor.TmsCompetitorId = entry.TmsCompetitorId;
+                    competitor.RaceClassId = raceClass.RaceClassId;
                     competitor.Name = name;
                     competitor.Number = (entry.RaceNumber ?? "").Trim();
                     competitor.LicenceNumber = entry.LicenceNumber ?? string.Empty;

@@ -37,6 +37,21 @@ namespace ObriNo.Tests.Scanning
         }
 
         [Fact]
+        public async Task AResyncMovesACompetitorWhoseEntryChangedClass()
+        {
+            using (var app = new ScanningApp())
+            {
+                var evt = await app.ImportRound2();
+                var entries = (JArray)app.Oms.Store.Events.Single(e => (int)e["id"] == 502)["event_entries"];
+                entries.Single(e => (string)e["lastname"] == "Carter")["class_code"] = "SX";
+
+                await app.Service.ResyncCompetitors(evt.EventId, evt.TmsEventId);
+
+                Assert.Equal("SX", (await app.Competitor(evt.EventId, "Ben Carter")).ClassCode);
+            }
+        }
+
+        [Fact]
         public async Task ACompetitorsTyresAreListedBeforeTheClassHasSettingsForTheEvent()
         {
             using (var app = new ScanningApp())
