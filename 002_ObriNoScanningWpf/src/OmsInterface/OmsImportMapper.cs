@@ -14,7 +14,7 @@ namespace ObriNo.Scanning.Wpf.OmsInterface
             // converts the parsed value to local time, so "2020-07-01 09:00:00 UTC" on a UTC+1
             // machine gives 10:00. A null StartTime also takes the fallback.
             if (!DateTime.TryParseExact(e.StartTime, "yyyy-MM-dd HH:mm:ss UTC",
-                CultureInfo.CurrentCulture, DateTimeStyles.AssumeUniversal, out var startTime))
+                CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out var startTime))
             {
                 // Just assume 10AM
                 startTime = DateTime.Today.AddHours(10);
