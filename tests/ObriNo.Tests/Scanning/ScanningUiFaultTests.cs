@@ -43,6 +43,25 @@ namespace ObriNo.Tests.Scanning
         }
 
         [Fact]
+        public async Task ASettingsStepWhoseRestrictionGroupsFailToLoadFailsRatherThanWaitingForever()
+        {
+            using (var app = new ScanningApp(ui: true))
+            {
+                var evt = await app.ImportRound2();
+                var step = app.Container.Resolve<IImportEventSettingsViewModel>();
+                using (var db = app.Db.Database())
+                {
+                    db.Execute("ALTER TABLE Event RENAME TO EventAside");
+                }
+
+                var show = step.Show(evt);
+
+                Assert.Same(show, await Task.WhenAny(show, Task.Delay(15000)));
+                Assert.True(show.IsFaulted);
+            }
+        }
+
+        [Fact]
         public async Task AnImportedEventOpensWithTheLimitsChosenInItsSettingsStep()
         {
             using (var app = new ScanningApp(ui: true))
@@ -89,6 +108,37 @@ namespace ObriNo.Tests.Scanning
         }
 
         [Fact]
+        public async Task ChangingBothImportDatesListsTheLaterRangesEventsOnce()
+        {
+            using (var app = new ScanningApp(ui: true))
+            {
+                var select = app.Container.Resolve<SelectEventViewModel>();
+                select.ImportToDate = new DateTime(2026, 12, 31);
+                select.ImportFromDate = new DateTime(2026, 5, 1);
+
+                Assert.True(await ScanningApp.Eventually(() => !select.LoadimgOmsEvents));
+                Assert.Equal(new[] { 502 }, select.OnlineEvents.Select(e => e.OmsEventId));
+            }
+        }
+
+        [Fact]
+        public async Task AFileImportCannotBeStartedAgainWhileItRuns()
+        {
+            using (var app = new ScanningApp(ui: true))
+            {
+                var select = app.Container.Resolve<SelectEventViewModel>();
+                _ = select.ImportFromFile();
+                var file = (ImportFileViewModel)select.FileImport;
+                file.FilePath = Path.Combine(app.Folder, "round1.json");
+                File.WriteAllText(file.FilePath, app.Oms.Store.EventDetails(501).ToString());
+
+                var import = file.Import();
+                Assert.False(file.CanImport);
+                await import;
+            }
+        }
+
+        [Fact]
         public async Task TheSettingsScreenShowsTheLoadedSettings()
         {
             using (var app = new ScanningApp(ui: true))
@@ -101,6 +151,27 @@ namespace ObriNo.Tests.Scanning
 
                 Assert.Equal(app.Oms.BaseUri, settings.ImportUrl);
                 Assert.Contains(changed, name => string.IsNullOrEmpty(name) || name == nameof(settings.ImportUrl));
+            }
+        }
+
+        [Fact]
+        public async Task AFailedSettingsLoadSavesNothingOverTheStoredSettings()
+        {
+            using (var app = new ScanningApp(ui: true))
+            {
+                var settings = (SettingsModuleViewModel)app.Container.ResolveAll<IModule>().Single(m => m.Name == "Settings");
+                using (var db = app.Db.Database())
+                {
+                    db.Execute("ALTER TABLE AppItemSettings RENAME TO AppItemSettingsAside");
+                    await ((IActivate)settings).ActivateAsync(CancellationToken.None);
+                    db.Execute("ALTER TABLE AppItemSettingsAside RENAME TO AppItemSettings");
+                }
+                Assert.False(string.IsNullOrEmpty(settings.Error));
+
+                settings.ImportToken = "another-token";
+                await Task.Delay(1500);
+
+                Assert.Equal(app.Oms.BaseUri, (await app.Service.GetAppSettings()).OmsBaseUri);
             }
         }
     }

@@ -34,6 +34,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Settings
         private bool _memberOnlyLimits;
         private bool _recordPracticeTyres;
         private int _practiceTyreWarningThreshold;
+        private bool _loaded;
 
         public SettingsModuleViewModel(IService service)
         {
@@ -289,11 +290,12 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Settings
 
                 // Fields were written around the property setters, so every binding is refreshed.
                 Refresh();
+                _loaded = true;
             }
             catch (Exception exc)
             {
                 // What the screen shows is left as it was: clearing the address and token through their setters
-                // would schedule a save that overwrites the stored settings.
+                // would schedule a save that overwrites the stored settings. Until a load succeeds, no edit saves.
                 Error = "Unable to load settings, " + exc.Message;
             }
 
@@ -306,6 +308,9 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Settings
         /// </summary>
         private async Task Save()
         {
+            if (!_loaded)
+                return;
+
             Error = null;
 
             try

@@ -219,8 +219,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.SelectEvent
         }
 
         /// <summary>
-        /// Any failure is swallowed, which leaves the list empty or stale and
-        /// SelectedRestrictionGroup unchanged.
+        /// A failure goes on to Show's caller: without the list, Finish has no group to apply.
         /// </summary>
         private async Task LoadRestrictionGroups(bool applyRestrictions)
         {
@@ -250,6 +249,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.SelectEvent
             }
             catch (Exception)
             {
+                throw;
             }
         }
 

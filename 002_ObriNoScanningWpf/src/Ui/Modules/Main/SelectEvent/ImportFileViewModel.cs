@@ -31,14 +31,14 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.SelectEvent
         }
 
         /// <summary>
-        /// Checked against the disk each time it is read, but only re-notified when FilePath
-        /// changes.
+        /// Checked against the disk each time it is read, but only re-notified when FilePath or
+        /// Importing changes. An import under way cannot be started again.
         /// </summary>
         public bool CanImport
         {
             get
             {
-                return !string.IsNullOrWhiteSpace(_filePath) && File.Exists(FilePath);
+                return !Importing && !string.IsNullOrWhiteSpace(_filePath) && File.Exists(FilePath);
             }
         }
 
@@ -52,6 +52,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.SelectEvent
             {
                 Set(ref _importing, value);
                 NotifyOfPropertyChange(nameof(ShowImportingMsg));
+                NotifyOfPropertyChange(nameof(CanImport));
             }
         }
 

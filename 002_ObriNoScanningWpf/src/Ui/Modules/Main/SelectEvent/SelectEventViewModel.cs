@@ -34,6 +34,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.SelectEvent
         private DateTime _importToDate;
         private DateTime _importFromDate;
         private bool _showFileImportOverlay;
+        private int _onlineEventsLoad;
 
         public SelectEventViewModel(IService service, IOmsClient omsClient,
             IImportEventSettingsViewModel importEventSettings, IImportFileViewModel importFileViewModel)
@@ -140,7 +141,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.SelectEvent
             {
                 Set(ref _importFromDate, value);
                 // Every date change starts a reload without awaiting it; errors end up in
-                // ImportError.
+                // ImportError. Only the latest reload fills the list.
                 LoadOnlineEvents(ImportFromDate, ImportToDate);
             }
         }
@@ -157,6 +158,8 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.SelectEvent
 
         private async Task LoadOnlineEvents(DateTime from, DateTime to)
         {
+            // A load that a later one has overtaken leaves the list, the message and the flag to it.
+            var load = ++_onlineEventsLoad;
             LoadimgOmsEvents = true;
             ImportError = null;
             try
@@ -171,6 +174,8 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.SelectEvent
 
                 OnlineEvents.Clear();
                 var evts = await _omsClient.FindEvents(from, to);
+                if (load != _onlineEventsLoad)
+                    return;
                 foreach (var evt in evts)
                 {
                     OnlineEvents.Add(new OnlineEventsViewModel
@@ -184,11 +189,13 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.SelectEvent
             }
             catch (Exception e)
             {
-                ImportError = "There was en error loading available events.";
+                if (load == _onlineEventsLoad)
+                    ImportError = "There was en error loading available events.";
             }
             finally
             {
-                LoadimgOmsEvents = false;
+                if (load == _onlineEventsLoad)
+                    LoadimgOmsEvents = false;
             }
         }
 
