@@ -148,6 +148,7 @@ namespace ObriNoService.Client.Services.Import
             settings.NumFinalCompetitorResults = 1;
 
             settings.PublishResults = false;
+            settings.Error = null;
 
             // Template JSON is read as an ExpandoObject so keys can be probed by name. Keys the
             // template lacks leave the defaults above in place only where the code checks
@@ -173,14 +174,13 @@ namespace ObriNoService.Client.Services.Import
                 }
                 catch (Exception ex)
                 {
-
+                    settings.Error = $"Unable to prcess template. Error {ex.Message}";
                 }
             }
 
 
             settings.ExternalEventBookingId = externalEventBookingId;
             settings.Booking = null;
-            settings.Error = null;
 
             // An empty, whitespace or "0" booking id means no external booking, so no import is
             // attempted.
@@ -218,7 +218,7 @@ namespace ObriNoService.Client.Services.Import
                 }
                 catch (Exception ex)
                 {
-
+                    settings.Error = $"Error importing event - {ex.Message}";
                 }
             }
 

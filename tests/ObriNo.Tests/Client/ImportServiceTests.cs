@@ -127,6 +127,16 @@ namespace ObriNo.Tests.Client
 
                 settings.SelectedTrackId = 99;
                 Assert.Equal((false, 0, "Track 99 not found"), await service.CreateEvent(settings));
+
+                // A template value that does not read stops the template part way and says so.
+                settings = await service.Initialize("", null, DateTime.Today, "{\"eventName\": \"Short\", \"numberDisplayOption\": \"Kart\"}");
+                Assert.Equal("Short", settings.EventName);
+                Assert.StartsWith("Unable to prcess template.", settings.Error);
+
+                // So does a connection lost while the booking loads.
+                standIn.Service.Log += line => { if (line.StartsWith("booking")) standIn.Service.Dispose(); };
+                settings = await service.Initialize("B-1001", 1, DateTime.Today, 2);
+                Assert.StartsWith("Error importing event - The connection to the timing service was", settings.Error);
             }
         }
 
