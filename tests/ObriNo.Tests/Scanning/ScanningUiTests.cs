@@ -2,16 +2,19 @@ using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Net.Http;
+using System.Reactive.Concurrency;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
+using Caliburn.Micro;
 using Castle.MicroKernel;
 using Castle.Windsor.Diagnostics;
 using ObriNo.Core.Comparers;
 using ObriNo.Core.Infrastructure.Logging;
 using ObriNo.Core.UI;
 using ObriNo.Scanning.Wpf.Infrastructure;
+using ObriNo.Scanning.Wpf.Messages;
 using ObriNo.Scanning.Wpf.Models;
 using ObriNo.Scanning.Wpf.Service;
 using ObriNo.Scanning.Wpf.Service.Contracts;
@@ -234,6 +237,61 @@ namespace ObriNo.Tests.Scanning
             }
         }
 
+        [Fact]
+        public async Task TheScannerListFollowsTheScannersAfterTheEventScreenIsActivatedAgain()
+        {
+            using (var app = new ScanningApp(web: true, ui: true))
+            using (var http = new HttpClient { BaseAddress = new Uri(app.WebUrl) })
+            {
+                var status = new ConnectionStatusViewModel(app.Service, app.Messenger, new ImmediateDispatcher(), app.Container.Resolve<INetworkMonitor>());
+                var screen = (IScreen)status;
+                await screen.ActivateAsync(CancellationToken.None);
+                await screen.DeactivateAsync(false, CancellationToken.None);
+                await screen.ActivateAsync(CancellationToken.None);
+
+                http.DefaultRequestHeaders.Add("deviceId", "dev-1");
+                (await http.PostAsync("api/connectScanner", null)).EnsureSuccessStatusCode();
+                (await http.GetAsync("api/ping")).EnsureSuccessStatusCode();
+
+                var scanner = Assert.Single(status.Connections);
+                Assert.Equal(("Scanner 1", "Connected"), (scanner.Name, scanner.Status));
+                await screen.DeactivateAsync(true, CancellationToken.None);
+            }
+        }
+
+        [Fact]
+        public async Task APingThatTheStoreCannotLookUpLeavesTheScannerListAsItWas()
+        {
+            using (var app = new ScanningApp(ui: true))
+            {
+                var status = new ConnectionStatusViewModel(app.Service, app.Messenger, new ImmediateDispatcher(), app.Container.Resolve<INetworkMonitor>());
+                await ((IScreen)status).ActivateAsync(CancellationToken.None);
+                lock (app.Db.DbLock)
+                using (var db = app.Db.Database())
+                {
+                    db.Execute("DROP TABLE Scanner");
+                }
+
+                // The lookup ends on the UI thread, as does what it posts there (a failure left to the dispatcher ends the app).
+                var context = new OneThreadContext();
+                SynchronizationContext.SetSynchronizationContext(context);
+                try
+                {
+                    app.Messenger.Send(new PingReceived("dev-9"));
+                    for (var wait = 15000; context.Queue.TryTake(out var next, wait); wait = 0)
+                    {
+                        next.Item1(next.Item2);
+                    }
+                }
+                finally
+                {
+                    SynchronizationContext.SetSynchronizationContext(null);
+                }
+                Assert.Empty(status.Connections);
+                await ((IScreen)status).DeactivateAsync(true, CancellationToken.None);
+            }
+        }
+
         /// <summary>
         /// Runs the work as on WPF's UI thread: each continuation on this thread, one after another (the screens
         /// start loads they do not await, whose lists would otherwise be filled at once on two threads).
@@ -276,6 +334,21 @@ namespace ObriNo.Tests.Scanning
                 {
                 }
             }
+        }
+
+        /// <summary>
+        /// The UI's dispatcher scheduler as on one thread: each message is handled where it is sent (Mono has no
+        /// WPF dispatcher).
+        /// </summary>
+        private sealed class ImmediateDispatcher : IDispatcherScheduler
+        {
+            public DateTimeOffset Now => Scheduler.Immediate.Now;
+
+            public IDisposable Schedule<TState>(TState state, Func<IScheduler, TState, IDisposable> action) => Scheduler.Immediate.Schedule(state, action);
+
+            public IDisposable Schedule<TState>(TState state, TimeSpan dueTime, Func<IScheduler, TState, IDisposable> action) => Scheduler.Immediate.Schedule(state, dueTime, action);
+
+            public IDisposable Schedule<TState>(TState state, DateTimeOffset dueTime, Func<IScheduler, TState, IDisposable> action) => Scheduler.Immediate.Schedule(state, dueTime, action);
         }
 
         [Fact]

@@ -43,8 +43,8 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
 
 		protected override async Task OnInitializeAsync(CancellationToken cancellationToken)
 		{
-			// Subscriptions are made on initialize but disposed on deactivate, so after a
-			// deactivate they are not recreated by a later activation.
+			// Subscriptions are made once, on initialize, so they are disposed only when the
+			// screen closes: a screen deactivated and activated again still follows the scanners.
 			_subscriptions.AddRange(new[]
 			{
 				_messenger.Register<DeviceConnected>()
@@ -57,7 +57,14 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
 							.ObserveOn(_dispatcherScheduler)
 							.Subscribe(async x =>
 							{
-								await OnDeviceHeartbeat(x.DeviceId);
+								// A failed lookup is logged by the service; the device is added at a later ping.
+								try
+								{
+									await OnDeviceHeartbeat(x.DeviceId);
+								}
+								catch (Exception)
+								{
+								}
 							}),
 				_messenger.Register<DeviceSynchroinzed>()
 							.ObserveOn(_dispatcherScheduler)
@@ -91,8 +98,11 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
 
 		protected override async Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
 		{
-			_subscriptions.ForEach(d => d.SafeDispose());
-			_subscriptions.Clear();
+			if (close)
+			{
+				_subscriptions.ForEach(d => d.SafeDispose());
+				_subscriptions.Clear();
+			}
 			await base.OnDeactivateAsync(close, cancellationToken);
 		}
 

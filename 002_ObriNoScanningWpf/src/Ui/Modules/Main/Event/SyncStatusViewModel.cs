@@ -71,10 +71,13 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
 
         protected override async Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
         {
-            // Subscriptions are disposed and the list cleared on deactivation, so no recount runs
-            // while the screen is inactive.
-            _subscriptions.ForEach(d => d.SafeDispose());
-            _subscriptions.Clear();
+            // Subscriptions are made once, on initialize, so they are disposed and the list cleared
+            // only when the screen closes; a screen activated again still recounts.
+            if (close)
+            {
+                _subscriptions.ForEach(d => d.SafeDispose());
+                _subscriptions.Clear();
+            }
 
             await base.OnDeactivateAsync(close, cancellationToken);
         }
