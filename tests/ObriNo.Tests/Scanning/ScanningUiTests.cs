@@ -238,6 +238,42 @@ namespace ObriNo.Tests.Scanning
         }
 
         [Fact]
+        public async Task AClassPickedWhileAnEarlierPickLoadsKeepsItsOwnCompetitors()
+        {
+            using (var app = new ScanningApp(ui: true))
+            {
+                var evt = await app.ImportRound2();
+                await app.SaveClassSettings(evt.EventId, c => { });
+                var detail = (CompetitorViewModel)FormatterServices.GetUninitializedObject(typeof(CompetitorViewModel));
+                var competitors = new CompetitorsViewModel(app.Service, app.Messenger, detail,
+                    app.Container.Resolve<AddCompetitorViewModel>(), app.Container.Resolve<ReRegisterItemsViewModel>(),
+                    app.Container.Resolve<EventClassSettingsViewModel>());
+                competitors.SetEvent(await app.Service.GetEvent(evt.EventId));
+                OnOneThread(competitors.Reload);
+                var jr = competitors.Classes.Single(c => c.Code == "JR");
+                var sx = competitors.Classes.Single(c => c.Code == "SX");
+
+                // JR then SX picked quickly, the JR load ending last: each load's end is run as the dispatcher runs it.
+                var context = new OneThreadContext();
+                SynchronizationContext.SetSynchronizationContext(context);
+                try
+                {
+                    competitors.SelectedClasse = jr;
+                    Assert.True(context.Queue.TryTake(out var jrLoaded, 15000));
+                    competitors.SelectedClasse = sx;
+                    Assert.True(context.Queue.TryTake(out var sxLoaded, 15000));
+                    sxLoaded.Item1(sxLoaded.Item2);
+                    jrLoaded.Item1(jrLoaded.Item2);
+                }
+                finally
+                {
+                    SynchronizationContext.SetSynchronizationContext(null);
+                }
+                Assert.Equal(new[] { "5", "44" }, competitors.Competitors.Select(c => c.Number));
+            }
+        }
+
+        [Fact]
         public async Task TheScannerListFollowsTheScannersAfterTheEventScreenIsActivatedAgain()
         {
             using (var app = new ScanningApp(web: true, ui: true))

@@ -160,7 +160,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
                                              }));
 
                 _subscriptions.Add(_messenger.Register<TyreRegistered>()
-                                             .Where(x => SelectedClasse != null && (string.IsNullOrWhiteSpace(SelectedClasse.Code) || SelectedClasse.Code == x.ClassCode))
+                                             .Where(x => SelectedClasse != null)
                                              .ObserveOnDispatcher()
                                              .Subscribe(async x =>
                                              {
@@ -178,7 +178,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
                                              }));
 
                 _subscriptions.Add(_messenger.Register<TyreUnregistered>()
-                                             .Where(x => SelectedClasse != null && (string.IsNullOrWhiteSpace(SelectedClasse.Code) || SelectedClasse.Code == x.ClassCode))
+                                             .Where(x => SelectedClasse != null)
                                              .ObserveOnDispatcher()
                                              .Subscribe(async x =>
                                              {
@@ -187,7 +187,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
                                              }));
 
                 _subscriptions.Add(_messenger.Register<TyreUpdated>()
-                                             .Where(x => SelectedClasse != null && (string.IsNullOrWhiteSpace(SelectedClasse.Code) || SelectedClasse.Code == x.ClassCode))
+                                             .Where(x => SelectedClasse != null)
                                              .ObserveOnDispatcher()
                                              .Subscribe(async x =>
                                              {
@@ -196,7 +196,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
                                              }));
 
                 _subscriptions.Add(_messenger.Register<TyreDeleted>()
-                                             .Where(x => SelectedClasse != null && (string.IsNullOrWhiteSpace(SelectedClasse.Code) || SelectedClasse.Code == x.ClassCode))
+                                             .Where(x => SelectedClasse != null)
                                              .ObserveOnDispatcher()
                                              .Subscribe(async x =>
                                              {
@@ -308,6 +308,13 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
                                 })
                                 .Where(x => classId == -2 ? !x.Competitor.ScrutineeringCardScanned : x.Competitor.NumberOfDryTyres == 0 || x.Competitor.NumberOfDryTyres < x.SlickTyreWarningThreshold || x.Competitor.NumberOfWetTyres < x.WetTyreWarningThreshold)
                                 .Select(x => x.Competitor);
+                }
+
+                // A load for a class no longer selected ends here, so a slower earlier load does
+                // not overwrite the list of the class selected since.
+                if (SelectedClasse?.ClassId != classId)
+                {
+                    return;
                 }
 
                 // The selection is kept by id, because the list below is rebuilt with new
