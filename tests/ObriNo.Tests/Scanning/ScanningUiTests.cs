@@ -274,6 +274,34 @@ namespace ObriNo.Tests.Scanning
         }
 
         [Fact]
+        public async Task AFailedSearchSaysSoAndClearsTheLastResults()
+        {
+            using (var app = new ScanningApp(ui: true))
+            {
+                var evt = await app.ImportRound2();
+                await app.SaveClassSettings(evt.EventId, c => { });
+                await app.Service.RegisterTyre(evt.EventId, ScanningApp.Tyre(evt, await app.Competitor(evt.EventId, "Ben Carter"), "MG200001", TyreType.Dry), "scanner-1");
+                var search = app.Container.Resolve<SearchViewModel>();
+                search.SearchTerm = "MG200001";
+                await search.Search();
+                Assert.Single(search.SearchResults);
+
+                // The store fails the next search.
+                lock (app.Db.DbLock)
+                using (var db = app.Db.Database())
+                {
+                    db.Execute("DROP TABLE TyreHistory");
+                }
+                await search.Search();
+
+                Assert.Empty(search.SearchResults);
+                Assert.False(search.ShowSearchResults);
+                Assert.True(search.ShowNoResultsMessage);
+                Assert.StartsWith("Search failed: ", search.NoResultsMessageText);
+            }
+        }
+
+        [Fact]
         public async Task TheScannerListFollowsTheScannersAfterTheEventScreenIsActivatedAgain()
         {
             using (var app = new ScanningApp(web: true, ui: true))

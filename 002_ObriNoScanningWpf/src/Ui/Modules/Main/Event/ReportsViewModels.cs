@@ -448,8 +448,13 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
                 ShowNoResultsMessage = !ShowSearchResults;
                 NoResultsMessageText = "No results found for " + (BarcodeSearch ? "Barcode" : "Competitor")+ " search '" + SearchTerm + "'";               
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // A failed search says so in place of the results, not beside the last search's.
+                SearchResults.Clear();
+                ShowSearchResults = false;
+                ShowNoResultsMessage = true;
+                NoResultsMessageText = "Search failed: " + ex.Message;
             }
         }
 
