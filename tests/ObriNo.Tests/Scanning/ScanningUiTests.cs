@@ -169,6 +169,24 @@ namespace ObriNo.Tests.Scanning
         }
 
         [Fact]
+        public async Task TheClassSettingsShowTheGeneralLimitsThatSaveKeepsWithoutTyrePositions()
+        {
+            using (var app = new ScanningApp(ui: true))
+            {
+                await app.Service.SaveSettings(app.Oms.BaseUri, app.Oms.Store.Token, new TyreLimits { RestrictTyres = true }, Enumerable.Empty<AppItemSettings>());
+                var evt = await app.ImportRound2();
+                await app.SaveClassSettings(evt.EventId, c => c.MaxTyresPerChamp = 6);
+                var settings = app.Container.Resolve<EventClassSettingsViewModel>();
+                await settings.Initialize(evt.EventId, () => { });
+                Assert.True(settings.ShowGeneralRestrictions);
+                Assert.False(settings.ShowSpecificRestrictions);
+
+                await settings.Save();
+                Assert.All((await app.Service.GetEventClassSettings(evt.EventId)).Where(c => c.IsRacing), c => Assert.Equal(6, c.MaxTyresPerChamp));
+            }
+        }
+
+        [Fact]
         public async Task RegisteringATyreAgainFromTheCompetitorScreenBringsBackItsRow()
         {
             using (var app = new ScanningApp(ui: true))
