@@ -546,7 +546,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
                                {
                                    var report = CreateReport();
                                    var file   = PrivenexFolders.GetMyDocumentsPath();
-                                   report.ExportToPdf(file);
+                                   file = report.ExportToPdf(file);
                                    System.Diagnostics.Process.Start(file);
                                }
                                catch (Exception exception)

@@ -87,7 +87,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event.Reports
 
                     var path = PrivenexFolders.GetMyDocumentsPath(null);
 
-                    report.ExportToPdf(path);
+                    path = report.ExportToPdf(path);
 
                     Process.Start(path);
                 }
