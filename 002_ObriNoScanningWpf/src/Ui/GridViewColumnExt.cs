@@ -64,7 +64,11 @@ namespace ObriNo.Scanning.Wpf.Ui
             }
             else
             {
-                _visibleWidth = Width;
+                // A second hide finds the width already 0 and keeps the width saved by the first.
+                if (Width != 0)
+                {
+                    _visibleWidth = Width;
+                }
                 Width = 0;
             }
         }

@@ -80,7 +80,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
 
             using (var context = drawing.Open())
             {
-                SolidColorBrush background = null;
+                var background = new SolidColorBrush(Colors.White);
                 var foreground = new SolidColorBrush(Colors.Black);
                 // Modules plus margin on both sides must fit 40 units; e.g. a 25-module code gives
                 // 40 / 29 ≈ 1.38 per module.

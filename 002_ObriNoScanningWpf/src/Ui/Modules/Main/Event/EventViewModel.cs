@@ -33,11 +33,12 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
 			// Only these three panels are tabs; the others are conducted with this screen so they
 			// activate and deactivate with it.
 			Items.AddRange(new IScreen[] { CompetitorsPanel, SearchPanel, ReportsPanel });
+			// The competitors tab opens first; as a tab it activates only while it is the active one.
+			ActiveItem = CompetitorsPanel;
 
 			Header.ConductWith(this);
 			Log.ConductWith(this);
 			ConnectionsVm.ConductWith(this);
-			CompetitorsPanel.ConductWith(this);
 			SyncStatusVm.ConductWith(this);
 		}
 
