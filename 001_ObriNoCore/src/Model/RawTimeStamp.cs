@@ -60,13 +60,8 @@ namespace ObriNo.Core.Model
 			short fractional = 0;
 			if (splittedValue.Length == 2)
 			{
-				fractional = short.Parse(splittedValue[1].PadRight(3, '0'));
-				// Extra fraction digits are dropped by dividing down to three, so "1.2345" gives
-				// 1234 ms; a fraction over five digits overflows short and throws.
-				while (fractional > 999)
-				{
-					fractional /= 10;
-				}
+				// Extra fraction digits are dropped, so "1.2345" gives 1234 ms and "1.0123" 12 ms.
+				fractional = short.Parse(splittedValue[1].PadRight(3, '0').Substring(0, 3));
 			}
 			return new RawTimeStamp(negative ? -(milliseconds + fractional) : milliseconds + fractional);
 		}
@@ -93,20 +88,16 @@ namespace ObriNo.Core.Model
 
 			string[] secondsAndMilliSeconds = splittedValue[splittedValue.Length - 1].Split(new[] {'.'},
 				StringSplitOptions.RemoveEmptyEntries);
-			// With no dot in the last part it is taken as the fraction and seconds become 0, so
-			// "1:30" gives 60300 ms rather than 90 s.
-			int seconds = (secondsAndMilliSeconds.Length == 2) ? int.Parse(secondsAndMilliSeconds[0]) : 0;
-			string fractionalStr = (secondsAndMilliSeconds.Length > 0)
+			// With no dot in the last part it is all seconds, so "1:30" gives 90 s.
+			bool wholeSeconds = !splittedValue[splittedValue.Length - 1].Contains(".");
+			int seconds = (secondsAndMilliSeconds.Length == 2 || wholeSeconds) ? int.Parse(secondsAndMilliSeconds[0]) : 0;
+			string fractionalStr = (secondsAndMilliSeconds.Length > 0 && !wholeSeconds)
 				? secondsAndMilliSeconds[secondsAndMilliSeconds.Length - 1]
 				: string.Empty;
 
 			// Computed in int before widening to long, so about 596 hours or more overflows.
 			long milliseconds = ((hours*60 + minutes)*60 + seconds)*1000;
-			short fractional = short.Parse(fractionalStr.PadRight(3, '0'));
-			while (fractional > 999)
-			{
-				fractional /= 10;
-			}
+			short fractional = short.Parse(fractionalStr.PadRight(3, '0').Substring(0, 3));
 
 			return new RawTimeStamp(negative ? -(milliseconds + fractional) : milliseconds + fractional);
 		}

@@ -122,16 +122,14 @@ namespace ObriNo.Core.Model
             var hours = time.Length == 3 ? int.Parse(time[0]) : 0;
             var minutes = time.Length == 3 ? int.Parse(time[1]) : time.Length == 2 ? int.Parse(time[0]) : 0;
             var secMs = time[time.Length - 1].Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
-            var sec = secMs.Length == 2 ? int.Parse(secMs[0]) : 0;
-            var msStr = secMs.Length > 0 ? secMs[secMs.Length - 1] : string.Empty;
+            var wholeSec = !time[time.Length - 1].Contains(".");
+            var sec = secMs.Length == 2 || wholeSec ? int.Parse(secMs[0]) : 0;
+            var msStr = secMs.Length > 0 && !wholeSec ? secMs[secMs.Length - 1] : string.Empty;
 
             var totalSec = (hours * 3600) + (minutes * 60) + sec;
             var totalMs = totalSec * 1000;
 
-            var ms = short.Parse(msStr.PadRight(3, '0'));
-
-            while (ms > 999)
-                ms /= 10;
+            var ms = short.Parse(msStr.PadRight(3, '0').Substring(0, 3));
 
             return new TimeStamp(neg ? -(totalMs + ms) : totalMs + ms);
         }
@@ -522,7 +520,7 @@ namespace ObriNo.Core.Model
         {
             if (values.IsEmpty())
             {
-                return new TimeStamp(0);
+                return null;
             }
 
             var sorted = values.Select(x => x.LongValue).OrderBy(x => x).ToList();
