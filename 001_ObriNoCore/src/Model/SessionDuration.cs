@@ -244,6 +244,10 @@ namespace ObriNo.Core.Model
 							// not a valid combination
 							return false;
 						}
+						// A bare number before '+' counts as it would at the end: "1h30+2l" is 1h30m + 2 laps.
+						timespanMinutes = timespanMinutes.Add(minutesGiven
+							? TimeSpan.FromSeconds(currNumber)
+							: TimeSpan.FromMinutes(currNumber));
 						currNumber = 0;
 						lastUnitFound = "TIMEPLUS";
 					}

@@ -18,6 +18,21 @@ namespace ObriNo.Tests.Core
         }
 
         [Fact]
+        public void ASecondsPartWithoutAPointIsWholeSeconds()
+        {
+            Assert.Equal(125000, TimeStamp.ParseTime("2:05").LongValue);
+            Assert.Equal(125000, RawTimeStamp.ParseTime("2:05").LongValue);
+        }
+
+        [Fact]
+        public void FractionDigitsPastTheThirdAreDropped()
+        {
+            Assert.Equal(12, TimeStamp.ParseTime("0.0123").LongValue);
+            Assert.Equal(1012, RawTimeStamp.Parse("1.0123").LongValue);
+            Assert.Equal(3723045, RawTimeStamp.ParseTime("1:02:03.0456").LongValue);
+        }
+
+        [Fact]
         public void NegativeTimesKeepTheirSign()
         {
             Assert.Equal(-1500, TimeStamp.ParseTime("-1.500").LongValue);
@@ -77,6 +92,17 @@ namespace ObriNo.Tests.Core
 
             Assert.True(SessionDuration.TryParse("1h30", out var afterHours));
             Assert.Equal(new TimeSpan(1, 30, 0), afterHours.Time);
+        }
+
+        [Fact]
+        public void ABareNumberBeforeThePlusIsKept()
+        {
+            Assert.True(SessionDuration.TryParse("1h30+2l", out var timePlusLaps));
+            Assert.Equal(new TimeSpan(1, 30, 0), timePlusLaps.Time);
+            Assert.Equal(2, timePlusLaps.Laps);
+
+            Assert.True(SessionDuration.TryParse("1h30+2", out var noL));
+            Assert.Equal(new TimeSpan(1, 30, 0), noL.Time);
         }
 
         [Fact]
