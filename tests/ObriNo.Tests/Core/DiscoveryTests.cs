@@ -36,8 +36,7 @@ namespace ObriNo.Tests.Core
             }
         }
 
-        [Fact]
-        public async Task TheServerAnswersAnUnknownRequestWithNak()
+        private static async Task<string> Ask(byte[] request)
         {
             var port = FreeUdpPort();
             using (var server = new AutoDiscoveryServer(NullLogger.Instance, port))
@@ -46,11 +45,25 @@ namespace ObriNo.Tests.Core
                 server.Start();
                 await Task.Delay(500);
 
-                await client.SendAsync(new byte[] { 1, 2, 3 }, 3, new IPEndPoint(IPAddress.Loopback, port));
+                await client.SendAsync(request, request.Length, new IPEndPoint(IPAddress.Loopback, port));
                 var receive = client.ReceiveAsync();
                 Assert.Same(receive, await Task.WhenAny(receive, Task.Delay(3000)));
-                Assert.Equal("NAK", Encoding.ASCII.GetString(receive.Result.Buffer));
+                return Encoding.ASCII.GetString(receive.Result.Buffer);
             }
+        }
+
+        [Fact]
+        public async Task TheServerAnswersAnUnknownRequestWithNak()
+        {
+            Assert.Equal("NAK", await Ask(new byte[] { 1, 2, 3 }));
+        }
+
+        // This machine's host name resolves to no 127.0.x address here, so no local address
+        // shares a prefix with the sender's.
+        [Fact]
+        public async Task TheServerAnswersAV1RequestFromAnotherSubnetWithAnAddress()
+        {
+            Assert.Matches("^ACK:[0-9.]+:", await Ask(new byte[] { 0xa2, 0x99, 0x15 }));
         }
     }
 }

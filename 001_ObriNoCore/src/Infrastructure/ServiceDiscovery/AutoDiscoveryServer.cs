@@ -75,6 +75,10 @@ namespace ObriNo.Core.Infrastructure.ServiceDiscovery
                                                 try
                                                 {
                                                     port = BitConverter.ToInt32(recvBuffer.Skip(3).Take(4).ToArray(), 0);
+                                                    if (port <= IPEndPoint.MinPort || port > IPEndPoint.MaxPort)
+                                                    {
+                                                        port = remote.Port;
+                                                    }
                                                 }
                                                 catch (Exception)
                                                 {
@@ -92,7 +96,7 @@ namespace ObriNo.Core.Infrastructure.ServiceDiscovery
 
                                             var version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
-                                            var serverAddresses = v1Header ? responseAddress.ToString() : string.Join(",", myIps);
+                                            var serverAddresses = v1Header ? (responseAddress ?? myIps.FirstOrDefault())?.ToString() : string.Join(",", myIps);
                                             var answer = $"ACK:{serverAddresses}:{version}";
                                             var sendBuffer = Encoding.ASCII.GetBytes(answer);
                                             _logger.InfoFormat("Replying to {0} with message {1}", udpEndPoint, answer);
@@ -101,7 +105,7 @@ namespace ObriNo.Core.Infrastructure.ServiceDiscovery
                                         else
                                         {
                                             var answer = Encoding.ASCII.GetBytes("NAK");
-                                            _logger.InfoFormat("Invalid request ({0}) from {1}", recvBuffer.Select(x => x.ToString("x").PadLeft(2, '0')), from);
+                                            _logger.InfoFormat("Invalid request ({0}) from {1}", string.Join(" ", recvBuffer.Select(x => x.ToString("x").PadLeft(2, '0'))), from);
                                             _client.Send(answer, answer.Length, from);
                                         }
                                     }

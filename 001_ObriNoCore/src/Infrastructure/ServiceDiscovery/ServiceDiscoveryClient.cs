@@ -189,7 +189,7 @@ namespace ObriNo.Core.Infrastructure.ServiceDiscovery
                                 {
                                     var responseAddresses = parts[1];
                                     var version = parts[2];
-                                    var ping = new Ping();
+                                    using var ping = new Ping();
                                     foreach (var responseAddress in responseAddresses.Split(new[] {','},
                                         StringSplitOptions.RemoveEmptyEntries))
                                     {
