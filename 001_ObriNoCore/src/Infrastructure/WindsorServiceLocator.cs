@@ -63,7 +63,6 @@ namespace ObriNo.Core.Infrastructure
                 foreach (var obj in this._resolvedObjects)
                 {
                     this._container.Release(obj);
-                    (obj as IDisposable)?.Dispose();
                 }
 
                 this._resolvedObjects.Clear();
@@ -72,7 +71,7 @@ namespace ObriNo.Core.Infrastructure
             public void Release(object obj)
             {
                 this._container.Release(obj);
-                (obj as IDisposable)?.Dispose();
+                this._resolvedObjects.Remove(obj);
             }
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Castle.Core;
 using Castle.MicroKernel.Registration;
 using Castle.Windsor;
 using log4net.Appender;
@@ -26,11 +27,11 @@ namespace ObriNo.Tests.Core
             public void Dispose() => Disposed = true;
         }
 
-        private static IWindsorContainer Container()
+        private static IWindsorContainer Container(LifestyleType lifestyle = LifestyleType.Transient)
         {
             var container = new WindsorContainer();
             container.AddFacility<PrivenexLoggerFacility>();
-            container.Register(Component.For<Worker>().LifestyleTransient());
+            container.Register(Component.For<Worker>().LifeStyle.Is(lifestyle));
             return container;
         }
 
@@ -48,6 +49,19 @@ namespace ObriNo.Tests.Core
                 context.Release(worker);
                 Assert.True(worker.Disposed);
                 Assert.False(container.Kernel.ReleasePolicy.HasTrack(worker));
+            }
+        }
+
+        [Fact]
+        public void DisposingAContextLeavesASingletonToTheContainer()
+        {
+            using (var container = Container(LifestyleType.Singleton))
+            {
+                var context = new WindsorServiceLocator(container).CreateResolutionContext();
+                var worker = context.Resolve<Worker>();
+
+                context.Dispose();
+                Assert.False(worker.Disposed);
             }
         }
 
