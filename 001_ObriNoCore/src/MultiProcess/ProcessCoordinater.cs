@@ -188,6 +188,7 @@ namespace ObriNo.Core.MultiProcess
 					}
 
 					pipe.Dispose();
+					childProcess.Dispose();
 					childProcess = null;
 				}
 			}, _cancellationToken.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);

@@ -50,7 +50,12 @@ while True:
 
             coordinater.Dispose();
 
-            Assert.True(helper.WaitForExit(10000));
+            var ended = helper.WaitForExit(10000);
+            if (!ended)
+            {
+                helper.Kill();
+            }
+            Assert.True(ended);
         }
     }
 }
