@@ -69,8 +69,8 @@ namespace TranxDecoderSimulator.DataProviders
 		}
 
 		/// <summary>
-		/// Returns one row per passing, ordered by race time only when cellType is not None, with
-		/// RaceTime and SectorTime derived per competitor afterwards.
+		/// Returns one row per passing, ordered by race time, with RaceTime and SectorTime derived
+		/// per competitor afterwards.
 		/// </summary>
 		public DataTable GetLaps(int raceNo, int numberOfSectors, bool skipRollingLaps, CellTypes cellType, HashSet<Loop> activeLoops)
 		{
@@ -172,8 +172,7 @@ and p.Timestamp >= v.StartTimestamp
 and p.loopId in ({2})
 and p.Status in ({1}) ", raceNo, string.Join(",", decoderStatuses), string.Join(",", activeLoopIds));
 
-				// The photocell union also carries the ORDER BY and the DROP/END statements, so
-				// with no cell type the batch returns passings in no set order.
+				// The ORDER BY below covers the photocell union too.
 				if (cellType != CellTypes.None)
 				{
 					// Aux rows at or after 500 ms before the race start get status 2, earlier ones
@@ -206,8 +205,9 @@ join Session s on s.Id = a.SessionId
 left outer join Loop l on l.id = a.LoopId
 where a.SessionId={0}
 and a.Timestamp >= v.StartTimestamp
-order by zracetime; DROP TABLE _Variables; DROP TABLE _Karts; END;", raceNo);
+", raceNo);
 				}
+				sb.Append("order by zracetime; DROP TABLE _Variables; DROP TABLE _Karts; END;");
 
 				var cmd = sb.ToString();
 				using (var da = new SQLiteDataAdapter(cmd, conn))

@@ -12,6 +12,7 @@ using ObriNo.Tests.Client;
 using ObriNoService.Contracts.Dto;
 using TimingServer;
 using TranxDecoderSimulator;
+using TranxDecoderSimulator.DataProviders;
 using TranxDecoderSimulator.Decoder;
 using TranxDecoderSimulator.Decoder.Photocells;
 using Xunit;
@@ -85,13 +86,10 @@ namespace ObriNo.Tests.Simulator
         }
 
         /// <summary>
-        /// Opens the race simulator on the sample database (made from timing.sql in a temp app-data
-        /// folder) with start/finish and split 1 enabled, picks the event and Heat 1, and runs it with
-        /// no delays; returns the transponders start/finish got, in order (photocell passings as 9991).
+        /// Makes the sample database from timing.sql, and then the given SQL, in the app-data folder; returns its path.
         /// </summary>
-        private static List<string> Replay(Action<RaceSimulator> beforeRun = null, Func<bool> until = null)
+        private static string SampleDb(string appData, string moreSql = "")
         {
-            var appData = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             var db = Path.Combine(appData, "ObriNo", "Sample", "timing.db3");
             Directory.CreateDirectory(Path.GetDirectoryName(db));
             using (var conn = new SQLiteConnection($"Data Source={db}"))
@@ -99,10 +97,22 @@ namespace ObriNo.Tests.Simulator
                 conn.Open();
                 using (var cmd = conn.CreateCommand())
                 {
-                    cmd.CommandText = File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(WindowJobTests).Assembly.Location), "timing.sql"));
+                    cmd.CommandText = File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(WindowJobTests).Assembly.Location), "timing.sql")) + moreSql;
                     cmd.ExecuteNonQuery();
                 }
             }
+            return db;
+        }
+
+        /// <summary>
+        /// Opens the race simulator on the sample database (made from timing.sql in a temp app-data
+        /// folder) with start/finish and split 1 enabled, picks the event and Heat 1, and runs it with
+        /// no delays; returns the transponders start/finish got, in order (photocell passings as 9991).
+        /// </summary>
+        private static List<string> Replay(Action<RaceSimulator> beforeRun = null, Func<bool> until = null)
+        {
+            var appData = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            SampleDb(appData);
             var oldConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
             var decoder = new TranxDecoderSimulator.Decoder.TranxDecoder(false);
@@ -159,6 +169,26 @@ namespace ObriNo.Tests.Simulator
             var got = Replay(sim => Field<CheckBox>(sim, "txpOnly").Checked = true);
             Assert.NotEmpty(got);
             Assert.DoesNotContain("9991", got);
+        }
+
+        [Fact]
+        public void WithNoCellTypeTheLapsComeInRaceTimeOrderWithTheirSectorTimes()
+        {
+            var appData = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            try
+            {
+                // Recorded later than the rest: a start/finish passing of 4100001 between its split 1 (25 s) and its line (35 s).
+                var db = SampleDb(appData, "INSERT INTO Passing VALUES (100, 1, 1, 4100001, 36015000, 50, 120, 1, 2, 1, 0, 0, '2024-06-01 10:00:15.000', 0);");
+                var laps = new SqLiteDataProvider { DatabaseName = db }.GetLaps(1, 0, false, CellTypes.None, new HashSet<Loop> { Loop.SF, Loop.S1 })
+                    .Rows.Cast<DataRow>().ToList();
+                Assert.Equal(laps.Select(r => (long)r["ZRaceTime"]).OrderBy(t => t), laps.Select(r => (long)r["ZRaceTime"]));
+                Assert.Equal(TimeSpan.FromSeconds(5), laps.Single(r => (long)r["ZRaceTime"] == 30000)["SectorTime"]);
+                Assert.DoesNotContain(laps, r => (TimeSpan)r["SectorTime"] < TimeSpan.Zero);
+            }
+            finally
+            {
+                Directory.Delete(appData, true);
+            }
         }
 
         [Fact]
