@@ -117,11 +117,14 @@ namespace TranxDecoderSimulator
 
         protected override void OnClosed(EventArgs e)
         {
-            // The stopped run is waited for, so that it does not reach the form once it is gone.
+            // The stopped run is waited for, so that it does not reach the form once it is gone;
+            // the timing connection ends with the form.
             var runners = _raceRunners.Select(r => r.thread).ToList();
             StopRace();
             runners.ForEach(t => t.Join(1000));
             _decoderSubscriptions.ForEach(d => d.Dispose());
+            _timingServiceClient?.Dispose();
+            _timingSubscriptions.ForEach(d => d.Dispose());
             base.OnClosed(e);
         }
 

@@ -191,6 +191,25 @@ namespace ObriNo.Tests.Simulator
             }
         }
 
+        private static void ConnectToTiming(RaceSimulator sim, StandIn standIn)
+        {
+            Field<TextBox>(sim, "textTimingIp").Text = standIn.Host;
+            Call(sim, "btnConnectToTiming_Click");
+            Peer.PumpUntil(() => Field<TextBox>(sim, "textTimingIp").BackColor == System.Drawing.Color.LightGreen);
+        }
+
+        [Fact]
+        public void ClosingTheRaceSimulatorEndsItsTimingConnection()
+        {
+            using (var standIn = StandIn.Start(false).Result)
+            {
+                var disconnected = false;
+                standIn.Service.Log += line => disconnected |= line == "client disconnected: Simulator";
+                Replay(sim => ConnectToTiming(sim, standIn));
+                Peer.PumpUntil(() => disconnected, 5000);
+            }
+        }
+
         [Fact]
         public void AutoModeFollowsTheSessionAndSendsItsNotificationAndFlag()
         {
@@ -203,9 +222,7 @@ namespace ObriNo.Tests.Simulator
                 });
                 Replay(sim =>
                 {
-                    Field<TextBox>(sim, "textTimingIp").Text = standIn.Host;
-                    Call(sim, "btnConnectToTiming_Click");
-                    Peer.PumpUntil(() => Field<TextBox>(sim, "textTimingIp").BackColor == System.Drawing.Color.LightGreen);
+                    ConnectToTiming(sim, standIn);
                     standIn.Service.StartSession(7);
                     Peer.PumpUntil(() => Field<IDictionary>(sim, "_currentSessionCompetitors").Count == 1);
                 }, () => standIn.Service.Flags.Count == 1);
