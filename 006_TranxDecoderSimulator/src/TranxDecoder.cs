@@ -31,6 +31,11 @@ namespace TranxDecoderSimulator
 
         private Decoder.IDecoder _decoders;
 
+        /// <summary>
+        /// The current decoder's log subscriptions, ended when Go makes the next one.
+        /// </summary>
+        private readonly List<IDisposable> _decoderSubscriptions = new List<IDisposable>();
+
 		private RaceSimulator _sim;
 
 		public TranxDecoder()
@@ -438,6 +443,8 @@ namespace TranxDecoderSimulator
             // Unticking turns the current decoder's loops off, so a new one can take their ports.
             foreach (var box in new[] { StartFinishEnabled, PitInEnabled, PitOutEnabled, Split1Enabled, Split2Enabled, Split3Enabled })
                 box.Checked = false;
+            // The box handlers read _decoders when toggled, so they are attached on the first Go only.
+            var firstSetup = _decoders == null;
 
             if(DecoderTypes.SelectedItem.ToString() == "Tranx2")
             {
@@ -464,6 +471,9 @@ namespace TranxDecoderSimulator
                 return;
             }
 
+            _decoderSubscriptions.ForEach(d => d.Dispose());
+            _decoderSubscriptions.Clear();
+
             // Set initial light status. Note that PitOut doesn't have a light status
             SetLight(StartFinishStatus, Lights.off);
             SetLight(PitInStatus, Lights.off);
@@ -474,84 +484,84 @@ namespace TranxDecoderSimulator
             #region Decoder state subscriptions
             // The lambda reads _decoders each time the box is toggled, so it acts on whichever
             // decoder is current then.
-            StartFinishEnabled.CheckedChanged += (s, args) =>
+            if (firstSetup) StartFinishEnabled.CheckedChanged += (s, args) =>
                 ToggleDecoderState(StartFinishEnabled.Checked, StartFinishStatus, StartFinishPort,
                     _decoders.EnableStartFinish, _decoders.DisableStartFinish, btnHit);
 
             // Both sent and received messages on a loop go through the same red-flash path and
             // appear in the log.
-            _decoders.MessageSent
+            _decoderSubscriptions.Add(_decoders.MessageSent
                 .Where(x => x.Item1 == Decoder.Loop.SF)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.SF, StartFinishStatus, msg.Item2));
+                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.SF, StartFinishStatus, msg.Item2)));
 
-            _decoders.MessageReceived
+            _decoderSubscriptions.Add(_decoders.MessageReceived
                 .Where(x => x.Item1 == Decoder.Loop.SF)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.SF, StartFinishStatus, msg.Item2));
+                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.SF, StartFinishStatus, msg.Item2)));
 
 
-            PitInEnabled.CheckedChanged += (s, args) =>
+            if (firstSetup) PitInEnabled.CheckedChanged += (s, args) =>
                 ToggleDecoderState(PitInEnabled.Checked, PitInStatus, PitInPort,
                     _decoders.EnablePitIn, _decoders.DisablePitIn, null);
 
-            _decoders.MessageSent
+            _decoderSubscriptions.Add(_decoders.MessageSent
                 .Where(x => x.Item1 == Decoder.Loop.PIn)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.PIn, PitInStatus, msg.Item2));
+                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.PIn, PitInStatus, msg.Item2)));
 
-            _decoders.MessageReceived
+            _decoderSubscriptions.Add(_decoders.MessageReceived
                 .Where(x => x.Item1 == Decoder.Loop.PIn)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.PIn, PitInStatus, msg.Item2));
+                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.PIn, PitInStatus, msg.Item2)));
 
 
-            PitOutEnabled.CheckedChanged += (s, args) =>
+            if (firstSetup) PitOutEnabled.CheckedChanged += (s, args) =>
                 ToggleDecoderState(PitOutEnabled.Checked, PitOutStatus, PitOutPort,
                     _decoders.EnablePitOut, _decoders.DisablePitOut, null);
 
-            _decoders.MessageSent
+            _decoderSubscriptions.Add(_decoders.MessageSent
                 .Where(x => x.Item1 == Decoder.Loop.POut)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.POut, PitOutStatus, msg.Item2));
+                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.POut, PitOutStatus, msg.Item2)));
 
-            _decoders.MessageReceived
+            _decoderSubscriptions.Add(_decoders.MessageReceived
                 .Where(x => x.Item1 == Decoder.Loop.POut)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.POut, PitOutStatus, msg.Item2));
+                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.POut, PitOutStatus, msg.Item2)));
 
 
-            Split1Enabled.CheckedChanged += (s, args) =>
+            if (firstSetup) Split1Enabled.CheckedChanged += (s, args) =>
                 ToggleDecoderState(Split1Enabled.Checked, Split1Status, Split1Port,
                     _decoders.EnableS1, _decoders.DisableS1, btnS1Hit);
 
-            _decoders.MessageSent
+            _decoderSubscriptions.Add(_decoders.MessageSent
                 .Where(x => x.Item1 == Decoder.Loop.S1)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.S1, Split1Status, msg.Item2));
+                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.S1, Split1Status, msg.Item2)));
 
-            _decoders.MessageReceived
+            _decoderSubscriptions.Add(_decoders.MessageReceived
                 .Where(x => x.Item1 == Decoder.Loop.S1)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.S1, Split1Status, msg.Item2));
+                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.S1, Split1Status, msg.Item2)));
 
 
-            Split2Enabled.CheckedChanged += (s, args) =>
+            if (firstSetup) Split2Enabled.CheckedChanged += (s, args) =>
                 ToggleDecoderState(Split2Enabled.Checked, Split2Status, Split2Port,
                     _decoders.EnableS2, _decoders.DisableS2, btnS2Hit);
 
-            _decoders.MessageSent
+            _decoderSubscriptions.Add(_decoders.MessageSent
                 .Where(x => x.Item1 == Decoder.Loop.S2)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.S2, Split2Status, msg.Item2));
+                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.S2, Split2Status, msg.Item2)));
 
-            _decoders.MessageReceived
+            _decoderSubscriptions.Add(_decoders.MessageReceived
                 .Where(x => x.Item1 == Decoder.Loop.S2)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.S2, Split2Status, msg.Item2));
+                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.S2, Split2Status, msg.Item2)));
 
 
-            Split3Enabled.CheckedChanged += (s, args) =>
+            if (firstSetup) Split3Enabled.CheckedChanged += (s, args) =>
                ToggleDecoderState(Split3Enabled.Checked, Split3Status, Split3Port,
                    _decoders.EnableS3, _decoders.DisableS3, btnS3Hit);
 
-            _decoders.MessageSent
+            _decoderSubscriptions.Add(_decoders.MessageSent
                 .Where(x => x.Item1 == Decoder.Loop.S3)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.S3, Split3Status, msg.Item2));
+                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.S3, Split3Status, msg.Item2)));
 
-            _decoders.MessageReceived
+            _decoderSubscriptions.Add(_decoders.MessageReceived
                 .Where(x => x.Item1 == Decoder.Loop.S3)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.S3, Split3Status, msg.Item2));
+                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.S3, Split3Status, msg.Item2)));
             #endregion
 
         }

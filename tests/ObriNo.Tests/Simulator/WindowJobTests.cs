@@ -8,6 +8,7 @@ using System.IO.Ports;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using Castle.DynamicProxy;
 using ObriNo.Tests.Client;
 using ObriNoService.Contracts.Dto;
 using TimingServer;
@@ -82,6 +83,36 @@ namespace ObriNo.Tests.Simulator
                 var list = Application.OpenForms.OfType<frmListPorts>().Single();
                 Assert.Equal(SerialPort.GetPortNames(), Field<ListBox>(list, "lbPorts").Items.Cast<string>());
                 list.Close();
+            }
+        }
+
+        /// <summary>
+        /// Stands in for the decoder behind the loop boxes, listing the calls it gets.
+        /// </summary>
+        private sealed class DecoderCalls : List<string>, IInterceptor
+        {
+            public void Intercept(IInvocation invocation)
+            {
+                Add(invocation.Method.Name);
+                if (invocation.Method.ReturnType == typeof(Tuple<string, Loop>)) invocation.ReturnValue = Tuple.Create("", Loop.SF);
+            }
+        }
+
+        [Fact]
+        public void AfterASecondGoOneTickEnablesTheLoopOnce()
+        {
+            using (var main = new TranxDecoderSimulator.TranxDecoder())
+            {
+                main.Show();
+                Field<ComboBox>(main, "DecoderTypes").SelectedItem = "Tranx2";
+                Call(main, "SetupDecoders_Click");
+                Call(main, "SetupDecoders_Click");
+                var calls = new DecoderCalls();
+                main.GetType().GetField("_decoders", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .SetValue(main, new ProxyGenerator().CreateInterfaceProxyWithoutTarget<IDecoder>(calls));
+                Field<CheckBox>(main, "StartFinishEnabled").Checked = true;
+                Field<CheckBox>(main, "StartFinishEnabled").Checked = false;
+                Assert.Equal(new[] { "EnableStartFinish", "DisableStartFinish" }, calls);
             }
         }
 
