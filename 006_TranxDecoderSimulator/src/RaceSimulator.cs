@@ -32,7 +32,7 @@ namespace TranxDecoderSimulator
         private TimeSpan _pauseTimestamp;
         private bool _paused;
         /// <summary>
-        /// Length of the latest pause in ms, subtracted from the replay clock.
+        /// Length of the run's pauses in ms, subtracted from the replay clock.
         /// </summary>
         private double _offset;
 
@@ -384,10 +384,10 @@ namespace TranxDecoderSimulator
 
         private void BtnRunClick(object sender, EventArgs e)
         {
-            // Resume keeps the same thread and only records the pause length for the replay clock.
+            // Resume keeps the same thread and only adds the pause length to the replay clock's offset.
             if (_paused)
             {
-                _offset = (_decoders.CurrentTime - _pauseTimestamp).TotalMilliseconds;
+                _offset += (_decoders.CurrentTime - _pauseTimestamp).TotalMilliseconds;
                 _paused = false;
             }
             else
@@ -396,7 +396,7 @@ namespace TranxDecoderSimulator
                 var cts = new CancellationTokenSource();
                 // StopRace has just cleared the list, so this starts only the new thread; starting
                 // a thread twice would throw.
-                _raceRunners.Add((new Thread(() => RunRace(_decoders, true, false, cts.Token)), cts));
+                _raceRunners.Add((new Thread(() => RunRace(_decoders, true, false, cts.Token)) { IsBackground = true }, cts));
                 foreach (var (thread, _) in _raceRunners)
                     thread.Start();
             }
@@ -406,7 +406,7 @@ namespace TranxDecoderSimulator
         {
             StopRace();
             var cts = new CancellationTokenSource();
-            _raceRunners.Add((new Thread(() => RunRace(_decoders, true, true, cts.Token)), cts));
+            _raceRunners.Add((new Thread(() => RunRace(_decoders, true, true, cts.Token)) { IsBackground = true }, cts));
             foreach (var (thread, _) in _raceRunners)
                 thread.Start();
         }
@@ -414,8 +414,9 @@ namespace TranxDecoderSimulator
         private void StopRace()
         {
             _running = false;
-            // Marshalled to the UI thread because the worker's finally block also calls StopRace.
-            this.BeginInvoke(new Action(() => tbTxDelay.Enabled = true ));
+            // Queued on the UI thread, as the run's start queues the lock of the boxes that re-sort
+            // the grid.
+            this.BeginInvoke(new Action(() => tbTxDelay.Enabled = SortSelection.Enabled = true ));
             foreach (var (thread, cts) in _raceRunners)
             {
                 cts.Cancel();
@@ -429,22 +430,26 @@ namespace TranxDecoderSimulator
             try
             {
                 _running = true;
-                this.BeginInvoke(new Action(() => tbTxDelay.Enabled = false));
-                int txDelay = int.TryParse(tbTxDelay.Text, out var td) ? td : 0;
+                // The run walks the grid by index, so nothing may re-sort it until the run stops;
+                // the controls and the grid are read and coloured on the UI thread.
+                this.BeginInvoke(new Action(() => tbTxDelay.Enabled = SortSelection.Enabled = false));
+                // A re-sort still pending from the delay box is done before the run walks the grid.
+                Invoke(new Action(() => { if (_txDelayChangedTimer.Enabled && _data != null) { _txDelayChangedTimer.Stop(); SortTable(_data); } }));
+                int txDelay = (int)Invoke(new Func<int>(() => int.TryParse(tbTxDelay.Text, out var td) ? td : 0));
                 // "Transponder passings only" leaves the photocell rows out of this run.
-                var transponderPassingsOnly = txpOnly.Checked;
+                var transponderPassingsOnly = (bool)Invoke(new Func<bool>(() => txpOnly.Checked));
                 if (highlightGrid)
                 {
-                    ResetRowColours();
+                    Invoke(new Action(ResetRowColours));
                 }
                 // auxFlags is read as a boxed long; a column of any other type would throw on the
                 // cast.
-                var containsNonPassingRows = dgLaps.Rows.Cast<DataGridViewRow>().Any(r =>
+                var containsNonPassingRows = (bool)Invoke(new Func<bool>(() => dgLaps.Rows.Cast<DataGridViewRow>().Any(r =>
                 {
                     var cell = r.Cells["auxFlags"];
                     var cellValue = cell?.Value;
                     return cellValue != null && cellValue != (object)DBNull.Value && (long)cellValue == 2;
-                });
+                })));
                 _offset = 0;
                 // Floored so the absolute times sent below start on a whole second.
                 _startTime = TimeSpan.FromSeconds(Math.Floor(decoders.CurrentTime.TotalSeconds));
@@ -495,7 +500,7 @@ namespace TranxDecoderSimulator
                                 // A missing status counts as 0, which is never highlighted.
                                 var status = Convert.ToByte(row.Cells["Status"].Value ?? 0);
                                 // Replay clock in milliseconds since the run began, less _offset
-                                // (the length of the last pause), so a resumed run carries on from
+                                // (the length of the pauses), so a resumed run carries on from
                                 // the row where it stopped rather than catching up.
                                 var simTimeMs = (decoders.CurrentTime - _startTime)
                                     .TotalSeconds * 1000 - _offset;
@@ -619,7 +624,7 @@ namespace TranxDecoderSimulator
                                         // OnTransponderStateChanged.
                                         if (status > 0)
                                         {
-                                            row.DefaultCellStyle.BackColor = GetRunColour(transonder, status);
+                                            dgLaps.BeginInvoke(new Action(() => row.DefaultCellStyle.BackColor = GetRunColour(transonder, status)));
                                             _lastRowRaceTime = tsFormatted;
                                         }
 
@@ -652,11 +657,11 @@ namespace TranxDecoderSimulator
             finally
             {
                 // Whatever ends the run (cancellation, the last row or an exception), the
-                // photocell is stopped; the run state is reset unless a stop (or a new run's
-                // start) has already done so.
+                // photocell is stopped; the run state is reset, on the UI thread, unless a stop
+                // (or a new run's start) has already done so.
                 StopPhotocell();
                 if (!ct.IsCancellationRequested)
-                    StopRace();
+                    BeginInvoke(new Action(() => { if (!ct.IsCancellationRequested) StopRace(); }));
             }
         }
 
@@ -903,7 +908,9 @@ namespace TranxDecoderSimulator
 
         private void SendNotification(string number, DriverNotificationType notificationType)
         {
-            if (_timingServiceClient != null && _currentTimingSession != null)
+            // Read once: a session change on the client's thread may clear it meanwhile.
+            var session = _currentTimingSession;
+            if (_timingServiceClient != null && session != null)
             {
                 // Exactly one competitor with this number gets a driver notification. None or
                 // several fall back to a session-wide flag, sent only when the type's value is
@@ -913,14 +920,14 @@ namespace TranxDecoderSimulator
                 if (drivers.Count == 1)
                 {
                     var driverId = drivers[0];
-                    _timingServiceClient.DriverNotification.AddDriverNotification(_currentTimingSession.SessionId, driverId.Value.RaceCompetitorId, number, "", notificationType, false);
+                    _timingServiceClient.DriverNotification.AddDriverNotification(session.SessionId, driverId.Value.RaceCompetitorId, number, "", notificationType, false);
                 }
                 else
                 {
                     var flagTypes = Enum.GetValues(typeof(NotificationFlagTypeInfo)).Cast<int>();
                     if (flagTypes.Contains((int)notificationType) && notificationType != DriverNotificationType.Message && notificationType != DriverNotificationType.Incident)
                     {
-                        _timingServiceClient.DriverNotification.AddNotificationFlag(_currentTimingSession.SessionId, notificationType);
+                        _timingServiceClient.DriverNotification.AddNotificationFlag(session.SessionId, notificationType);
                     }
                 }
             }

@@ -203,6 +203,23 @@ namespace ObriNo.Tests.Simulator
         }
 
         [Fact]
+        public void NothingReSortsTheGridWhileAReplayRunsSoEveryReplayedPassingKeepsItsRunColour()
+        {
+            // Run right after the race is picked, with the first Tx delay's re-sort still pending.
+            var sortEnabled = new List<bool>();
+            var runColours = new[] { System.Drawing.Color.FromArgb(230, 164, 71), System.Drawing.Color.FromArgb(116, 214, 139) };
+            DataGridView grid = null;
+            Replay(sim =>
+            {
+                var sort = Field<ComboBox>(sim, "SortSelection");
+                sort.EnabledChanged += (s, e) => sortEnabled.Add(sort.Enabled);
+                grid = Field<DataGridView>(sim, "dgLaps");
+            }, () => sortEnabled.Count == 2 && grid.Rows.Cast<DataGridViewRow>().Where(r => (r.DataBoundItem as DataRowView)?["src"] as string == "tx")
+                .All(r => runColours.Contains(r.DefaultCellStyle.BackColor)));
+            Assert.Equal(new[] { false, true }, sortEnabled);
+        }
+
+        [Fact]
         public void WithNoCellTypeTheLapsComeInRaceTimeOrderWithTheirSectorTimes()
         {
             var appData = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
