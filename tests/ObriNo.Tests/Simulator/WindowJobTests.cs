@@ -8,10 +8,12 @@ using System.IO.Ports;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using Castle.DynamicProxy;
 using ObriNo.Tests.Client;
 using ObriNoService.Contracts.Dto;
 using TimingServer;
 using TranxDecoderSimulator;
+using TranxDecoderSimulator.DataProviders;
 using TranxDecoderSimulator.Decoder;
 using TranxDecoderSimulator.Decoder.Photocells;
 using Xunit;
@@ -85,13 +87,40 @@ namespace ObriNo.Tests.Simulator
         }
 
         /// <summary>
-        /// Opens the race simulator on the sample database (made from timing.sql in a temp app-data
-        /// folder) with start/finish and split 1 enabled, picks the event and Heat 1, and runs it with
-        /// no delays; returns the transponders start/finish got, in order (photocell passings as 9991).
+        /// Stands in for the decoder behind the loop boxes, listing the calls it gets.
         /// </summary>
-        private static List<string> Replay(Action<RaceSimulator> beforeRun = null, Func<bool> until = null)
+        private sealed class DecoderCalls : List<string>, IInterceptor
         {
-            var appData = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            public void Intercept(IInvocation invocation)
+            {
+                Add(invocation.Method.Name);
+                if (invocation.Method.ReturnType == typeof(Tuple<string, Loop>)) invocation.ReturnValue = Tuple.Create("", Loop.SF);
+            }
+        }
+
+        [Fact]
+        public void AfterASecondGoOneTickEnablesTheLoopOnce()
+        {
+            using (var main = new TranxDecoderSimulator.TranxDecoder())
+            {
+                main.Show();
+                Field<ComboBox>(main, "DecoderTypes").SelectedItem = "Tranx2";
+                Call(main, "SetupDecoders_Click");
+                Call(main, "SetupDecoders_Click");
+                var calls = new DecoderCalls();
+                main.GetType().GetField("_decoders", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .SetValue(main, new ProxyGenerator().CreateInterfaceProxyWithoutTarget<IDecoder>(calls));
+                Field<CheckBox>(main, "StartFinishEnabled").Checked = true;
+                Field<CheckBox>(main, "StartFinishEnabled").Checked = false;
+                Assert.Equal(new[] { "EnableStartFinish", "DisableStartFinish" }, calls);
+            }
+        }
+
+        /// <summary>
+        /// Makes the sample database from timing.sql, and then the given SQL, in the app-data folder; returns its path.
+        /// </summary>
+        private static string SampleDb(string appData, string moreSql = "")
+        {
             var db = Path.Combine(appData, "ObriNo", "Sample", "timing.db3");
             Directory.CreateDirectory(Path.GetDirectoryName(db));
             using (var conn = new SQLiteConnection($"Data Source={db}"))
@@ -99,10 +128,22 @@ namespace ObriNo.Tests.Simulator
                 conn.Open();
                 using (var cmd = conn.CreateCommand())
                 {
-                    cmd.CommandText = File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(WindowJobTests).Assembly.Location), "timing.sql"));
+                    cmd.CommandText = File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(WindowJobTests).Assembly.Location), "timing.sql")) + moreSql;
                     cmd.ExecuteNonQuery();
                 }
             }
+            return db;
+        }
+
+        /// <summary>
+        /// Opens the race simulator on the sample database (made from timing.sql in a temp app-data
+        /// folder) with start/finish and split 1 enabled, picks the event and Heat 1, and runs it with
+        /// no delays; returns the transponders start/finish got, in order (photocell passings as 9991).
+        /// </summary>
+        private static List<string> Replay(Action<RaceSimulator> beforeRun = null, Func<bool> until = null)
+        {
+            var appData = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            SampleDb(appData);
             var oldConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
             var decoder = new TranxDecoderSimulator.Decoder.TranxDecoder(false);
@@ -162,6 +203,62 @@ namespace ObriNo.Tests.Simulator
         }
 
         [Fact]
+        public void NothingReSortsTheGridWhileAReplayRunsSoEveryReplayedPassingKeepsItsRunColour()
+        {
+            // Run right after the race is picked, with the first Tx delay's re-sort still pending.
+            var sortEnabled = new List<bool>();
+            var runColours = new[] { System.Drawing.Color.FromArgb(230, 164, 71), System.Drawing.Color.FromArgb(116, 214, 139) };
+            DataGridView grid = null;
+            Replay(sim =>
+            {
+                var sort = Field<ComboBox>(sim, "SortSelection");
+                sort.EnabledChanged += (s, e) => sortEnabled.Add(sort.Enabled);
+                grid = Field<DataGridView>(sim, "dgLaps");
+            }, () => sortEnabled.Count == 2 && grid.Rows.Cast<DataGridViewRow>().Where(r => (r.DataBoundItem as DataRowView)?["src"] as string == "tx")
+                .All(r => runColours.Contains(r.DefaultCellStyle.BackColor)));
+            Assert.Equal(new[] { false, true }, sortEnabled);
+        }
+
+        [Fact]
+        public void WithNoCellTypeTheLapsComeInRaceTimeOrderWithTheirSectorTimes()
+        {
+            var appData = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            try
+            {
+                // Recorded later than the rest: a start/finish passing of 4100001 between its split 1 (25 s) and its line (35 s).
+                var db = SampleDb(appData, "INSERT INTO Passing VALUES (100, 1, 1, 4100001, 36015000, 50, 120, 1, 2, 1, 0, 0, '2024-06-01 10:00:15.000', 0);");
+                var laps = new SqLiteDataProvider { DatabaseName = db }.GetLaps(1, 0, false, CellTypes.None, new HashSet<Loop> { Loop.SF, Loop.S1 })
+                    .Rows.Cast<DataRow>().ToList();
+                Assert.Equal(laps.Select(r => (long)r["ZRaceTime"]).OrderBy(t => t), laps.Select(r => (long)r["ZRaceTime"]));
+                Assert.Equal(TimeSpan.FromSeconds(5), laps.Single(r => (long)r["ZRaceTime"] == 30000)["SectorTime"]);
+                Assert.DoesNotContain(laps, r => (TimeSpan)r["SectorTime"] < TimeSpan.Zero);
+            }
+            finally
+            {
+                Directory.Delete(appData, true);
+            }
+        }
+
+        private static void ConnectToTiming(RaceSimulator sim, StandIn standIn)
+        {
+            Field<TextBox>(sim, "textTimingIp").Text = standIn.Host;
+            Call(sim, "btnConnectToTiming_Click");
+            Peer.PumpUntil(() => Field<TextBox>(sim, "textTimingIp").BackColor == System.Drawing.Color.LightGreen);
+        }
+
+        [Fact]
+        public void ClosingTheRaceSimulatorEndsItsTimingConnection()
+        {
+            using (var standIn = StandIn.Start(false).Result)
+            {
+                var disconnected = false;
+                standIn.Service.Log += line => disconnected |= line == "client disconnected: Simulator";
+                Replay(sim => ConnectToTiming(sim, standIn));
+                Peer.PumpUntil(() => disconnected, 5000);
+            }
+        }
+
+        [Fact]
         public void AutoModeFollowsTheSessionAndSendsItsNotificationAndFlag()
         {
             using (var standIn = StandIn.Start(false).Result)
@@ -173,9 +270,7 @@ namespace ObriNo.Tests.Simulator
                 });
                 Replay(sim =>
                 {
-                    Field<TextBox>(sim, "textTimingIp").Text = standIn.Host;
-                    Call(sim, "btnConnectToTiming_Click");
-                    Peer.PumpUntil(() => Field<TextBox>(sim, "textTimingIp").BackColor == System.Drawing.Color.LightGreen);
+                    ConnectToTiming(sim, standIn);
                     standIn.Service.StartSession(7);
                     Peer.PumpUntil(() => Field<IDictionary>(sim, "_currentSessionCompetitors").Count == 1);
                 }, () => standIn.Service.Flags.Count == 1);
