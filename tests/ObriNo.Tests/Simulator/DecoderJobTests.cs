@@ -74,6 +74,70 @@ namespace ObriNo.Tests.Simulator
         }
 
         [Fact]
+        public void Tranx3PassingsAndStatusDropGpsOnceItIsUnticked()
+        {
+            var port = FreePort.Next();
+            var decoder = new Tranx3Decoder(port, 270050);
+            try
+            {
+                decoder.Start();
+                using (var peer = new Peer(port, P3Message.Eor))
+                {
+                    decoder.GpsSychronised = true;
+                    decoder.GpsSychronised = false;
+                    Assert.False(decoder.GpsSychronised);
+                    decoder.SendPassing(4100001, 40, 120, 36000000UL);
+                    // The loop's status record, sent every 5 s, may come first.
+                    byte[] passing;
+                    do passing = Unescape(peer.Next()); while (passing[8] != (byte)P3RecordType.Passing);
+                    // The flags (08) follow the 10 byte header and the #, Tx, RTC, Sig and Hits fields: no GPS bit, and DID (81), no UTC (10), next.
+                    Assert.Equal(new byte[] { 0x08, 2, 0, 0, 0x81 }, passing.Skip(10 + 6 + 6 + 10 + 4 + 4).Take(5));
+                    decoder.SendNoise(10);
+                    // GPS 1: connected, not synchronised.
+                    Assert.Equal(new byte[] { 0x06, 1, 1 }, Unescape(peer.Next()).Skip(10 + 4).Take(3));
+                }
+            }
+            finally
+            {
+                decoder.Dispose();
+            }
+        }
+
+        [Fact]
+        public async Task Tranx3KeepsSendingWhileClientsComeAndGo()
+        {
+            var port = FreePort.Next();
+            var decoder = new Tranx3Decoder(port, 270050);
+            try
+            {
+                decoder.Start();
+                using (new Peer(port, P3Message.Eor))
+                {
+                    var churn = Task.Run(() => { for (var i = 0; i < 300; i++) using (var client = new TcpClient("127.0.0.1", port)) client.GetStream().ReadByte(); });
+                    while (!churn.IsCompleted) decoder.SendPassing(4100001, 40, 120, 36000000UL);
+                    await churn;
+                }
+            }
+            finally
+            {
+                decoder.Dispose();
+            }
+        }
+
+        [Fact]
+        public void P3MessageParsesEscapedRequestsAndSkipsFieldData()
+        {
+            var getTime = new P3Message(P3RecordType.GetTime, new P3Field[] { new P3RequestField("", 1), new P3RequestField("", 4) }).GetBytes(0);
+            Assert.Contains(P3Message.Esc, getTime.Skip(1).Take(getTime.Length - 2));
+            // At offset 1 of the buffer, the end byte left out as the decoder leaves it.
+            var parsed = P3Message.Parse(new byte[] { 0 }.Concat(getTime).ToArray(), 1, getTime.Length - 1);
+            Assert.StartsWith($"{P3RecordType.GetTime}: RTC:", parsed?.ToString());
+            // The flags field's data, 01 00, is no RTC request.
+            var withData = new P3Message(P3RecordType.GetTime, new P3Field[] { new P3WordField("Flags", 4, 1) }).GetBytes(0);
+            Assert.Equal($"{P3RecordType.GetTime}: ", P3Message.Parse(withData, 0, withData.Length - 1)?.ToString());
+        }
+
+        [Fact]
         public async Task ChronelecUdpAnswersStartAndResendsAPassingUntilAcknowledged()
         {
             int FreeUdpPort() { using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0))) return ((IPEndPoint)probe.Client.LocalEndPoint).Port; }

@@ -61,13 +61,15 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
                 return null;
 
             var length = msgLength;
-            // Each escape pair collapses into one byte and shortens the logical length by one.
-            for (var i = msgStart; i < msgLength; i++)
+            // Each escape pair collapses into one byte, moving the bytes that follow down, and
+            // shortens the logical length by one.
+            for (int i = msgStart, j = msgStart; i < msgStart + msgLength; i++, j++)
                 if (buffer[i] == Esc && i + 1 < buffer.Length) {
-                    buffer[i] = (byte) (buffer[i + 1] - 32);
+                    buffer[j] = (byte) (buffer[i + 1] - 32);
                     i++;
                     length--;
                 }
+                else buffer[j] = buffer[i];
 
             var crc = new[] {buffer[4 + msgStart], buffer[5 + msgStart]}.UShortValue();
             // The CRC bytes are zeroed to match how the sender computed it.
@@ -80,13 +82,13 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
             var cmd = new[] {buffer[8 + msgStart], buffer[9 + msgStart]}.UShortValue();
             switch ((P3RecordType) cmd) {
                 case P3RecordType.GetTime:
-                    return ParseTimeMessage(flags, buffer, msgStart + 10, msgLength - 10);
+                    return ParseTimeMessage(flags, buffer, msgStart + 10, length - 10);
                 case P3RecordType.Version:
-                    return ParseVersionMessage(flags, buffer, msgStart + 10, msgLength - 10);
+                    return ParseVersionMessage(flags, buffer, msgStart + 10, length - 10);
                 case P3RecordType.Resend:
-                    return ParseResendPassingsMessage(flags, buffer, msgStart + 10, msgLength - 10);
+                    return ParseResendPassingsMessage(flags, buffer, msgStart + 10, length - 10);
                 case P3RecordType.Session:
-                    return ParseSessionMessage(flags, buffer, msgStart + 10, msgLength - 10);
+                    return ParseSessionMessage(flags, buffer, msgStart + 10, length - 10);
             }
 
             return null;
@@ -129,8 +131,9 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
                         break;
                 }
 
-                // Advances by the id byte plus the width of the length field.
-                i = i + 1 + field.Item2;
+                // Advances by the id byte, the width of the length field and the stated length, at
+                // most to the end.
+                i = (int) Math.Min(end, i + 1L + field.Item2 + field.Item1);
             }
 
             return new P3Message(P3RecordType.GetTime, requestFields.ToArray());

@@ -69,15 +69,15 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
         private Tuple<float, float> _gpsLatLong;
 
         /// <summary>
-        /// Setting true also marks GPS as connected and fixes a position; setting false only
-        /// rebuilds the state from what is already stored.
+        /// Setting true also marks GPS as connected and fixes a position; setting false clears the
+        /// synchronisation and keeps the connection and position.
         /// </summary>
         public bool GpsSychronised {
             get => _gpsSychronised;
             set {
                 _gpsConnected |= value;
+                _gpsSychronised = value;
                 if (value) {
-                    _gpsSychronised = true;
                     _gpsLatLong = Tuple.Create(51.450333f, 0.286022f);
                 }
 
@@ -93,8 +93,8 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
         public bool RecordResendRequested { get; private set; }
 
         public void Dispose() {
-            IsRunning = false;
-            foreach (var client in _clients.ToList()) client.Close();
+            lock (_listener) IsRunning = false;
+            lock (_clients) foreach (var client in _clients.ToList()) client.Close();
             _listener.Stop();
         }
 
@@ -109,10 +109,11 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
         }
 
         public void Stop() {
-            // Cleared first, so the accept callback that the listener's stop completes does not re-arm; the
-            // clients are closed from a copy, since the reader of each closed client removes it from the list.
-            IsRunning = false;
-            foreach (var client in _clients.ToList()) client.Close();
+            // Cleared first, and under the lock that the accept callback checks and re-arms in, so no callback
+            // re-arms on the stopped listener; the clients are closed from a copy, since the reader of each
+            // closed client removes it from the list.
+            lock (_listener) IsRunning = false;
+            lock (_clients) foreach (var client in _clients.ToList()) client.Close();
             _listener.Stop();
         }
 
@@ -138,27 +139,30 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
 
         /// <summary>
         /// Clients found disconnected are closed and dropped after the loop, because the list
-        /// cannot change while it is being walked; write errors are ignored.
+        /// cannot change while it is being walked; write errors are ignored. The list is locked
+        /// throughout, so accepts and readers wait and records from other threads do not interleave.
         /// </summary>
         private void SendMessage(P3Message msg) {
             var data = msg.GetBytes(_decoderId);
             var brokenClients = new List<TcpClient>();
-            foreach (var client in _clients)
-                try {
-                    if (!client.Connected) {
-                        client.Close();
-                        brokenClients.Add(client);
+            lock (_clients) {
+                foreach (var client in _clients)
+                    try {
+                        if (!client.Connected) {
+                            client.Close();
+                            brokenClients.Add(client);
+                        }
+                        else {
+                            var readStream = client.GetStream();
+                            readStream.Write(data, 0, data.Length);
+                            readStream.Flush();
+                        }
                     }
-                    else {
-                        var readStream = client.GetStream();
-                        readStream.Write(data, 0, data.Length);
-                        readStream.Flush();
+                    catch (Exception ex) {
                     }
-                }
-                catch (Exception ex) {
-                }
 
-            foreach (var brokenClient in brokenClients) _clients.Remove(brokenClient);
+                foreach (var brokenClient in brokenClients) _clients.Remove(brokenClient);
+            }
             _messageSent.OnNext(msg.ToString());
         }
 
@@ -251,7 +255,7 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
             try {
                 var listener = result.AsyncState as TcpListener;
                 var client = listener.EndAcceptTcpClient(result);
-                _clients.Add(client);
+                lock (_clients) _clients.Add(client);
                 ReadSocket(client).NotAwaited(NullLogger.Instance);
             }
             catch (Exception ex) {
@@ -259,8 +263,8 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
             }
 
             // Rearms the accept after a failure too, so one bad connection does not stop
-            // listening.
-            if (IsRunning) _listener.BeginAcceptTcpClient(AddListener, _listener);
+            // listening; Stop clears IsRunning under the same lock.
+            lock (_listener) if (IsRunning) _listener.BeginAcceptTcpClient(AddListener, _listener);
         }
 
         private async Task ReadSocket(TcpClient client) {
@@ -311,7 +315,7 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
             }
 
             // A read of zero bytes means the peer has closed the connection.
-            _clients.Remove(client);
+            lock (_clients) _clients.Remove(client);
             readStream.Close();
             readStream.Dispose();
             client.Close();
