@@ -92,13 +92,15 @@ namespace TranxDecoderSimulator.Decoder
 
         public void Stop()
         {
-            // Cleared first, so the accept callback that the listener's stop completes does not re-arm; the
-            // clients are closed from a copy, since the reader of each closed client removes it from the list.
-            _running = false;
-            foreach (var client in _clients.ToList())
-            {
-                client.Close();
-            }
+            // Cleared first, and under the lock that the accept callback checks and re-arms in, so no callback
+            // re-arms on the stopped listener; the clients are closed from a copy, since the reader of each
+            // closed client removes it from the list.
+            lock (_listener) _running = false;
+            lock (_clients)
+                foreach (var client in _clients.ToList())
+                {
+                    client.Close();
+                }
 
             _listener.Stop();
         }
@@ -281,7 +283,7 @@ namespace TranxDecoderSimulator.Decoder
                 // error is ignored and the accept loop is re-armed only while the simulator is
                 // running.
                 var client = listener.EndAcceptTcpClient(result);
-                _clients.Add(client);
+                lock (_clients) _clients.Add(client);
                 var state = new StateObject {Client = client};
                 client.Client.BeginReceive(state.buffer, 0, StateObject.BufferSize, SocketFlags.None, ReceiveCallback, state);
             }
@@ -290,7 +292,7 @@ namespace TranxDecoderSimulator.Decoder
 
             }
 
-            if (_running) _listener.BeginAcceptTcpClient(AddListener, _listener);
+            lock (_listener) if (_running) _listener.BeginAcceptTcpClient(AddListener, _listener);
         }
 
         private void ReceiveCallback(IAsyncResult ar)
@@ -319,7 +321,7 @@ namespace TranxDecoderSimulator.Decoder
                 else
                 {
                     // A zero-byte read means the peer closed the connection.
-                    _clients.Remove(client);
+                    lock (_clients) _clients.Remove(client);
                     subSocket.Close();
                     subSocket.Dispose();
                     client.Close();
@@ -333,7 +335,7 @@ namespace TranxDecoderSimulator.Decoder
                 {
                     if (client != null)
                     {
-                        _clients.Remove(client);
+                        lock (_clients) _clients.Remove(client);
                         subSocket?.Dispose();
                         client.Close();
                     }
@@ -603,11 +605,12 @@ namespace TranxDecoderSimulator.Decoder
 
         public void Dispose()
         {
-            _running = false;
-            foreach (var client in _clients.ToList())
-            {
-                client.Close();
-            }
+            lock (_listener) _running = false;
+            lock (_clients)
+                foreach (var client in _clients.ToList())
+                {
+                    client.Close();
+                }
 
             _listener.Stop();
         }
