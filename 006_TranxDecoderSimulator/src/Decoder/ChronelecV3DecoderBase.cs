@@ -447,9 +447,9 @@ namespace TranxDecoderSimulator.Decoder
 
             var absTimestamp = Math.Abs(timestamp);
             var intPart = (int)absTimestamp;
-            // The fraction is truncated to whole milliseconds. Example: 3725.5 gives intPart 3725
+            // The fraction is rounded to whole milliseconds. Example: 3725.5 gives intPart 3725
             // and fracPart 500, which is 01:02'05"500.
-            var fracPart = (short)((absTimestamp - intPart) * 1000);
+            var fracPart = (short)Math.Round((absTimestamp - intPart) * 1000);
 
             var intTimestamp = intPart;
 
@@ -505,7 +505,7 @@ namespace TranxDecoderSimulator.Decoder
                 Debug.WriteLine($"{DateTime.Now:HH:mm:ss.fffff} processing item {_seq}");
 
                 var sent = false;
-                while (!sent)
+                while (!sent && !tok.IsCancellationRequested)
                 {
                     try
                     {
@@ -540,6 +540,9 @@ namespace TranxDecoderSimulator.Decoder
                     }
                     catch (Exception)
                     {
+                        // A failed send, like an unanswered one, is resent after 2 s; cancellation
+                        // ends the wait.
+                        tok.WaitHandle.WaitOne(TimeSpan.FromSeconds(2));
                     }
                 }
             }

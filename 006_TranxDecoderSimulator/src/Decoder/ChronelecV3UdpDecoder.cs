@@ -37,13 +37,14 @@ namespace TranxDecoderSimulator.Decoder
         protected override void Send(byte[] message)
         {
             // Until a client has sent something the list is empty and outgoing messages are
-            // dropped.
-            foreach(var ep in _remoteEndpoints)
-            {
-                Debug.WriteLine($"{System.DateTime.Now:HH:mm:ss.fffff} Sending message {string.Join(" ", message.Select(x=>x.ToString("X2")))} to {ep.Address}:{ep.Port}");
+            // dropped. The read loop adds to the list under the same lock.
+            lock (_remoteEndpoints)
+                foreach(var ep in _remoteEndpoints)
+                {
+                    Debug.WriteLine($"{System.DateTime.Now:HH:mm:ss.fffff} Sending message {string.Join(" ", message.Select(x=>x.ToString("X2")))} to {ep.Address}:{ep.Port}");
 
-                var txBytes = _socket.Client.SendTo(message, 0, message.Length, SocketFlags.None, ep);
-            }
+                    var txBytes = _socket.Client.SendTo(message, 0, message.Length, SocketFlags.None, ep);
+                }
         }
 
         async Task ReadLoop()
@@ -57,8 +58,9 @@ namespace TranxDecoderSimulator.Decoder
 
                 // One entry per client address; a second datagram from the same host, even from
                 // another source port, adds nothing.
-                if (!_remoteEndpoints.Any(x => x.Address.Equals(recMsg.RemoteEndPoint.Address) && x.Port == _clientPort))
-                    _remoteEndpoints.Add(new IPEndPoint(recMsg.RemoteEndPoint.Address, _clientPort));
+                lock (_remoteEndpoints)
+                    if (!_remoteEndpoints.Any(x => x.Address.Equals(recMsg.RemoteEndPoint.Address) && x.Port == _clientPort))
+                        _remoteEndpoints.Add(new IPEndPoint(recMsg.RemoteEndPoint.Address, _clientPort));
 
                 OnDataReceived(recMsg.Buffer, 0, recMsg.Buffer.Length);
             }
