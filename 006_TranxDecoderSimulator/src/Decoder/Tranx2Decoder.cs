@@ -341,6 +341,10 @@ namespace TranxDecoderSimulator.Decoder
                     }
                 }
             }
+            catch (ObjectDisposedException)
+            {
+                // Stop or Dispose closed the socket while its command was being answered.
+            }
         }
 
         private void ParseCommand(string commandMessage)
