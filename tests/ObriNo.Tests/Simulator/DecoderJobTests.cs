@@ -86,6 +86,9 @@ namespace ObriNo.Tests.Simulator
                     decoder.GpsSychronised = true;
                     decoder.GpsSychronised = false;
                     Assert.False(decoder.GpsSychronised);
+                    // An answered request shows the loop has taken the peer on, so the passing reaches it.
+                    peer.Send(new P3Message(P3RecordType.Version, new P3Field[] { new P3RequestField("", 3) }).GetBytes(0));
+                    while (Unescape(peer.Next())[8] != (byte)P3RecordType.Version) { }
                     decoder.SendPassing(4100001, 40, 120, 36000000UL);
                     // The loop's status record, sent every 5 s, may come first.
                     byte[] passing;
