@@ -42,7 +42,7 @@ namespace ObriNo.Tests.Scanning
             var assembly = typeof(AppViewModel).Assembly;
             var shapes = Shape.Of(assembly);
             var views = new Dictionary<string, string>();
-            foreach (var file in Directory.GetFiles(Path.Combine(root, "002_ObriNoScanningWpf", "src"), "*View.xaml", SearchOption.AllDirectories))
+            foreach (var file in Directory.GetFiles(Path.Combine(root, "ObriNo.Scanning.Wpf", "src"), "*View.xaml", SearchOption.AllDirectories))
             {
                 views[(string)XDocument.Load(file).Root.Attribute(Xaml + "Class")] = file;
             }
