@@ -135,7 +135,7 @@ namespace ObriNo.Core.Infrastructure.ServiceDiscovery
                         listenUdp.Client.Bind(new IPEndPoint(localAddress, listenPort));
                         var broadCast = GetBroadcastAddress(localAddress, netMask);
                         sendUdp.EnableBroadcast = true;
-                        var blah = new IPEndPoint(broadCast, port);
+                        var broadcastEndPoint = new IPEndPoint(broadCast, port);
                         var sendCancel = new CancellationTokenSource();
                         // Request layout: the three header bytes, then the listen port as a 4-byte
                         // int in host byte order, so a replying server knows where to answer.
@@ -144,7 +144,7 @@ namespace ObriNo.Core.Infrastructure.ServiceDiscovery
                             .ToArray();
                         var sendTask = SendAsync(sendUdp, dataAsBytes,
                                 dataAsBytes.Length,
-                                blah, sendCancel.Token);
+                                broadcastEndPoint, sendCancel.Token);
 
                         await Task.WhenAny(
                             sendTask,
