@@ -347,7 +347,7 @@ namespace ObriNo.Core.Infrastructure.ServiceDiscovery
             try
             {
                 var entry = Dns.GetHostEntry(addr);
-                return Tuple.Create(entry.HostName, entry.AddressList.Select(x => x).ToList());
+                return Tuple.Create(entry.HostName, entry.AddressList.ToList());
             }
             catch (Exception)
             {
