@@ -90,9 +90,9 @@ namespace ObriNo.Core.Infrastructure.ServiceDiscovery
                                             var udpEndPoint = new IPEndPoint(remote.Address, port);
                                             var myIps = Dns.GetHostEntry(Dns.GetHostName()).AddressList.Where(a => a.AddressFamily == AddressFamily.InterNetwork).ToList();
                                             var sender = remote.ToString().Split('.');
-                                            var publicAddresses1 = string.Join(".", sender.Take(3).ToArray());
-                                            var publicAddresses2 = string.Join(".", sender.Take(2).ToArray());
-                                            var responseAddress = myIps.FirstOrDefault(x => x.ToString().StartsWith(publicAddresses1)) ?? myIps.FirstOrDefault(x => x.ToString().StartsWith(publicAddresses2));
+                                            var threeOctetPrefix = string.Join(".", sender.Take(3).ToArray());
+                                            var twoOctetPrefix = string.Join(".", sender.Take(2).ToArray());
+                                            var responseAddress = myIps.FirstOrDefault(x => x.ToString().StartsWith(threeOctetPrefix)) ?? myIps.FirstOrDefault(x => x.ToString().StartsWith(twoOctetPrefix));
 
                                             var version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
