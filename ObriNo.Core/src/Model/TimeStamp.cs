@@ -279,13 +279,13 @@ namespace ObriNo.Core.Model
 
         public String ToShortString()
         {
-            int ss = (int)(Math.Abs(_value) / 1000);
-            var hh = ss / 3600;
-            int temp = ss - hh * 3600;
-            var mm = temp / 60;
-            var ss2 = temp - mm * 60;
+            int totalSeconds = (int)(Math.Abs(_value) / 1000);
+            var hh = totalSeconds / 3600;
+            int minsAndSeconds = totalSeconds - hh * 3600;
+            var mm = minsAndSeconds / 60;
+            var ss = minsAndSeconds - mm * 60;
 
-            return $"{hh}:{mm:00}:{ss2:00}";
+            return $"{hh}:{mm:00}:{ss:00}";
         }
         /// <summary>
         /// Converts the given tick count to the time toString
@@ -303,11 +303,10 @@ namespace ObriNo.Core.Model
             var mm = ss / 60;
             ss -= mm * 60;
 
-            int ss2 = ss;
 
             var cs = ms.ToString().PadLeft(3, '0').Substring(0, (int)precision).PadRight(3, '0');
 
-            return $"{hh}:{mm:00}:{ss2:00}.{cs}";
+            return $"{hh}:{mm:00}:{ss:00}.{cs}";
         }
 
         public String ToTimeString()
@@ -323,9 +322,8 @@ namespace ObriNo.Core.Model
             var mm = ss / 60;
             ss -= mm * 60;
 
-            int ss2 = ss;
 
-            return $"{(neg ? "-" : "")}{hh.ToString().PadLeft(2, '0')}:{mm.ToString().PadLeft(2, '0')}:{ss2.ToString().PadLeft(2, '0')}.{ms.ToString().PadLeft(3, '0')}";
+            return $"{(neg ? "-" : "")}{hh.ToString().PadLeft(2, '0')}:{mm.ToString().PadLeft(2, '0')}:{ss.ToString().PadLeft(2, '0')}.{ms.ToString().PadLeft(3, '0')}";
         }
         /// <summary>
         /// Hours are taken modulo 24 and follow below logic:<br />
@@ -346,7 +344,6 @@ namespace ObriNo.Core.Model
             var mm = ss / 60;
             ss -= mm * 60;
 
-            int ss2 = ss;
 
             var cs = ms.ToString().PadLeft(3, '0').Substring(0, (int)precision);
 
@@ -354,36 +351,36 @@ namespace ObriNo.Core.Model
 
             if (hourOfDay > 0)
             {
-                return $"{(neg ? "-" : "")}{hourOfDay}:{mm.ToString().PadLeft(2, '0')}:{ss2.ToString().PadLeft(2, '0')}.{cs}";
+                return $"{(neg ? "-" : "")}{hourOfDay}:{mm.ToString().PadLeft(2, '0')}:{ss.ToString().PadLeft(2, '0')}.{cs}";
             }
             if (mm > 0)
             {
-                return $"{(neg ? "-" : "")}{mm}:{ss2.ToString().PadLeft(2, '0')}.{cs}";
+                return $"{(neg ? "-" : "")}{mm}:{ss.ToString().PadLeft(2, '0')}.{cs}";
             }
 
-            return $"{(neg ? "-" : "")}{ss2.ToString().PadLeft(1, '0')}.{cs}";
+            return $"{(neg ? "-" : "")}{ss.ToString().PadLeft(1, '0')}.{cs}";
         }
 
         public String ToShortTimeString()
         {
             var neg = _value < 0;
-            int ss = (int)(Math.Abs(_value) / 1000);
+            int totalSeconds = (int)(Math.Abs(_value) / 1000);
 
-            var hh = ss / 3600;
-            var temp = ss - hh * 3600;
-            var mm = temp / 60;
-            var ss2 = temp - mm * 60;
+            var hh = totalSeconds / 3600;
+            var minsAndSeconds = totalSeconds - hh * 3600;
+            var mm = minsAndSeconds / 60;
+            var ss = minsAndSeconds - mm * 60;
 
             if (hh > 0)
             {
-                return $"{(neg ? "-" : "")}{hh}:{mm:00}:{ss2:00}";
+                return $"{(neg ? "-" : "")}{hh}:{mm:00}:{ss:00}";
             }
             if (mm > 0)
             {
-                return $"{(neg ? "-" : "")}{mm}:{ss2:00}";
+                return $"{(neg ? "-" : "")}{mm}:{ss:00}";
             }
 
-            return $"{(neg ? "-" : "")}{ss2}";
+            return $"{(neg ? "-" : "")}{ss}";
         }
         /// <summary>
         /// Follows below logic:<br />
@@ -405,20 +402,19 @@ namespace ObriNo.Core.Model
             var mm = ss / 60;
             ss -= mm * 60;
 
-            int ss2 = ss;
 
             var cs = ms.ToString().PadLeft(3, '0').Substring(0, (int)precision);
 
             if (hh > 0)
             {
-                return $"{(neg ? "-" : "")}{hh}:{mm:00}:{ss2:00}.{cs}";
+                return $"{(neg ? "-" : "")}{hh}:{mm:00}:{ss:00}.{cs}";
             }
             if (mm > 0)
             {
-                return $"{(neg ? "-" : "")}{mm}:{ss2:00}.{cs}";
+                return $"{(neg ? "-" : "")}{mm}:{ss:00}.{cs}";
             }
 
-            return $"{(neg ? "-" : "")}{ss2}";
+            return $"{(neg ? "-" : "")}{ss}";
         }
 
         public String ToExportString()
@@ -431,9 +427,8 @@ namespace ObriNo.Core.Model
             // No hours needed
             var mm = ss / 60;
             ss -= mm * 60;
-            int ss2 = ss;
 
-            return $"{(neg ? "-" : "")}{mm}:{ss2.ToString().PadLeft(2, '0')}.{ms.ToString().PadLeft(3, '0')}";
+            return $"{(neg ? "-" : "")}{mm}:{ss.ToString().PadLeft(2, '0')}.{ms.ToString().PadLeft(3, '0')}";
         }
 
         public override string ToString()
@@ -455,21 +450,20 @@ namespace ObriNo.Core.Model
 
             var mm = ss / 60;
             ss -= mm * 60;
-            int ss2 = ss;
 
             var cs = ms.ToString().PadLeft(3, '0').Substring(0, (int)precision);
             // Ignore hours when zero
             if (hh > 0)
             {
-                return $"{(neg ? "-" : "")}{hh}:{mm.ToString().PadLeft(2, '0')}:{ss2.ToString().PadLeft(2, '0')}.{cs}";
+                return $"{(neg ? "-" : "")}{hh}:{mm.ToString().PadLeft(2, '0')}:{ss.ToString().PadLeft(2, '0')}.{cs}";
             }
             // Ignore minutes when zero
             if (mm > 0)
             {
-                return $"{(neg ? "-" : "")}{mm}:{ss2.ToString().PadLeft(2, '0')}.{cs}";
+                return $"{(neg ? "-" : "")}{mm}:{ss.ToString().PadLeft(2, '0')}.{cs}";
             }
 
-            return $"{(neg ? "-" : "")}{ss2.ToString().PadLeft(1, '0')}.{cs}";
+            return $"{(neg ? "-" : "")}{ss.ToString().PadLeft(1, '0')}.{cs}";
         }
 
         public bool Between(TimeStamp from, TimeStamp to)
