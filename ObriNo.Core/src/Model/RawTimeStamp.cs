@@ -211,10 +211,10 @@ namespace ObriNo.Core.Model
 		{
 			bool negative = _value < 0;
 			// Milliseconds are truncated, not rounded: 59999 ms shows as "59".
-			int absValue = (int) (Math.Abs(_value)/1000);
+			int totalSeconds = (int) (Math.Abs(_value)/1000);
 
-			int hours = absValue/(60*60);
-			int minsAndSeconds = absValue - hours*(60*60);
+			int hours = totalSeconds/(60*60);
+			int minsAndSeconds = totalSeconds - hours*(60*60);
 			int minutes = minsAndSeconds/60;
 			int seconds = minsAndSeconds - minutes*60;
 
