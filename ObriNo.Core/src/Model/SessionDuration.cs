@@ -75,8 +75,7 @@ namespace ObriNo.Core.Model
 
 		public TimeStamp ToTimeStamp()
 		{
-			var span = ToTimeSpan();
-			return new TimeStamp(span);
+			return new TimeStamp(ToTimeSpan());
 		}
 
 		public string RawValue { get; private set; }
