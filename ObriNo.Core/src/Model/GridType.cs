@@ -1,5 +1,3 @@
-using ObriNo.Core.Model;
-
 namespace ObriNo.Core.Model
 {
     /// <summary>
