@@ -17,7 +17,7 @@ namespace ObriNo.Core.MultiProcess
 	{
 		public const int BufferSize = 1024;
 
-		private CancellationTokenSource _cancellationToken;
+		private CancellationTokenSource _cancellationTokenSource;
 		private readonly ILogger _logger;
 
 		public ProcessCoordinater(ILogger logger)
@@ -30,10 +30,10 @@ namespace ObriNo.Core.MultiProcess
 			_logger.InfoFormat("Starting process coordinater for {0}, pipe {1}", clientPath, clientId);
 
 			int? childProcessId = null;
-			_cancellationToken = new CancellationTokenSource();
+			_cancellationTokenSource = new CancellationTokenSource();
 			Task.Factory.StartNew(async () =>
 			{
-				while (!_cancellationToken.IsCancellationRequested)
+				while (!_cancellationTokenSource.IsCancellationRequested)
 				{
 					_logger.DebugFormat("Creating pipe {0}", clientId);
 
@@ -133,7 +133,7 @@ namespace ObriNo.Core.MultiProcess
 							// timeout, an empty or null line (end of stream), or any read error.
 							while (retRead)
 							{
-								if (_cancellationToken.IsCancellationRequested)
+								if (_cancellationTokenSource.IsCancellationRequested)
 								{
 									// Cancellation while connected kills the child and leaves the
 									// task for good, unlike a lost connection, which only starts a
@@ -191,7 +191,7 @@ namespace ObriNo.Core.MultiProcess
 					childProcess.Dispose();
 					childProcess = null;
 				}
-			}, _cancellationToken.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+			}, _cancellationTokenSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
 		}
 
 		private Process StartProcess(string clientPath, string pipeId, string workingDirectory, string[] args)
@@ -231,7 +231,7 @@ namespace ObriNo.Core.MultiProcess
 		/// </summary>
 		public void Dispose()
 		{
-			_cancellationToken.Cancel();
+			_cancellationTokenSource.Cancel();
 		}
 	}
 }
