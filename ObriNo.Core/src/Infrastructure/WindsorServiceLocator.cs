@@ -52,8 +52,8 @@ namespace ObriNo.Core.Infrastructure
 
             public TService Resolve<TService>(object args)
             {
-                var dict = args.GetType().GetProperties().Select(p => new KeyValuePair<string, object>(p.Name, p.GetValue(args))).ToList();
-                var obj = this._container.Resolve<TService>(dict);
+                var arguments = args.GetType().GetProperties().Select(p => new KeyValuePair<string, object>(p.Name, p.GetValue(args))).ToList();
+                var obj = this._container.Resolve<TService>(arguments);
                 this._resolvedObjects.Add(obj);
                 return obj;
             }
