@@ -124,14 +124,14 @@ namespace ObriNo.Core.MultiProcess
 					}
 
 					// read stream
-					bool retRead = true;
+					bool keepReading = true;
 					if (connected)
 					{
 						using (StreamReader reader = new StreamReader(pipe))
 						{
 							// Each line read counts as a check-in; the loop ends on a read
 							// timeout, an empty or null line (end of stream), or any read error.
-							while (retRead)
+							while (keepReading)
 							{
 								if (_cancellationTokenSource.IsCancellationRequested)
 								{
@@ -154,7 +154,7 @@ namespace ObriNo.Core.MultiProcess
 
 									if (!readTask.IsCompleted)
 									{
-										retRead = false;
+										keepReading = false;
 										_logger.InfoFormat("Timeout waiting for message from client {0}, ending connection", childProcess.Id);
 										continue;
 									}
@@ -162,7 +162,7 @@ namespace ObriNo.Core.MultiProcess
 									string line = readTask.Result;
 									if (string.IsNullOrEmpty(line))
 									{
-										retRead = false;
+										keepReading = false;
 										_logger.InfoFormat("No message received from client {0}, ending connection", childProcess.Id);
 										continue;
 									}
@@ -173,10 +173,10 @@ namespace ObriNo.Core.MultiProcess
 								catch (Exception e)
 								{
 									_logger.Warn("AsyncReceive ERROR: {0}", e);
-									retRead = false;
+									keepReading = false;
 								}
 
-								if (retRead)
+								if (keepReading)
 								{
 									// A short pause between reads keeps the loop from spinning on
 									// a client that writes quickly.
