@@ -162,7 +162,7 @@ namespace ObriNoService.Client.Services.Import
             // it in SetValuesFromTemplate.
             var bookedCompetitors = booking?.BookedCompetitors ?? 0;
             
-            var viewModel = new GeneralEventSettings
+            var settings = new GeneralEventSettings
             {
                 TemplateId = templateId,
                 ImportId = booking?.ImportId,
@@ -191,47 +191,47 @@ namespace ObriNoService.Client.Services.Import
             if (template != null)
             {
                 var templateParams = TemplateParser.DeserializeTemplateParameters(template);
-                SetValuesFromTemplate(viewModel, templateId, templateName, templateParams, booking, promoter, tracks, classes, champs);
+                SetValuesFromTemplate(settings, templateId, templateName, templateParams, booking, promoter, tracks, classes, champs);
             }
 
-            var classSettings = viewModel.ClassSettings;
+            var classSettings = settings.ClassSettings;
             
             // A booking's event name overrides the template's name and always shows the name
             // field. Otherwise the field is shown only when the template left the name blank.
             if (!string.IsNullOrWhiteSpace(booking?.EventName))
             {
-                viewModel.EventName = booking.EventName;
-                viewModel.ShowName = true;
+                settings.EventName = booking.EventName;
+                settings.ShowName = true;
             }
             else
             {
-                viewModel.ShowName = string.IsNullOrWhiteSpace(viewModel.EventName);
+                settings.ShowName = string.IsNullOrWhiteSpace(settings.EventName);
             }
             
             // These flags only ever turn on here, so anything set by the template stays set.
-            viewModel.ShowGroup = viewModel.ShowGroup || classSettings.Any(x => !string.IsNullOrWhiteSpace(x.GroupName));
-            viewModel.ShowSubClass = viewModel.ShowSubClass || classes.Any(c => c.SubClasses != null && c.SubClasses.Length > 0);
-            viewModel.IsChampEvent = viewModel.IsChampEvent || classes.Any(c => c.IsChampClass && classSettings.Any(cs => cs.RaceClassId == c.RaceClassId));
-            viewModel.ShowChampsPanel = viewModel.ShowChampsPanel || viewModel.IsChampEvent;
-            viewModel.ShowChamp = viewModel.ShowChamp || viewModel.IsChampEvent;
-            viewModel.ShowRaceClassesPanel = viewModel.ShowRaceClassesPanel
-                                             || classSettings.Any(x => classes.All(c => c.RaceClassId != x.RaceClassId)) // Does our template contain classes that are not among the known race classes?
-                                             || viewModel.IsChampEvent
-                                             || (booking != null && (booking.ClassGroups.Length > 1 || booking.ClassGroups.Any(g => g.ClassGrouping.Length > 0)));
+            settings.ShowGroup = settings.ShowGroup || classSettings.Any(x => !string.IsNullOrWhiteSpace(x.GroupName));
+            settings.ShowSubClass = settings.ShowSubClass || classes.Any(c => c.SubClasses != null && c.SubClasses.Length > 0);
+            settings.IsChampEvent = settings.IsChampEvent || classes.Any(c => c.IsChampClass && classSettings.Any(cs => cs.RaceClassId == c.RaceClassId));
+            settings.ShowChampsPanel = settings.ShowChampsPanel || settings.IsChampEvent;
+            settings.ShowChamp = settings.ShowChamp || settings.IsChampEvent;
+            settings.ShowRaceClassesPanel = settings.ShowRaceClassesPanel
+                                            || classSettings.Any(x => classes.All(c => c.RaceClassId != x.RaceClassId)) // Does our template contain classes that are not among the known race classes?
+                                            || settings.IsChampEvent
+                                            || (booking != null && (booking.ClassGroups.Length > 1 || booking.ClassGroups.Any(g => g.ClassGrouping.Length > 0)));
 
-            if (viewModel.Template.CompetitorGroups is {Length: > 0})
+            if (settings.Template.CompetitorGroups is {Length: > 0})
             {
-                viewModel.ShowCompetitorGroups = true;
-                viewModel.CompetitorGroups = viewModel.Template.CompetitorGroups;
+                settings.ShowCompetitorGroups = true;
+                settings.CompetitorGroups = settings.Template.CompetitorGroups;
             }
             else
             {
-                viewModel.ShowCompetitorGroups = false;
-                viewModel.CompetitorGroups = [];
+                settings.ShowCompetitorGroups = false;
+                settings.CompetitorGroups = [];
             }
             
 
-            return viewModel;
+            return settings;
         }
 
         private async Task<PromoterListInfo> GetPromoter(int? promoterId)
