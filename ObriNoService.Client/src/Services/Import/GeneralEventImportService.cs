@@ -70,7 +70,7 @@ namespace ObriNoService.Client.Services.Import
             {
                 // Settings without a race class or with championship id 0 are skipped, so the two
                 // arrays can differ in length and are not paired by index.
-                template.RaceClassIds = classSettings.Where(cs => cs.RaceClassId.HasValue).Select(cd => cd.RaceClassId!.Value).ToArray();
+                template.RaceClassIds = classSettings.Where(cs => cs.RaceClassId.HasValue).Select(cs => cs.RaceClassId!.Value).ToArray();
                 template.ChampionshipIds = classSettings.Where(cs => cs.ChampionshipId > 0).Select(cs => cs.ChampionshipId).ToArray();
             }
 
@@ -302,7 +302,7 @@ namespace ObriNoService.Client.Services.Import
             RaceClassInfo[] classes,
             ChampionshipInfo[] champs)
         {
-            var classSetting = settings.ClassSettings;
+            var classSettings = settings.ClassSettings;
             settings.ShowRaceClassesPanel = true;
             // The championships panel depends on whether any champ class exists at all, not on the
             // selected classes.
@@ -315,7 +315,7 @@ namespace ObriNoService.Client.Services.Import
             if (booking != null && booking.ClassGroups.Length > 0 && booking.ClassGroups[0].ClassGrouping.Length > 0)
             {
                 var defaultClassId = classes.Select(c => c.RaceClassId).FirstOrDefault();
-                classSetting = booking.ClassGroups[0].ClassGrouping.Select(c => new ClassSetting(c.Id)
+                classSettings = booking.ClassGroups[0].ClassGrouping.Select(c => new ClassSetting(c.Id)
                 {
                     RaceClassId = c.RaceClassId ?? defaultClassId,
                     GroupName = c.ClassName,
@@ -328,7 +328,7 @@ namespace ObriNoService.Client.Services.Import
                 // Template class ids not found among the known race classes are dropped silently.
                 // Each kept class takes the first championship that belongs to that class and is
                 // listed in the template, or 0 when none matches.
-                classSetting = (classIds ?? Enumerable.Empty<int>()).Select(clsId => classes.FirstOrDefault(c => c.RaceClassId == clsId))
+                classSettings = (classIds ?? Enumerable.Empty<int>()).Select(clsId => classes.FirstOrDefault(c => c.RaceClassId == clsId))
                     .Where(c => c != null).Select(c => new ClassSetting(Guid.Empty)
                     {
                         GroupName = c.Name,
@@ -342,13 +342,13 @@ namespace ObriNoService.Client.Services.Import
                     }).ToArray();
 
                 // At least one class row is kept so the settings always have a row to edit.
-                if (classSetting.Length == 0)
+                if (classSettings.Length == 0)
                 {
-                    classSetting = new ClassSetting[1] {new ClassSetting(Guid.Empty)};
+                    classSettings = new ClassSetting[1] {new ClassSetting(Guid.Empty)};
                 }
             }
 
-            settings.ClassSettings = classSetting;
+            settings.ClassSettings = classSettings;
         }
 
         private void SetTrackFromTemplate(int trackId, ImportEventDetailsInfo? booking, TrackInfo[] tracks, GeneralEventSettings settings)
