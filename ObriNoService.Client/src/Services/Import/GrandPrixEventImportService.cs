@@ -190,21 +190,21 @@ namespace ObriNoService.Client.Services.Import
                 try
                 {
                     // A null promoter id is sent as 0.
-                    var initResult = await _timingServiceClient.Import.LoadEvent(promoterId ?? 0, externalEventBookingId, externalEventDate);
+                    var loadEventResult = await _timingServiceClient.Import.LoadEvent(promoterId ?? 0, externalEventBookingId, externalEventDate);
 
-                    if (initResult.Success)
+                    if (loadEventResult.Success)
                     {
-                        settings.Booking = initResult.Event;
-                        settings.EventImportId = initResult.Event.ImportId;
-                        settings.EventName = initResult.Event.EventName;
-                        settings.EventDate = initResult.Event.EventDate;
-                        settings.EventStartTime = initResult.Event.StartTime;
-                        settings.NumberOfDrivers = initResult.Event.BookedCompetitors;
+                        settings.Booking = loadEventResult.Event;
+                        settings.EventImportId = loadEventResult.Event.ImportId;
+                        settings.EventName = loadEventResult.Event.EventName;
+                        settings.EventDate = loadEventResult.Event.EventDate;
+                        settings.EventStartTime = loadEventResult.Event.StartTime;
+                        settings.NumberOfDrivers = loadEventResult.Event.BookedCompetitors;
 
                         // Uses the booking's track when it exists in the loaded list, otherwise
                         // the first loaded track, and 0 when no tracks loaded. Concat with Take(1)
                         // supplies that fallback in one expression.
-                        settings.SelectedTrackId = settings.Tracks.Where(t => t.TrackId == initResult.Event.TrackId)
+                        settings.SelectedTrackId = settings.Tracks.Where(t => t.TrackId == loadEventResult.Event.TrackId)
                             .Concat(settings.Tracks.Take(1))
                             .Select(t => t.TrackId)
                             .FirstOrDefault();
@@ -213,7 +213,7 @@ namespace ObriNoService.Client.Services.Import
                     {
                         // A failed import keeps the template and default values, and reports the
                         // error through settings.Error.
-                        settings.Error = $"Error importing event - {initResult.Error}";
+                        settings.Error = $"Error importing event - {loadEventResult.Error}";
                     }
                 }
                 catch (Exception ex)
