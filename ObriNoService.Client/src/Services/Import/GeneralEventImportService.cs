@@ -70,7 +70,7 @@ namespace ObriNoService.Client.Services.Import
             {
                 // Settings without a race class or with championship id 0 are skipped, so the two
                 // arrays can differ in length and are not paired by index.
-                template.RaceClassIds = classSettings.Where(cs => cs.RaceClassId.HasValue).Select(cd => cd.RaceClassId!.Value).ToArray();
+                template.RaceClassIds = classSettings.Where(cs => cs.RaceClassId.HasValue).Select(cs => cs.RaceClassId!.Value).ToArray();
                 template.ChampionshipIds = classSettings.Where(cs => cs.ChampionshipId > 0).Select(cs => cs.ChampionshipId).ToArray();
             }
 
@@ -162,7 +162,7 @@ namespace ObriNoService.Client.Services.Import
             // it in SetValuesFromTemplate.
             var bookedCompetitors = booking?.BookedCompetitors ?? 0;
             
-            var viewModel = new GeneralEventSettings
+            var settings = new GeneralEventSettings
             {
                 TemplateId = templateId,
                 ImportId = booking?.ImportId,
@@ -191,47 +191,47 @@ namespace ObriNoService.Client.Services.Import
             if (template != null)
             {
                 var templateParams = TemplateParser.DeserializeTemplateParameters(template);
-                SetValuesFromTemplate(viewModel, templateId, templateName, templateParams, booking, promoter, tracks, classes, champs);
+                SetValuesFromTemplate(settings, templateId, templateName, templateParams, booking, promoter, tracks, classes, champs);
             }
 
-            var classSettings = viewModel.ClassSettings;
+            var classSettings = settings.ClassSettings;
             
             // A booking's event name overrides the template's name and always shows the name
             // field. Otherwise the field is shown only when the template left the name blank.
             if (!string.IsNullOrWhiteSpace(booking?.EventName))
             {
-                viewModel.EventName = booking.EventName;
-                viewModel.ShowName = true;
+                settings.EventName = booking.EventName;
+                settings.ShowName = true;
             }
             else
             {
-                viewModel.ShowName = string.IsNullOrWhiteSpace(viewModel.EventName);
+                settings.ShowName = string.IsNullOrWhiteSpace(settings.EventName);
             }
             
             // These flags only ever turn on here, so anything set by the template stays set.
-            viewModel.ShowGroup = viewModel.ShowGroup || classSettings.Any(x => !string.IsNullOrWhiteSpace(x.GroupName));
-            viewModel.ShowSubClass = viewModel.ShowSubClass || classes.Any(c => c.SubClasses != null && c.SubClasses.Length > 0);
-            viewModel.IsChampEvent = viewModel.IsChampEvent || classes.Any(c => c.IsChampClass && classSettings.Any(cs => cs.RaceClassId == c.RaceClassId));
-            viewModel.ShowChampsPanel = viewModel.ShowChampsPanel || viewModel.IsChampEvent;
-            viewModel.ShowChamp = viewModel.ShowChamp || viewModel.IsChampEvent;
-            viewModel.ShowRaceClassesPanel = viewModel.ShowRaceClassesPanel
-                                             || classSettings.Any(x => classes.All(c => c.RaceClassId != x.RaceClassId)) // Does our template contain classes that are not among the known race classes?
-                                             || viewModel.IsChampEvent
-                                             || (booking != null && (booking.ClassGroups.Length > 1 || booking.ClassGroups.Any(g => g.ClassGrouping.Length > 0)));
+            settings.ShowGroup = settings.ShowGroup || classSettings.Any(x => !string.IsNullOrWhiteSpace(x.GroupName));
+            settings.ShowSubClass = settings.ShowSubClass || classes.Any(c => c.SubClasses != null && c.SubClasses.Length > 0);
+            settings.IsChampEvent = settings.IsChampEvent || classes.Any(c => c.IsChampClass && classSettings.Any(cs => cs.RaceClassId == c.RaceClassId));
+            settings.ShowChampsPanel = settings.ShowChampsPanel || settings.IsChampEvent;
+            settings.ShowChamp = settings.ShowChamp || settings.IsChampEvent;
+            settings.ShowRaceClassesPanel = settings.ShowRaceClassesPanel
+                                            || classSettings.Any(x => classes.All(c => c.RaceClassId != x.RaceClassId)) // Does our template contain classes that are not among the known race classes?
+                                            || settings.IsChampEvent
+                                            || (booking != null && (booking.ClassGroups.Length > 1 || booking.ClassGroups.Any(g => g.ClassGrouping.Length > 0)));
 
-            if (viewModel.Template.CompetitorGroups is {Length: > 0})
+            if (settings.Template.CompetitorGroups is {Length: > 0})
             {
-                viewModel.ShowCompetitorGroups = true;
-                viewModel.CompetitorGroups = viewModel.Template.CompetitorGroups;
+                settings.ShowCompetitorGroups = true;
+                settings.CompetitorGroups = settings.Template.CompetitorGroups;
             }
             else
             {
-                viewModel.ShowCompetitorGroups = false;
-                viewModel.CompetitorGroups = [];
+                settings.ShowCompetitorGroups = false;
+                settings.CompetitorGroups = [];
             }
             
 
-            return viewModel;
+            return settings;
         }
 
         private async Task<PromoterListInfo> GetPromoter(int? promoterId)
@@ -302,7 +302,7 @@ namespace ObriNoService.Client.Services.Import
             RaceClassInfo[] classes,
             ChampionshipInfo[] champs)
         {
-            var classSetting = settings.ClassSettings;
+            var classSettings = settings.ClassSettings;
             settings.ShowRaceClassesPanel = true;
             // The championships panel depends on whether any champ class exists at all, not on the
             // selected classes.
@@ -315,7 +315,7 @@ namespace ObriNoService.Client.Services.Import
             if (booking != null && booking.ClassGroups.Length > 0 && booking.ClassGroups[0].ClassGrouping.Length > 0)
             {
                 var defaultClassId = classes.Select(c => c.RaceClassId).FirstOrDefault();
-                classSetting = booking.ClassGroups[0].ClassGrouping.Select(c => new ClassSetting(c.Id)
+                classSettings = booking.ClassGroups[0].ClassGrouping.Select(c => new ClassSetting(c.Id)
                 {
                     RaceClassId = c.RaceClassId ?? defaultClassId,
                     GroupName = c.ClassName,
@@ -328,7 +328,7 @@ namespace ObriNoService.Client.Services.Import
                 // Template class ids not found among the known race classes are dropped silently.
                 // Each kept class takes the first championship that belongs to that class and is
                 // listed in the template, or 0 when none matches.
-                classSetting = (classIds ?? Enumerable.Empty<int>()).Select(clsId => classes.FirstOrDefault(c => c.RaceClassId == clsId))
+                classSettings = (classIds ?? Enumerable.Empty<int>()).Select(clsId => classes.FirstOrDefault(c => c.RaceClassId == clsId))
                     .Where(c => c != null).Select(c => new ClassSetting(Guid.Empty)
                     {
                         GroupName = c.Name,
@@ -342,13 +342,13 @@ namespace ObriNoService.Client.Services.Import
                     }).ToArray();
 
                 // At least one class row is kept so the settings always have a row to edit.
-                if (classSetting.Length == 0)
+                if (classSettings.Length == 0)
                 {
-                    classSetting = new ClassSetting[1] {new ClassSetting(Guid.Empty)};
+                    classSettings = new ClassSetting[1] {new ClassSetting(Guid.Empty)};
                 }
             }
 
-            settings.ClassSettings = classSetting;
+            settings.ClassSettings = classSettings;
         }
 
         private void SetTrackFromTemplate(int trackId, ImportEventDetailsInfo? booking, TrackInfo[] tracks, GeneralEventSettings settings)
