@@ -9,7 +9,7 @@ namespace ObriNoService.Contracts.Command
     /// </summary>
     public class AcceptTrackRecordArgs : CommandArgsBase<AcceptTrackRecordArgs.Response>
 	{
-		public new static readonly string Command = "ACPTTRKRCD";
+		public static readonly string Command = "ACPTTRKRCD";
 
 		public int SessionId { get; set; }
 		public int RaceCompetitorId { get; set; }

@@ -8,7 +8,7 @@ namespace ObriNoService.Contracts.Command
     /// </summary>
     public class AddBreakArgs : CommandArgsBase<AddBreakArgs.Response>
 	{
-		public new static readonly string Command = "ADDBRK";
+		public static readonly string Command = "ADDBRK";
 		public int EventId { get; set; }
 		public string Name { get; set; }
 		public DateTime StartTime { get; set; }

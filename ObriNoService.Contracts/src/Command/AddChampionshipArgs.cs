@@ -8,7 +8,7 @@ namespace ObriNoService.Contracts.Command
     /// </summary>
     public class AddChampionshipArgs : CommandArgsBase<AddChampionshipArgs.Response>
 	{
-		public new static readonly string Command = "ADDCHAMP";
+		public static readonly string Command = "ADDCHAMP";
 		public string NewName { get; set; }
 		public int RaceClassId { get; set; }
 		public bool? IsArchived { get; set; }

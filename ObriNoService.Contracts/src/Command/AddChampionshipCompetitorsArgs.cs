@@ -7,7 +7,7 @@ namespace ObriNoService.Contracts.Command
     /// </summary>
     public class AddChampionshipCompetitorsArgs : CommandArgsBase<AddChampionshipCompetitorsArgs.Response>
 	{
-		public new static readonly string Command = "ADDCHMPCOMPS";
+		public static readonly string Command = "ADDCHMPCOMPS";
 		public int ChampionshipId { get; set; }
 		public AddChampionshipCompetitorsInfo[] Competitors { get; set; }
 

@@ -5,7 +5,7 @@ namespace ObriNoService.Contracts.Command
     /// </summary>
     public class AddClassesToEventArgs : CommandArgsBase<AddClassesToEventArgs.Response>
 	{
-		public new static readonly string Command = "ADDCLSTOEVT";
+		public static readonly string Command = "ADDCLSTOEVT";
 		public int EventId { get; set; }
 		public ObriNoService.Contracts.Dto.RaceClassSelectionDto[] Classes { get; set; }
 

@@ -8,7 +8,7 @@ namespace ObriNoService.Contracts.Command
     /// </summary>
     public class AddCompetitorArgs : CommandArgsBase<AddCompetitorArgs.Response>
 	{
-		public new static readonly string Command = "ADDCOMP";
+		public static readonly string Command = "ADDCOMP";
 		public int EventId { get; set; }
 		public int RaceClassId { get; set; }
 		public int? CompetitorId { get; set; }

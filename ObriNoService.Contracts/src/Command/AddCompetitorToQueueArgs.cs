@@ -5,7 +5,7 @@ namespace ObriNoService.Contracts.Command
     /// </summary>
     public class AddCompetitorToQueueArgs : CommandArgsBase<AddCompetitorToQueueArgs.Response>
 	{
-		public new static readonly string Command = "ADDECTOQ";
+		public static readonly string Command = "ADDECTOQ";
 		public int EventId { get; set; }
 		public int EventCompetitorId { get; set; }
 		public int BookedSessionId { get; set; }

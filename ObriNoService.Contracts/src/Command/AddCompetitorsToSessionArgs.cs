@@ -8,7 +8,7 @@ namespace ObriNoService.Contracts.Command
     /// </summary>
     public class AddCompetitorsToSessionArgs : CommandArgsBase<AddCompetitorsToSessionArgs.Response>
 	{
-		public new static readonly string Command = "ADDCOMTOSES";
+		public static readonly string Command = "ADDCOMTOSES";
 		public int EventId { get; set; }
 		public int SessionId { get; set; }
 		public int[] EventCompetitorIds { set; get; }

@@ -7,7 +7,7 @@ namespace ObriNoService.Contracts.Command
     /// </summary>
     public class AddKartArgs : CommandArgsBase<AddKartArgs.Response>
 	{
-		public new static readonly string Command = "ADDKART";
+		public static readonly string Command = "ADDKART";
 		public string NewName { get; set; }
 		public string NewNumber { get; set; }
 		public int RaceClassId { get; set; }

@@ -8,7 +8,7 @@ namespace ObriNoService.Contracts.Command
     /// </summary>
     public class AddManualPassingArgs : CommandArgsBase<AddManualPassingArgs.Response>
 	{
-		public new static readonly string Command = "ADDMANPAS";
+		public static readonly string Command = "ADDMANPAS";
 
 		public int SessionId { get; set; }
 		public int? RaceCompetitorId { get; set; }

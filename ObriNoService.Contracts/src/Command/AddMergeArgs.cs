@@ -9,7 +9,7 @@ namespace ObriNoService.Contracts.Command
     /// </summary>
     public class AddMergeArgs : CommandArgsBase<AddMergeArgs.Response>
 	{
-		public new static readonly string Command = "ADDMERG";
+		public static readonly string Command = "ADDMERG";
 		public int EventId { get; set; }
 		public string MergeName { get; set; }
 		public int MergeTypeId { get; set; }

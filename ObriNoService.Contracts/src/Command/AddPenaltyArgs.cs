@@ -9,7 +9,7 @@ namespace ObriNoService.Contracts.Command
     /// </summary>
     public class AddPenaltyArgs : CommandArgsBase<AddPenaltyArgs.Response>
 	{
-		public new static readonly string Command = "ADDCOMPPEN";
+		public static readonly string Command = "ADDCOMPPEN";
 
 		public int SessionId { get; set; }
 		public int RaceCompetitorId { get; set; }
