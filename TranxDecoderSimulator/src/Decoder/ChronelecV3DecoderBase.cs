@@ -366,7 +366,7 @@ namespace TranxDecoderSimulator.Decoder
 
         private readonly BlockingCollection<String> _passingQueue = new BlockingCollection<string>(new ConcurrentQueue<string>());
 
-        private readonly Subject<Unit> _acknowledgementRecevied = new Subject<Unit>();
+        private readonly Subject<Unit> _acknowledgementReceived = new Subject<Unit>();
 
         private readonly Subject<Tuple<Loop, String>> _messageSent = new Subject<Tuple<Loop, String>>();
         private readonly Subject<Tuple<Loop, String>> _messageReceived = new Subject<Tuple<Loop, String>>();
@@ -512,7 +512,7 @@ namespace TranxDecoderSimulator.Decoder
                         // Keep this before SendMsg. A Subject does not replay, so an ACK published
                         // before the subscription would be lost. The timeout leads to a resend
                         // after 2 s.
-                        var ackAwaiter = _acknowledgementRecevied.Take(1).Timeout(TimeSpan.FromSeconds(2)).AwaitFirst();
+                        var ackAwaiter = _acknowledgementReceived.Take(1).Timeout(TimeSpan.FromSeconds(2)).AwaitFirst();
 
                         // Used as the reference point for the ACK round-trip time logged in
                         // OnDataReceived.
@@ -578,7 +578,7 @@ namespace TranxDecoderSimulator.Decoder
                     var elapsed = DateTime.Now - _lastPassingTime;
                     _messageReceived.OnNext(Tuple.Create(Loop.SF, $"[{_seq}] ACK: {string.Join(" ", all.Skip(i).Take(2).Select(x => x.ToString("X2")))} ({elapsed.TotalMilliseconds:#.000}ms)"));
 
-                    _acknowledgementRecevied.OnNext(Unit.Default);
+                    _acknowledgementReceived.OnNext(Unit.Default);
                     // Any bytes after the command in this chunk are discarded too.
                     _receiveBuffer = Enumerable.Empty<byte>(); //Consume the entire buffer
                     return;

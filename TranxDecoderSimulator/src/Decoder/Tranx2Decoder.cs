@@ -46,7 +46,7 @@ namespace TranxDecoderSimulator.Decoder
         private readonly List<Tuple<int, string>> _sentRecords = new List<Tuple<int, string>>();
         private readonly List<string> _sentPassings = new List<string>();
         private readonly Subject<string> _messageSent = new Subject<string>();
-        private readonly Subject<string> _messageRecevied = new Subject<string>();
+        private readonly Subject<string> _messageReceived = new Subject<string>();
         private int _recordSequence = 0;
 
         private readonly List<int> _suspendedTransponders = new List<int>();
@@ -357,7 +357,7 @@ namespace TranxDecoderSimulator.Decoder
 
                 foreach (var message in messages)
                 {
-                    _messageRecevied.OnNext(message);
+                    _messageReceived.OnNext(message);
                     var crcIndex = message.LastIndexOf(Separator);
                     var providedCrc = message.Substring(crcIndex + 1);
                     // The CRC covers everything up to and including the last tab, and the provided
@@ -605,7 +605,7 @@ namespace TranxDecoderSimulator.Decoder
 
         public IObservable<string> MessageSent => _messageSent;
 
-        public IObservable<string> MessageReceived => _messageRecevied;
+        public IObservable<string> MessageReceived => _messageReceived;
 
         public void Dispose()
         {

@@ -31,7 +31,7 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
         private readonly Dictionary<int, int> _mappedTransponders = new Dictionary<int, int>();
         private readonly Timer _pingTimer;
         private readonly Random _rnd;
-        private readonly Subject<string> _messageRecevied = new Subject<string>();
+        private readonly Subject<string> _messageReceived = new Subject<string>();
         private readonly Subject<string> _messageSent = new Subject<string>();
         private readonly List<TxHit> _passings = new List<TxHit>();
         private readonly uint _decoderId;
@@ -89,7 +89,7 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
 
         public int Port { get; }
         public IObservable<string> MessageSent => _messageSent;
-        public IObservable<string> MessageReceived => _messageRecevied;
+        public IObservable<string> MessageReceived => _messageReceived;
         public bool RecordResendRequested { get; private set; }
 
         public void Dispose() {
@@ -293,7 +293,7 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
                             continue;
                         }
 
-                        _messageRecevied.OnNext(cmd.ToString());
+                        _messageReceived.OnNext(cmd.ToString());
                         switch (cmd.Type) {
                             case P3RecordType.GetTime:
                                 SendMessage(CreateTimeMessage(cmd.Fields));
