@@ -537,13 +537,13 @@ namespace TranxDecoderSimulator.Decoder
         public Loop Id { get; set; }
 
         public bool IsRunning => _running;
-        private bool _gpsSychronised;
-        public bool GpsSychronised
+        private bool _gpsSynchronised;
+        public bool GpsSynchronised
         {
-            get => _gpsSychronised;
+            get => _gpsSynchronised;
             set
             {
-                _gpsSychronised = value;
+                _gpsSynchronised = value;
                 if (value)
                 {
                     _gpsLatLong = Tuple.Create(51.450333f, 0.286022f);

@@ -104,7 +104,7 @@ namespace TranxDecoderSimulator.Decoder
                 // the current setting.
                 foreach(var pair in _decoders)
                 {
-                    pair.Value.GpsSychronised = value;
+                    pair.Value.GpsSynchronised = value;
                 }
             }
         }

@@ -83,9 +83,9 @@ namespace ObriNo.Tests.Simulator
                 decoder.Start();
                 using (var peer = new Peer(port, P3Message.Eor))
                 {
-                    decoder.GpsSychronised = true;
-                    decoder.GpsSychronised = false;
-                    Assert.False(decoder.GpsSychronised);
+                    decoder.GpsSynchronised = true;
+                    decoder.GpsSynchronised = false;
+                    Assert.False(decoder.GpsSynchronised);
                     // An answered request shows the loop has taken the peer on, so the passing reaches it.
                     peer.Send(new P3Message(P3RecordType.Version, new P3Field[] { new P3RequestField("", 3) }).GetBytes(0));
                     while (Unescape(peer.Next())[8] != (byte)P3RecordType.Version) { }

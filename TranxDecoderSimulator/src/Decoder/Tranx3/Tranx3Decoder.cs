@@ -64,7 +64,7 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
         public bool IsRunning { get; private set; }
 
         private P3GpsState? _gps;
-        private bool _gpsSychronised;
+        private bool _gpsSynchronised;
         private bool _gpsConnected;
         private Tuple<float, float> _gpsLatLong;
 
@@ -72,18 +72,18 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
         /// Setting true also marks GPS as connected and fixes a position; setting false clears the
         /// synchronisation and keeps the connection and position.
         /// </summary>
-        public bool GpsSychronised {
-            get => _gpsSychronised;
+        public bool GpsSynchronised {
+            get => _gpsSynchronised;
             set {
                 _gpsConnected |= value;
-                _gpsSychronised = value;
+                _gpsSynchronised = value;
                 if (value) {
                     _gpsLatLong = Tuple.Create(51.450333f, 0.286022f);
                 }
 
                 var lat = _gpsLatLong?.Item1 ?? 0;
                 var lon = _gpsLatLong?.Item2 ?? 0;
-                _gps = new P3GpsState(_gpsConnected, _gpsSychronised, lat, lon, 3);
+                _gps = new P3GpsState(_gpsConnected, _gpsSynchronised, lat, lon, 3);
             }
         }
 
@@ -167,7 +167,7 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
         }
 
         public void SendNoise(ushort noise) {
-            SendMessage(CreateStatusMessage(noise, _gpsConnected, _gpsSychronised, 25,
+            SendMessage(CreateStatusMessage(noise, _gpsConnected, _gpsSynchronised, 25,
                 (byte) (_gpsLatLong == null ? 0 : 3), 12.1f));
         }
 

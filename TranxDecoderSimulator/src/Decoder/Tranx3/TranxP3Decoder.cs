@@ -119,7 +119,7 @@ namespace TranxDecoderSimulator.Decoder.Tranx3
                 _isGpsSynchronised = value;
                 foreach (var decoder in _decoders)
                 {
-                    decoder.Value.GpsSychronised = value;
+                    decoder.Value.GpsSynchronised = value;
                 }
             }
         }
