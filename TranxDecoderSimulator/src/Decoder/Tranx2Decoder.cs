@@ -66,7 +66,7 @@ namespace TranxDecoderSimulator.Decoder
             _rnd = new Random((int) DateTime.Now.Ticks * port * 1000);
             _listener = new TcpListener(IPAddress.Any, port);
             _clockOffset = clockOffset;
-            ReceivedCommands = new List<DecoderComand>();
+            ReceivedCommands = new List<DecoderCommand>();
             // AutoReset is off and Tick restarts the timer, so a slow ping never overlaps the next
             // one and Stop ends the cycle once _running is false.
             _pingTimer = new System.Timers.Timer(5000) {AutoReset = false};
@@ -74,7 +74,7 @@ namespace TranxDecoderSimulator.Decoder
             ResetTime();
         }
 
-        public IList<DecoderComand> ReceivedCommands { get; private set; }
+        public IList<DecoderCommand> ReceivedCommands { get; private set; }
 
         public bool IsTimeSynchronised { get; set; }
 
@@ -379,9 +379,9 @@ namespace TranxDecoderSimulator.Decoder
                         var commandParams = parts.Skip(4).ToArray();
                         // Every valid command is recorded, including ones that produce no reply,
                         // so tests can assert on what was received.
-                        ReceivedCommands.Add(new DecoderComand
+                        ReceivedCommands.Add(new DecoderCommand
                         {
-                            Command = command, parameters = commandParams
+                            Command = command, Parameters = commandParams
                         });
                         switch (command)
                         {
@@ -686,9 +686,9 @@ namespace TranxDecoderSimulator.Decoder
         }
     }
 
-    public class DecoderComand
+    public class DecoderCommand
     {
         public EnhancedProtocolCommand Command { get; set; }
-        public string[] parameters { get; set; }
+        public string[] Parameters { get; set; }
     }
 }
