@@ -128,7 +128,7 @@ namespace TranxDecoderSimulator.Decoder
             SendPassing(loop, txpNo);
         }
 
-        public void SendAux(Loop loop, AuxChannel auxChannel, long? timstamp)
+        public void SendAux(Loop loop, AuxChannel auxChannel, long? timestamp)
         {
             // Throws for a loop with no channel, such as S3.
             var channel = _loopMap.First(x => x.Value == loop);
@@ -138,7 +138,7 @@ namespace TranxDecoderSimulator.Decoder
             // Photocell1 is sent as cell 0xFF; every other aux channel, including Sync, as 0x00.
             var cell = auxChannel == AuxChannel.Photocell1 ? (uint) 0xFF : (uint) 0x00;
 
-            _decoder.SendCell(channel.Key, cell, timstamp);
+            _decoder.SendCell(channel.Key, cell, timestamp);
         }
 
         public void SendPassing(Loop loop, int txpNo)

@@ -221,7 +221,7 @@ namespace TranxDecoderSimulator.Decoder
             SendPassing(loop, txpNo);
         }
 
-        public void SendAux(Loop loop, AuxChannel channel, long? timestsmp)
+        public void SendAux(Loop loop, AuxChannel channel, long? timestamp)
         {
             var txp = 0;
 
@@ -242,7 +242,7 @@ namespace TranxDecoderSimulator.Decoder
 
             // Sent on loop value 0, and the millisecond timestamp becomes seconds, e.g. 90500
             // gives 90.5. Suspensions and mappings of 9991 to 9993 apply here too.
-            SendPassing(0, txp, timestsmp == null ? null : (double?)timestsmp.Value / 1000);
+            SendPassing(0, txp, timestamp == null ? null : (double?)timestamp.Value / 1000);
         }
 
         public void SendPassing(Loop loop, int txpNo)

@@ -246,7 +246,7 @@ namespace TranxDecoderSimulator.Decoder.Tranx3
         /// Aux events are always sent on start/finish whatever loop is passed; a channel without a
         /// code sends 0. A null timestamp stays null, so the loop decoder's current clock is used.
         /// </summary>
-        public void SendAux(Loop loop, AuxChannel channel, long? timestsmp)
+        public void SendAux(Loop loop, AuxChannel channel, long? timestamp)
         {
             int code=0;
             switch (channel)
@@ -255,7 +255,7 @@ namespace TranxDecoderSimulator.Decoder.Tranx3
                 case AuxChannel.Photocell2: code = 9992; break;
                 case AuxChannel.Sync: code = 9993; break;
             }
-            SendPassing(Loop.SF, code, timestsmp / 1000.0);
+            SendPassing(Loop.SF, code, timestamp / 1000.0);
         }
         public void SendPassing(Loop loop, int txpNo)
         {
