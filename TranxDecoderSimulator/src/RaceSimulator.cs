@@ -372,12 +372,12 @@ namespace TranxDecoderSimulator
             {
                 var status = row.Cells["Status"].Value;
                 // Rows without a LongCode are coloured as transponder 0.
-                var transpondeNumber = 0;
+                var transponderNumber = 0;
                 if (row.Cells["LongCode"].Value != null)
-                    Int32.TryParse(row.Cells["LongCode"].Value.ToString(), out transpondeNumber);
+                    Int32.TryParse(row.Cells["LongCode"].Value.ToString(), out transponderNumber);
                 if (status != null)
                 {
-                    row.DefaultCellStyle.BackColor = GetNotRunColour(transpondeNumber, Convert.ToByte(status));
+                    row.DefaultCellStyle.BackColor = GetNotRunColour(transponderNumber, Convert.ToByte(status));
                 }
             }
         }
@@ -555,13 +555,13 @@ namespace TranxDecoderSimulator
                                     // row whose LongCode is not a number is dropped rather than
                                     // retried forever.
                                     i++;
-                                    if (!int.TryParse(r["LongCode"].ToString(), out var transonder))
+                                    if (!int.TryParse(r["LongCode"].ToString(), out var transponder))
                                         continue;
                                     // Transponders in the map loaded on database connect are
                                     // replayed under their mapped number, and the colouring below
                                     // uses that number too.
-                                    if (_transponderMap.TryGetValue(transonder, out var newNumber))
-                                        transonder = newNumber;
+                                    if (_transponderMap.TryGetValue(transponder, out var newNumber))
+                                        transponder = newNumber;
                                     var hits = Convert.ToInt16(r["Hits"]);
                                     var sigLevel = Convert.ToDouble(r["SigLevel"]);
                                     // Positive levels pass through unchanged. Zero or negative
@@ -612,7 +612,7 @@ namespace TranxDecoderSimulator
                                         case "man":
                                             break;
                                         default:
-                                            decoders.SendPassing(loop, transonder, hits, rawSiglevel, tsFormattedAbs,
+                                            decoders.SendPassing(loop, transponder, hits, rawSiglevel, tsFormattedAbs,
                                                 null, (transpondingStatus & 1) == 1, false, false);
                                             break;
                                     }
@@ -624,7 +624,7 @@ namespace TranxDecoderSimulator
                                         // OnTransponderStateChanged.
                                         if (status > 0)
                                         {
-                                            dgLaps.BeginInvoke(new Action(() => row.DefaultCellStyle.BackColor = GetRunColour(transonder, status)));
+                                            dgLaps.BeginInvoke(new Action(() => row.DefaultCellStyle.BackColor = GetRunColour(transponder, status)));
                                             _lastRowRaceTime = tsFormatted;
                                         }
 

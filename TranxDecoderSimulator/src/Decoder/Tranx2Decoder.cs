@@ -20,7 +20,7 @@ namespace TranxDecoderSimulator.Decoder
     /// </summary>
     public class Tranx2Decoder : IDisposable
     {
-        private static readonly DateTime Epoc = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+        private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
         private const char SOR = (char) 1;
 
@@ -550,7 +550,7 @@ namespace TranxDecoderSimulator.Decoder
                     // With GPS sync the clock counts from the Unix epoch, so timestamps become
                     // seconds since 1970 UTC. Turning GPS sync off keeps the position and the
                     // start time.
-                    _startTime = Epoc;
+                    _startTime = Epoch;
                 }
             }
         }

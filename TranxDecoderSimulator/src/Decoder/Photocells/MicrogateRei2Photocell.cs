@@ -59,12 +59,12 @@ namespace TranxDecoderSimulator.Decoder.Photocells
             SendMessage(message, additionalInfo);
         }
 
-        private void SendMessage(string messsage, string additionalInfo=null)
+        private void SendMessage(string message, string additionalInfo=null)
         {
             // The frame is STX (0x02), the ASCII text, then 0x99 and ETX (0x03).
-            var bytes = (new byte[] { 2 }.Concat(Encoding.ASCII.GetBytes(messsage)).Concat(new byte[] { 0x99, 3 })).ToArray();
+            var bytes = (new byte[] { 2 }.Concat(Encoding.ASCII.GetBytes(message)).Concat(new byte[] { 0x99, 3 })).ToArray();
             _port.Write(bytes,0, bytes.Length);
-            _messageSent.OnNext(messsage + " "+additionalInfo);
+            _messageSent.OnNext(message + " "+additionalInfo);
         }
 
         /// <summary>

@@ -172,12 +172,12 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
         }
 
         private P3Message CreateStatusMessage(ushort noise, bool gps, bool gpsLocked, short temp,
-            byte numberOfSatallites, float voltage) {
+            byte numberOfSatellites, float voltage) {
             var msg = new P3Message(P3RecordType.Status, new P3Field[] {
                 new P3WordField("Noise", 0x1, noise),
                 new P3ByteField("GPS", 0x06, (byte) (gps & gpsLocked ? 3 : gps ? 1 : 0)),
                 new P3ShortField("Temp", 0x07, temp),
-                new P3ByteField("Sats", 0x0a, numberOfSatallites),
+                new P3ByteField("Sats", 0x0a, numberOfSatellites),
                 new P3ByteField("Volt", 0x0c, (byte) (voltage * 10))
             });
             return msg;
