@@ -371,7 +371,7 @@ namespace TranxDecoderSimulator.Decoder
         private readonly Subject<Tuple<Loop, String>> _messageSent = new Subject<Tuple<Loop, String>>();
         private readonly Subject<Tuple<Loop, String>> _messageReceived = new Subject<Tuple<Loop, String>>();
 
-        CancellationTokenSource _cancellationToken;
+        CancellationTokenSource _cancellationTokenSource;
         bool _running;
         bool _started;
         DateTime _startTime;
@@ -484,14 +484,14 @@ namespace TranxDecoderSimulator.Decoder
 
             InternalStart();
 
-            _cancellationToken = new CancellationTokenSource();
+            _cancellationTokenSource = new CancellationTokenSource();
             Task.Factory.StartNew(() => PassingProcessor(), TaskCreationOptions.LongRunning);
             _started = true;
         }
 
         private void PassingProcessor()
         {
-            var tok = _cancellationToken.Token;
+            var tok = _cancellationTokenSource.Token;
             // Sends one queued passing at a time. The next is taken only after an ACK for the
             // current one.
             while (!tok.IsCancellationRequested)

@@ -85,7 +85,7 @@ namespace TranxDecoderSimulator.Decoder
             if (_startTime == DateTime.MinValue) ResetTime();
             ReceivedCommands.Clear();
             _listener.Start();
-            _listener.BeginAcceptTcpClient(AddListener, _listener);
+            _listener.BeginAcceptTcpClient(AcceptClient, _listener);
             _running = true;
             _pingTimer.Start();
         }
@@ -274,7 +274,7 @@ namespace TranxDecoderSimulator.Decoder
         #endregion
 
         #region tranx2 decoder protocol handling
-        private void AddListener(IAsyncResult result)
+        private void AcceptClient(IAsyncResult result)
         {
             try
             {
@@ -292,7 +292,7 @@ namespace TranxDecoderSimulator.Decoder
 
             }
 
-            lock (_listener) if (_running) _listener.BeginAcceptTcpClient(AddListener, _listener);
+            lock (_listener) if (_running) _listener.BeginAcceptTcpClient(AcceptClient, _listener);
         }
 
         private void ReceiveCallback(IAsyncResult ar)

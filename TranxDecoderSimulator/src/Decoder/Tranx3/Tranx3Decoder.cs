@@ -101,9 +101,9 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
         public void Start() {
             ReceivedCommands.Clear();
             _listener.Start();
-            // Accepting begins before IsRunning is set; AddListener rearms the accept only while
+            // Accepting begins before IsRunning is set; AcceptClient rearms the accept only while
             // running.
-            _listener.BeginAcceptTcpClient(AddListener, _listener);
+            _listener.BeginAcceptTcpClient(AcceptClient, _listener);
             IsRunning = true;
             _pingTimer.Start();
         }
@@ -153,9 +153,9 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
                             brokenClients.Add(client);
                         }
                         else {
-                            var readStream = client.GetStream();
-                            readStream.Write(data, 0, data.Length);
-                            readStream.Flush();
+                            var stream = client.GetStream();
+                            stream.Write(data, 0, data.Length);
+                            stream.Flush();
                         }
                     }
                     catch (Exception ex) {
@@ -251,7 +251,7 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
             if (!isResend) _passings.Add(txHit);
         }
 
-        private void AddListener(IAsyncResult result) {
+        private void AcceptClient(IAsyncResult result) {
             try {
                 var listener = result.AsyncState as TcpListener;
                 var client = listener.EndAcceptTcpClient(result);
@@ -264,7 +264,7 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
 
             // Rearms the accept after a failure too, so one bad connection does not stop
             // listening; Stop clears IsRunning under the same lock.
-            lock (_listener) if (IsRunning) _listener.BeginAcceptTcpClient(AddListener, _listener);
+            lock (_listener) if (IsRunning) _listener.BeginAcceptTcpClient(AcceptClient, _listener);
         }
 
         private async Task ReadSocket(TcpClient client) {
