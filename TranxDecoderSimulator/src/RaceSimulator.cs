@@ -919,8 +919,8 @@ namespace TranxDecoderSimulator
                 var drivers = _currentSessionCompetitors.Where(x => x.Value.Number == number).ToList();
                 if (drivers.Count == 1)
                 {
-                    var driverId = drivers[0];
-                    _timingServiceClient.DriverNotification.AddDriverNotification(session.SessionId, driverId.Value.RaceCompetitorId, number, "", notificationType, false);
+                    var driver = drivers[0];
+                    _timingServiceClient.DriverNotification.AddDriverNotification(session.SessionId, driver.Value.RaceCompetitorId, number, "", notificationType, false);
                 }
                 else
                 {

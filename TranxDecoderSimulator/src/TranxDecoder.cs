@@ -58,8 +58,8 @@ namespace TranxDecoderSimulator
             CellType.SelectedValueChanged += OnCellTypeChanged;
             CellPort.Enabled = false;
 
-            FileVersionInfo pkg = FileVersionInfo.GetVersionInfo(GetType().Assembly.Location);
-            lbVersion.Text = "V" + pkg.ProductVersion;
+            FileVersionInfo versionInfo = FileVersionInfo.GetVersionInfo(GetType().Assembly.Location);
+            lbVersion.Text = "V" + versionInfo.ProductVersion;
         }
 
         private void OnCellTypeChanged(object sender, EventArgs e)
