@@ -48,7 +48,7 @@ namespace TranxDecoderSimulator
                 var asciiCode = message[j];
                 // crc is not masked here. Only bits 8-15 feed the table index, and the final cast
                 // keeps the low 16 bits.
-                crc = (int) ((Crc16Table[((crc >> 8) & 0xFF)] ^ (crc << 8) ^ asciiCode));
+                crc = Crc16Table[((crc >> 8) & 0xFF)] ^ (crc << 8) ^ asciiCode;
 
                 j++;
             }

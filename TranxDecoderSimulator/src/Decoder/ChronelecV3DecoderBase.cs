@@ -168,7 +168,7 @@ namespace TranxDecoderSimulator.Decoder
 	
 					for (var j = 0; j < 8; ++j)
 					{
-						var bit = (UInt64)(r & _crcHighBitMask);
+						var bit = r & _crcHighBitMask;
 						r <<= 1;
 						if (bit != 0)
 						    r ^= _params.Polynom;
@@ -428,7 +428,7 @@ namespace TranxDecoderSimulator.Decoder
         public void SendCell(ChronelecChannel channel, UInt32 tx, long? timestamp)
         {
             // An explicit timestamp is in milliseconds. Example: 3725500 gives 3725.5 s.
-            var ts = timestamp.HasValue ? ((double)timestamp.Value) / 1000d : CurrentTimestamp();
+            var ts = timestamp.HasValue ? timestamp.Value / 1000d : CurrentTimestamp();
             SendPassing(channel, tx, ts, 0, 0, 0);
         }
 

@@ -238,7 +238,7 @@ namespace TranxDecoderSimulator.Decoder
         {
             // Hits and signal are random values: hits are in 1..199 and signal in 50..199, because
             // the upper bound of Random.Next is exclusive.
-            SendPassing(transponderId, (short) GetHits(), (int) GetSignal(), timestamp);
+            SendPassing(transponderId, GetHits(), GetSignal(), timestamp);
         }
 
         public void SendPassing(int transponderNumber, short hits, int signal, double timestamp, ushort? status = null, ushort? crcOverride = null, bool utc = false, bool gpsSync = false)

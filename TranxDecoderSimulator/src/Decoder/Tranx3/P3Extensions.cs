@@ -78,7 +78,7 @@ namespace TranxDecoderSimulator.Decoder.Tranx3
 
         public static short ShortValue(this byte[] data)
         {
-            return (short) ((data.Length < 2) ? (short) 0 : (data[1] << 8) + data[0]);
+            return (short) ((data.Length < 2) ? 0 : (data[1] << 8) + data[0]);
         }
 
         public static uint UIntValue(this byte[] data)

@@ -184,7 +184,7 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
         }
 
         public void SendPassing(int transponderId) {
-            SendPassing(transponderId, (ushort) GetHits(), GetSignal(), GetTimestamp());
+            SendPassing(transponderId, GetHits(), GetSignal(), GetTimestamp());
         }
 
         /// <param name="timestamp">milli seconds</param>
