@@ -24,14 +24,12 @@ namespace TranxDecoderSimulator
             for (int i = 0; i < 256; i++)
             {
                 int crc;
-                int c;
                 crc = (i << 8);
                 for (int j = 0; j < 8; j++)
                 {
                     // Shift left one bit and apply polynomial 0x1021 when bit 15 was set. Bits
                     // above 16 are dropped by the cast below.
-                    c = (crc << 1) ^ ((crc & 0x8000) != 0 ? 0x1021 : 0);
-                    crc = c;
+                    crc = (crc << 1) ^ ((crc & 0x8000) != 0 ? 0x1021 : 0);
                 }
                 Crc16Table[i] = (ushort) crc;
             }

@@ -342,8 +342,7 @@ namespace TranxDecoderSimulator
 
         private List<DataProviders.Notification> GetNotifications(int raceNo)
         {
-            var notifications = _dataProvider.GetNotifications(raceNo);
-            return notifications;
+            return _dataProvider.GetNotifications(raceNo);
         }
 
         private void SetColumnWidths()

@@ -220,9 +220,7 @@ namespace TranxDecoderSimulator.Decoder
             // Where rather than First, so a loop with no channel gives false instead of throwing.
             var channel = _loopMap.Where(x => x.Value == loop);
 
-            var enabled = channel.Any(l => _channelStates[l.Key]);
-
-            return enabled;
+            return channel.Any(l => _channelStates[l.Key]);
         }
 
         public void AddMapping(int mappedOldTx, int mappedNewTx)

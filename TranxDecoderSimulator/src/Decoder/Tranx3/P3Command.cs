@@ -207,10 +207,9 @@ namespace TranxDecoderSimulator.Decoder.Tranx3
 
         private static Tuple<uint, int> ReadFieldLength(bool fourByteFieldLength, byte[] buffer, int i)
         {
-            var value = fourByteFieldLength ? 
+            return fourByteFieldLength ? 
                 Tuple.Create(new[] { buffer[i], buffer[i + 1], buffer[i + 2], buffer[i + 3] }.UIntValue(), 4) 
                     : Tuple.Create((uint)buffer[i], 1);
-            return value;
         }
     }
 }

@@ -44,12 +44,10 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
 
             // Only the first and last bytes stay raw; any SOR, EOR or ESC inside, including CRC
             // bytes, becomes ESC followed by the byte plus 32, e.g. 0x8E becomes 0x8D 0xAE.
-            var escaped = buffer.Take(1)
+            return buffer.Take(1)
                 .Concat(buffer.Skip(1).Take(buffer.Length - 2)
                     .SelectMany(b => b == Esc || b == Eor || b == Sor ? new[] {Esc, (byte) (b + 32)} : new[] {b}))
                 .Concat(new[] {Eor}).ToArray();
-
-            return escaped;
         }
 
         /// <summary>
@@ -140,8 +138,7 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
         }
 
         private static Tuple<uint, int> ReadFieldLength(ushort flags, byte[] buffer, int i) {
-            var len = (byte) flags == 1 ? Tuple.Create(new[] {buffer[i], buffer[i + 1], buffer[i + 2], buffer[i + 3]}.UIntValue(), 4) : Tuple.Create((uint) buffer[i], 1);
-            return len;
+            return (byte) flags == 1 ? Tuple.Create(new[] {buffer[i], buffer[i + 1], buffer[i + 2], buffer[i + 3]}.UIntValue(), 4) : Tuple.Create((uint) buffer[i], 1);
         }
 
         public override string ToString() {

@@ -173,14 +173,13 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
 
         private P3Message CreateStatusMessage(ushort noise, bool gps, bool gpsLocked, short temp,
             byte numberOfSatellites, float voltage) {
-            var msg = new P3Message(P3RecordType.Status, new P3Field[] {
+            return new P3Message(P3RecordType.Status, new P3Field[] {
                 new P3WordField("Noise", 0x1, noise),
                 new P3ByteField("GPS", 0x06, (byte) (gps & gpsLocked ? 3 : gps ? 1 : 0)),
                 new P3ShortField("Temp", 0x07, temp),
                 new P3ByteField("Sats", 0x0a, numberOfSatellites),
                 new P3ByteField("Volt", 0x0c, (byte) (voltage * 10))
             });
-            return msg;
         }
 
         public void SendPassing(int transponderId) {
@@ -341,8 +340,7 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
             }
 
             // The reply carries no passing fields; the passings go out as separate resend records.
-            var response = CreateCommandResponse(P3RecordType.Resend, passingFields, requestFields);
-            return response;
+            return CreateCommandResponse(P3RecordType.Resend, passingFields, requestFields);
         }
 
         private P3Message CreateSessionMessage(List<P3Field> requestFields) {
@@ -384,8 +382,7 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
         /// </summary>
         private P3Message CreateCommandResponse(P3RecordType recordType, IEnumerable<P3Field> fields, ICollection<P3Field> requestFields) {
             var fieldIds = requestFields.OfType<P3RequestField>().Select(x => x.TypeOfField).ToList();
-            var response = new P3Message(recordType, fields.Where(f => fieldIds.Contains(f.TypeOfField)).ToArray());
-            return response;
+            return new P3Message(recordType, fields.Where(f => fieldIds.Contains(f.TypeOfField)).ToArray());
         }
 
         public byte GetSignal() {
