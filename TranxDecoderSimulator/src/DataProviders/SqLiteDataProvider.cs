@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using ObriNo.Core.Enums;
 using TranxDecoderSimulator.Decoder;
 
 namespace TranxDecoderSimulator.DataProviders
@@ -94,19 +95,19 @@ namespace TranxDecoderSimulator.DataProviders
 
 						switch (loopType)
 						{
-							case 3:
+							case (int)LoopType.StartFinish:
 								if (activeLoops.Contains(Loop.SF)) activeLoopIds.Add(loopId);
 								break;
-							case 4:
+							case (int)LoopType.Sector:
 								// A sector with Sequence 2 becomes "S2"; sequences with no
 								// matching Loop member fail TryParse and are skipped.
 								var loop = string.Format("S{0}", sequence);
 								if (Enum.TryParse(loop, out Loop sectorLoop) && activeLoops.Contains(sectorLoop)) activeLoopIds.Add(loopId);
 								break;
-							case 8:
+							case (int)LoopType.PitEntry:
 								if (activeLoops.Contains(Loop.PIn)) activeLoopIds.Add(loopId);
 								break;
-							case 16:
+							case (int)LoopType.PitExit:
 								if (activeLoops.Contains(Loop.POut)) activeLoopIds.Add(loopId);
 								break;
 							default:

@@ -240,9 +240,9 @@ namespace TranxDecoderSimulator.Decoder
                     break;
             }
 
-            // Sent on loop value 0, and the millisecond timestamp becomes seconds, e.g. 90500
+            // Sent on SF, and the millisecond timestamp becomes seconds, e.g. 90500
             // gives 90.5. Suspensions and mappings of 9991 to 9993 apply here too.
-            SendPassing(0, txp, timestamp == null ? null : (double?)timestamp.Value / 1000);
+            SendPassing(Loop.SF, txp, timestamp == null ? null : (double?)timestamp.Value / 1000);
         }
 
         public void SendPassing(Loop loop, int txpNo)

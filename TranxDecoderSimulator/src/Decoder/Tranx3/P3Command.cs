@@ -10,7 +10,7 @@ namespace TranxDecoderSimulator.Decoder.Tranx3
     /// </summary>
     public class P3Command
     {
-        public const byte Esc = 141;
+        public const byte Esc = P3Message.Esc;
 
         public P3RecordType Type { get; }
 
