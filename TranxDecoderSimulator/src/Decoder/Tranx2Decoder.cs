@@ -159,11 +159,11 @@ namespace TranxDecoderSimulator.Decoder
                 if (msg.IndexOf("{seq}", StringComparison.Ordinal) < 0) throw new InvalidMessageException("{seq} placeholder is missing", msg);
                 // Interlocked keeps numbers unique because pings come from the timer thread while
                 // responses come from receive callbacks. The first message is numbered 1.
-                var num = Interlocked.Increment(ref _recordSequence);
-                msg = msg.Replace("{seq}", num.ToString());
+                var sequence = Interlocked.Increment(ref _recordSequence);
+                msg = msg.Replace("{seq}", sequence.ToString());
                 // Passing records start with "@". They are kept in full so they can be resent.
                 if (msg.StartsWith("@")) _sentPassings.Add(msg);
-                _sentRecords.Add(new Tuple<int, string>(num, msg));
+                _sentRecords.Add(new Tuple<int, string>(sequence, msg));
                 while (_sentRecords.Count > 16) _sentRecords.RemoveAt(0);
             }
 
@@ -246,17 +246,17 @@ namespace TranxDecoderSimulator.Decoder
             // Mapping is applied before the suspension check, so Suspend must be given the mapped
             // ID to block a remapped transponder.
             var mappedTxId = GetMappedTransponderId(transponderNumber);
-            ushort s = status ?? 0;
+            ushort passingStatus = status ?? 0;
             // Bit 4 marks a UTC timestamp and bit 5 marks GPS sync; both are ORed into any status
             // value passed in.
-            if (utc) s |= (ushort)(1 << 4);
-            if (gpsSync) s |= (ushort)(1 << 5);
+            if (utc) passingStatus |= (ushort)(1 << 4);
+            if (gpsSync) passingStatus |= (ushort)(1 << 5);
 
             var txHit = new TxHit(mappedTxId, timestamp)
             {
                 Hits = hits,
                 Signal = signal,
-                Status = s
+                Status = passingStatus
             };
             SendPassing(txHit, crcOverride);
         }
