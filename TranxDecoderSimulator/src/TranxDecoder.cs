@@ -170,12 +170,12 @@ namespace TranxDecoderSimulator
                             while (dr.Read())
                             {
                                 var id = dr.GetInt32(0);
-                                var num = dr.GetInt32(1);
-                                dt.Rows.Add(id, num);
+                                var longNumber = dr.GetInt32(1);
+                                dt.Rows.Add(id, longNumber);
                                 // Ids must be unique, because Add throws on a repeat. The catch
                                 // below then skips binding the list, keeping only the mappings
                                 // read so far.
-                                _transponderMappings.Add(id, num);
+                                _transponderMappings.Add(id, longNumber);
                             }
                         }
                     }
@@ -272,26 +272,26 @@ namespace TranxDecoderSimulator
         {
             // The text is not checked first, so Convert.ToInt32 throws FormatException on empty or
             // non-numeric input.
-            var tx_number = Convert.ToInt32(tbTxNumber.Text);
-            _decoders.SendPassing(Decoder.Loop.SF, tx_number);
+            var txNumber = Convert.ToInt32(tbTxNumber.Text);
+            _decoders.SendPassing(Decoder.Loop.SF, txNumber);
         }
 
         private void btnTxS1Hit_Click(object sender, EventArgs e)
         {
-            var tx_number = Convert.ToInt32(tbTxNumber.Text);
-            _decoders.SendPassing(Decoder.Loop.S1, tx_number);
+            var txNumber = Convert.ToInt32(tbTxNumber.Text);
+            _decoders.SendPassing(Decoder.Loop.S1, txNumber);
         }
 
         private void btnTxS2Hit_Click(object sender, EventArgs e)
         {
-            var tx_number = Convert.ToInt32(tbTxNumber.Text);
-            _decoders.SendPassing(Decoder.Loop.S2, tx_number);
+            var txNumber = Convert.ToInt32(tbTxNumber.Text);
+            _decoders.SendPassing(Decoder.Loop.S2, txNumber);
         }
 
         private void btnTxS3Hit_Click(object sender, EventArgs e)
         {
-            var tx_number = Convert.ToInt32(tbTxNumber.Text);
-            _decoders.SendPassing(Decoder.Loop.S3, tx_number);
+            var txNumber = Convert.ToInt32(tbTxNumber.Text);
+            _decoders.SendPassing(Decoder.Loop.S3, txNumber);
         }
 
         private void btnCell_Click(object sender, EventArgs e)
@@ -428,14 +428,14 @@ namespace TranxDecoderSimulator
 
         private void btnPitIn_Click(object sender, EventArgs e)
         {
-            var tx_number = Convert.ToInt32(tbTxNumber.Text);
-            _decoders.SendPassing(Decoder.Loop.PIn, tx_number);
+            var txNumber = Convert.ToInt32(tbTxNumber.Text);
+            _decoders.SendPassing(Decoder.Loop.PIn, txNumber);
         }
 
         private void btnPitOut_Click(object sender, EventArgs e)
         {
-            var tx_number = Convert.ToInt32(tbTxNumber.Text);
-            _decoders.SendPassing(Decoder.Loop.POut, tx_number);
+            var txNumber = Convert.ToInt32(tbTxNumber.Text);
+            _decoders.SendPassing(Decoder.Loop.POut, txNumber);
         }
 
         private void SetupDecoders_Click(object sender, EventArgs e)
