@@ -43,7 +43,7 @@ namespace TranxDecoderSimulator.Decoder
                 {
                     Debug.WriteLine($"{System.DateTime.Now:HH:mm:ss.fffff} Sending message {string.Join(" ", message.Select(x=>x.ToString("X2")))} to {ep.Address}:{ep.Port}");
 
-                    var txBytes = _socket.Client.SendTo(message, 0, message.Length, SocketFlags.None, ep);
+                    _socket.Client.SendTo(message, 0, message.Length, SocketFlags.None, ep);
                 }
         }
 

@@ -158,7 +158,7 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
                             stream.Flush();
                         }
                     }
-                    catch (Exception ex) {
+                    catch (Exception) {
                     }
 
                 foreach (var brokenClient in brokenClients) _clients.Remove(brokenClient);
@@ -257,7 +257,7 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
                 lock (_clients) _clients.Add(client);
                 ReadSocket(client).NotAwaited(NullLogger.Instance);
             }
-            catch (Exception ex) {
+            catch (Exception) {
                 /* expected */
             }
 
