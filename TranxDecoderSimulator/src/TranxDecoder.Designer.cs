@@ -715,8 +715,8 @@ namespace TranxDecoderSimulator
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Name = "TranxDecoder";
             this.Text = "Tranx Decoder";
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Form1_FormClosing);
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.TranxDecoder_FormClosing);
+            this.Load += new System.EventHandler(this.TranxDecoder_Load);
             this.groupBox1.ResumeLayout(false);
             this.groupBox1.PerformLayout();
             ((System.ComponentModel.ISupportInitialize)(this.PitOutStatus)).EndInit();

@@ -105,7 +105,7 @@ namespace TranxDecoderSimulator
                 hitButton.Enabled = enabledState;
         }
 
-		private void Form1_Load(object sender, System.EventArgs e)
+		private void TranxDecoder_Load(object sender, System.EventArgs e)
 		{
             DecoderTypes.Items.Add("Tranx2");
             DecoderTypes.Items.Add("Tranx3");
@@ -312,7 +312,7 @@ namespace TranxDecoderSimulator
                 _decoders.SendAux(Decoder.Loop.SF, Decoder.AuxChannel.Photocell1);
         }
 
-        private void Form1_FormClosing(object sender, FormClosingEventArgs e)
+        private void TranxDecoder_FormClosing(object sender, FormClosingEventArgs e)
         {
         }
 
