@@ -53,8 +53,8 @@ namespace TranxDecoderSimulator.Decoder
 								dataArray[idx] = (byte) (rnd.Next(256) & 0xff);
 							}
 	
-							var tbVersion = crc.CalculateCrCbyTable(dataArray, len);
-							var dirVersion = crc.CalculateCrCdirect(dataArray, len);
+							var tbVersion = crc.CalculateCrcByTable(dataArray, len);
+							var dirVersion = crc.CalculateCrcDirect(dataArray, len);
 	
 							if (tbVersion != dirVersion)
 							{
@@ -183,7 +183,7 @@ namespace TranxDecoderSimulator.Decoder
 				}
 			}
 	
-			UInt64 CalculateCrCbyTable(byte[] data, int length)
+			UInt64 CalculateCrcByTable(byte[] data, int length)
 			{
 				var crc = _params.Init;
 	
@@ -220,7 +220,7 @@ namespace TranxDecoderSimulator.Decoder
 			/// Reference bit-at-a-time version with a non-reflected register. Each data bit is
 			/// XORed into the outgoing high bit before deciding whether to apply the polynomial.
 			/// </summary>
-			UInt64 CalculateCrCdirect(byte[] data, int length)
+			UInt64 CalculateCrcDirect(byte[] data, int length)
 			{
 				UInt64 crc2;
 				UInt64 c;
@@ -256,7 +256,7 @@ namespace TranxDecoderSimulator.Decoder
 			
 			public UInt64 CalculateCrc(byte[] data, int length)
 			{
-				return _params.Width > 7 ? CalculateCrCbyTable(data, length) : CalculateCrCdirect(data, length);
+				return _params.Width > 7 ? CalculateCrcByTable(data, length) : CalculateCrcDirect(data, length);
 			}
 	
 			public UInt64 CalculateCrc(string data)
