@@ -190,7 +190,7 @@ namespace TranxDecoderSimulator
             catch (Exception) { }
         }
 
-        private void DecoderMessageSent(Decoder.Loop loop, PictureBox status, string msg)
+        private void OnDecoderMessage(Decoder.Loop loop, PictureBox status, string msg)
         {
             try
             {
@@ -492,11 +492,11 @@ namespace TranxDecoderSimulator
             // appear in the log.
             _decoderSubscriptions.Add(_decoders.MessageSent
                 .Where(x => x.Item1 == Decoder.Loop.SF)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.SF, StartFinishStatus, msg.Item2)));
+                .Subscribe(msg => OnDecoderMessage(Decoder.Loop.SF, StartFinishStatus, msg.Item2)));
 
             _decoderSubscriptions.Add(_decoders.MessageReceived
                 .Where(x => x.Item1 == Decoder.Loop.SF)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.SF, StartFinishStatus, msg.Item2)));
+                .Subscribe(msg => OnDecoderMessage(Decoder.Loop.SF, StartFinishStatus, msg.Item2)));
 
 
             if (firstSetup) PitInEnabled.CheckedChanged += (s, args) =>
@@ -505,11 +505,11 @@ namespace TranxDecoderSimulator
 
             _decoderSubscriptions.Add(_decoders.MessageSent
                 .Where(x => x.Item1 == Decoder.Loop.PIn)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.PIn, PitInStatus, msg.Item2)));
+                .Subscribe(msg => OnDecoderMessage(Decoder.Loop.PIn, PitInStatus, msg.Item2)));
 
             _decoderSubscriptions.Add(_decoders.MessageReceived
                 .Where(x => x.Item1 == Decoder.Loop.PIn)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.PIn, PitInStatus, msg.Item2)));
+                .Subscribe(msg => OnDecoderMessage(Decoder.Loop.PIn, PitInStatus, msg.Item2)));
 
 
             if (firstSetup) PitOutEnabled.CheckedChanged += (s, args) =>
@@ -518,11 +518,11 @@ namespace TranxDecoderSimulator
 
             _decoderSubscriptions.Add(_decoders.MessageSent
                 .Where(x => x.Item1 == Decoder.Loop.POut)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.POut, PitOutStatus, msg.Item2)));
+                .Subscribe(msg => OnDecoderMessage(Decoder.Loop.POut, PitOutStatus, msg.Item2)));
 
             _decoderSubscriptions.Add(_decoders.MessageReceived
                 .Where(x => x.Item1 == Decoder.Loop.POut)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.POut, PitOutStatus, msg.Item2)));
+                .Subscribe(msg => OnDecoderMessage(Decoder.Loop.POut, PitOutStatus, msg.Item2)));
 
 
             if (firstSetup) Split1Enabled.CheckedChanged += (s, args) =>
@@ -531,11 +531,11 @@ namespace TranxDecoderSimulator
 
             _decoderSubscriptions.Add(_decoders.MessageSent
                 .Where(x => x.Item1 == Decoder.Loop.S1)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.S1, Split1Status, msg.Item2)));
+                .Subscribe(msg => OnDecoderMessage(Decoder.Loop.S1, Split1Status, msg.Item2)));
 
             _decoderSubscriptions.Add(_decoders.MessageReceived
                 .Where(x => x.Item1 == Decoder.Loop.S1)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.S1, Split1Status, msg.Item2)));
+                .Subscribe(msg => OnDecoderMessage(Decoder.Loop.S1, Split1Status, msg.Item2)));
 
 
             if (firstSetup) Split2Enabled.CheckedChanged += (s, args) =>
@@ -544,11 +544,11 @@ namespace TranxDecoderSimulator
 
             _decoderSubscriptions.Add(_decoders.MessageSent
                 .Where(x => x.Item1 == Decoder.Loop.S2)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.S2, Split2Status, msg.Item2)));
+                .Subscribe(msg => OnDecoderMessage(Decoder.Loop.S2, Split2Status, msg.Item2)));
 
             _decoderSubscriptions.Add(_decoders.MessageReceived
                 .Where(x => x.Item1 == Decoder.Loop.S2)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.S2, Split2Status, msg.Item2)));
+                .Subscribe(msg => OnDecoderMessage(Decoder.Loop.S2, Split2Status, msg.Item2)));
 
 
             if (firstSetup) Split3Enabled.CheckedChanged += (s, args) =>
@@ -557,11 +557,11 @@ namespace TranxDecoderSimulator
 
             _decoderSubscriptions.Add(_decoders.MessageSent
                 .Where(x => x.Item1 == Decoder.Loop.S3)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.S3, Split3Status, msg.Item2)));
+                .Subscribe(msg => OnDecoderMessage(Decoder.Loop.S3, Split3Status, msg.Item2)));
 
             _decoderSubscriptions.Add(_decoders.MessageReceived
                 .Where(x => x.Item1 == Decoder.Loop.S3)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.S3, Split3Status, msg.Item2)));
+                .Subscribe(msg => OnDecoderMessage(Decoder.Loop.S3, Split3Status, msg.Item2)));
             #endregion
 
         }
