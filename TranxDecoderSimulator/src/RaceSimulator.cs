@@ -199,7 +199,7 @@ namespace TranxDecoderSimulator
                         raceStartUtc = Convert.ToDateTime(data.Rows[i]["PassingTime"]).AddMilliseconds(-(long)data.Rows[i]["ZRaceTime"]);
                     var status = Convert.ToInt32(data.Rows[i]["Status"]);
                     var raceTimeReqOffset = (long)data.Rows[i]["ZRaceTime"];
-                    if (status == 2 && raceStartTime == 0 || raceStartTime > raceTimeReqOffset)
+                    if (status == (int)PassingStatus.Race && raceStartTime == 0 || raceStartTime > raceTimeReqOffset)
                         raceStartTime = raceTimeReqOffset;
                 }
             }
@@ -512,7 +512,7 @@ namespace TranxDecoderSimulator
                                     // race-status (2) row that falls due within the next 2 s. This
                                     // is skipped if the grid holds any row with auxFlags 2.
                                     if (!containsNonPassingRows && !photocellSent &&
-                                        timestampMs <= simTimeMs + 2000 && status == 2)
+                                        timestampMs <= simTimeMs + 2000 && status == (byte)PassingStatus.Race)
                                     {
                                         _photocell.Start(absTime - 2000);
                                         photocellSent = true;
@@ -679,14 +679,14 @@ namespace TranxDecoderSimulator
                 return _suspendedRun;
             switch (status)
             {
-                case 1:
+                case (byte)PassingStatus.WarmUp:
                     return _formationRun;
-                case 2:
+                case (byte)PassingStatus.Race:
                     return _raceRun;
-                case 3:
+                case (byte)PassingStatus.SlowDown:
                     return _slowDownRun;
-                case 6:
-                case 7:
+                case (byte)PassingStatus.RedFlagRollback:
+                case (byte)PassingStatus.RedFlagFormation:
                     return _redFlagRun;
                 case 128:
                     return _notificationRun;
@@ -700,14 +700,14 @@ namespace TranxDecoderSimulator
                 return _suspended;
             switch (status)
             {
-                case 1:
+                case (byte)PassingStatus.WarmUp:
                     return _formation;
-                case 2:
+                case (byte)PassingStatus.Race:
                     return _race;
-                case 3:
+                case (byte)PassingStatus.SlowDown:
                     return _slowDown;
-                case 6:
-                case 7:
+                case (byte)PassingStatus.RedFlagRollback:
+                case (byte)PassingStatus.RedFlagFormation:
                     return _redFlag;
                 case 128:
                     return _notification;
