@@ -447,7 +447,7 @@ namespace TranxDecoderSimulator
                 {
                     var cell = r.Cells["auxFlags"];
                     var cellValue = cell?.Value;
-                    return cellValue != null && cellValue != DBNull.Value && (long)cellValue == 2;
+                    return cellValue != null && cellValue != DBNull.Value && (long)cellValue == (long)AuxInputFlag.ChipDetection;
                 })));
                 _offset = 0;
                 // Floored so the absolute times sent below start on a whole second.
