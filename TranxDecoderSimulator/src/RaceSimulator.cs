@@ -199,7 +199,7 @@ namespace TranxDecoderSimulator
                         raceStartUtc = Convert.ToDateTime(data.Rows[i]["PassingTime"]).AddMilliseconds(-(long)data.Rows[i]["ZRaceTime"]);
                     var status = Convert.ToInt32(data.Rows[i]["Status"]);
                     var raceTimeReqOffset = (long)data.Rows[i]["ZRaceTime"];
-                    if (status == 2 && raceStartTime == 0 || raceStartTime > raceTimeReqOffset)
+                    if (status == (int)PassingStatus.Race && raceStartTime == 0 || raceStartTime > raceTimeReqOffset)
                         raceStartTime = raceTimeReqOffset;
                 }
             }
@@ -342,8 +342,7 @@ namespace TranxDecoderSimulator
 
         private List<DataProviders.Notification> GetNotifications(int raceNo)
         {
-            var notifications = _dataProvider.GetNotifications(raceNo);
-            return notifications;
+            return _dataProvider.GetNotifications(raceNo);
         }
 
         private void SetColumnWidths()
@@ -372,12 +371,12 @@ namespace TranxDecoderSimulator
             {
                 var status = row.Cells["Status"].Value;
                 // Rows without a LongCode are coloured as transponder 0.
-                var transpondeNumber = 0;
+                var transponderNumber = 0;
                 if (row.Cells["LongCode"].Value != null)
-                    Int32.TryParse(row.Cells["LongCode"].Value.ToString(), out transpondeNumber);
+                    Int32.TryParse(row.Cells["LongCode"].Value.ToString(), out transponderNumber);
                 if (status != null)
                 {
-                    row.DefaultCellStyle.BackColor = GetNotRunColour(transpondeNumber, Convert.ToByte(status));
+                    row.DefaultCellStyle.BackColor = GetNotRunColour(transponderNumber, Convert.ToByte(status));
                 }
             }
         }
@@ -448,7 +447,7 @@ namespace TranxDecoderSimulator
                 {
                     var cell = r.Cells["auxFlags"];
                     var cellValue = cell?.Value;
-                    return cellValue != null && cellValue != (object)DBNull.Value && (long)cellValue == 2;
+                    return cellValue != null && cellValue != DBNull.Value && (long)cellValue == (long)AuxInputFlag.ChipDetection;
                 })));
                 _offset = 0;
                 // Floored so the absolute times sent below start on a whole second.
@@ -513,7 +512,7 @@ namespace TranxDecoderSimulator
                                     // race-status (2) row that falls due within the next 2 s. This
                                     // is skipped if the grid holds any row with auxFlags 2.
                                     if (!containsNonPassingRows && !photocellSent &&
-                                        timestampMs <= simTimeMs + 2000 && status == 2)
+                                        timestampMs <= simTimeMs + 2000 && status == (byte)PassingStatus.Race)
                                     {
                                         _photocell.Start(absTime - 2000);
                                         photocellSent = true;
@@ -555,13 +554,13 @@ namespace TranxDecoderSimulator
                                     // row whose LongCode is not a number is dropped rather than
                                     // retried forever.
                                     i++;
-                                    if (!int.TryParse(r["LongCode"].ToString(), out var transonder))
+                                    if (!int.TryParse(r["LongCode"].ToString(), out var transponder))
                                         continue;
                                     // Transponders in the map loaded on database connect are
                                     // replayed under their mapped number, and the colouring below
                                     // uses that number too.
-                                    if (_transponderMap.TryGetValue(transonder, out var newNumber))
-                                        transonder = newNumber;
+                                    if (_transponderMap.TryGetValue(transponder, out var newNumber))
+                                        transponder = newNumber;
                                     var hits = Convert.ToInt16(r["Hits"]);
                                     var sigLevel = Convert.ToDouble(r["SigLevel"]);
                                     // Positive levels pass through unchanged. Zero or negative
@@ -612,7 +611,7 @@ namespace TranxDecoderSimulator
                                         case "man":
                                             break;
                                         default:
-                                            decoders.SendPassing(loop, transonder, hits, rawSiglevel, tsFormattedAbs,
+                                            decoders.SendPassing(loop, transponder, hits, rawSiglevel, tsFormattedAbs,
                                                 null, (transpondingStatus & 1) == 1, false, false);
                                             break;
                                     }
@@ -624,7 +623,7 @@ namespace TranxDecoderSimulator
                                         // OnTransponderStateChanged.
                                         if (status > 0)
                                         {
-                                            dgLaps.BeginInvoke(new Action(() => row.DefaultCellStyle.BackColor = GetRunColour(transonder, status)));
+                                            dgLaps.BeginInvoke(new Action(() => row.DefaultCellStyle.BackColor = GetRunColour(transponder, status)));
                                             _lastRowRaceTime = tsFormatted;
                                         }
 
@@ -680,14 +679,14 @@ namespace TranxDecoderSimulator
                 return _suspendedRun;
             switch (status)
             {
-                case 1:
+                case (byte)PassingStatus.WarmUp:
                     return _formationRun;
-                case 2:
+                case (byte)PassingStatus.Race:
                     return _raceRun;
-                case 3:
+                case (byte)PassingStatus.SlowDown:
                     return _slowDownRun;
-                case 6:
-                case 7:
+                case (byte)PassingStatus.RedFlagRollback:
+                case (byte)PassingStatus.RedFlagFormation:
                     return _redFlagRun;
                 case 128:
                     return _notificationRun;
@@ -701,14 +700,14 @@ namespace TranxDecoderSimulator
                 return _suspended;
             switch (status)
             {
-                case 1:
+                case (byte)PassingStatus.WarmUp:
                     return _formation;
-                case 2:
+                case (byte)PassingStatus.Race:
                     return _race;
-                case 3:
+                case (byte)PassingStatus.SlowDown:
                     return _slowDown;
-                case 6:
-                case 7:
+                case (byte)PassingStatus.RedFlagRollback:
+                case (byte)PassingStatus.RedFlagFormation:
                     return _redFlag;
                 case 128:
                     return _notification;
@@ -919,8 +918,8 @@ namespace TranxDecoderSimulator
                 var drivers = _currentSessionCompetitors.Where(x => x.Value.Number == number).ToList();
                 if (drivers.Count == 1)
                 {
-                    var driverId = drivers[0];
-                    _timingServiceClient.DriverNotification.AddDriverNotification(session.SessionId, driverId.Value.RaceCompetitorId, number, "", notificationType, false);
+                    var driver = drivers[0];
+                    _timingServiceClient.DriverNotification.AddDriverNotification(session.SessionId, driver.Value.RaceCompetitorId, number, "", notificationType, false);
                 }
                 else
                 {

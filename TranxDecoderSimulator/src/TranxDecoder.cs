@@ -58,8 +58,8 @@ namespace TranxDecoderSimulator
             CellType.SelectedValueChanged += OnCellTypeChanged;
             CellPort.Enabled = false;
 
-            FileVersionInfo pkg = FileVersionInfo.GetVersionInfo(GetType().Assembly.Location);
-            lbVersion.Text = "V" + pkg.ProductVersion;
+            FileVersionInfo versionInfo = FileVersionInfo.GetVersionInfo(GetType().Assembly.Location);
+            lbVersion.Text = "V" + versionInfo.ProductVersion;
         }
 
         private void OnCellTypeChanged(object sender, EventArgs e)
@@ -105,7 +105,7 @@ namespace TranxDecoderSimulator
                 hitButton.Enabled = enabledState;
         }
 
-		private void Form1_Load(object sender, System.EventArgs e)
+		private void TranxDecoder_Load(object sender, System.EventArgs e)
 		{
             DecoderTypes.Items.Add("Tranx2");
             DecoderTypes.Items.Add("Tranx3");
@@ -170,12 +170,12 @@ namespace TranxDecoderSimulator
                             while (dr.Read())
                             {
                                 var id = dr.GetInt32(0);
-                                var num = dr.GetInt32(1);
-                                dt.Rows.Add(id, num);
+                                var longNumber = dr.GetInt32(1);
+                                dt.Rows.Add(id, longNumber);
                                 // Ids must be unique, because Add throws on a repeat. The catch
                                 // below then skips binding the list, keeping only the mappings
                                 // read so far.
-                                _transponderMappings.Add(id, num);
+                                _transponderMappings.Add(id, longNumber);
                             }
                         }
                     }
@@ -190,7 +190,7 @@ namespace TranxDecoderSimulator
             catch (Exception) { }
         }
 
-        private void DecoderMessageSent(Decoder.Loop loop, PictureBox status, string msg)
+        private void OnDecoderMessage(Decoder.Loop loop, PictureBox status, string msg)
         {
             try
             {
@@ -272,26 +272,26 @@ namespace TranxDecoderSimulator
         {
             // The text is not checked first, so Convert.ToInt32 throws FormatException on empty or
             // non-numeric input.
-            var tx_number = Convert.ToInt32(tbTxNumber.Text);
-            _decoders.SendPassing(Decoder.Loop.SF, tx_number);
+            var txNumber = Convert.ToInt32(tbTxNumber.Text);
+            _decoders.SendPassing(Decoder.Loop.SF, txNumber);
         }
 
         private void btnTxS1Hit_Click(object sender, EventArgs e)
         {
-            var tx_number = Convert.ToInt32(tbTxNumber.Text);
-            _decoders.SendPassing(Decoder.Loop.S1, tx_number);
+            var txNumber = Convert.ToInt32(tbTxNumber.Text);
+            _decoders.SendPassing(Decoder.Loop.S1, txNumber);
         }
 
         private void btnTxS2Hit_Click(object sender, EventArgs e)
         {
-            var tx_number = Convert.ToInt32(tbTxNumber.Text);
-            _decoders.SendPassing(Decoder.Loop.S2, tx_number);
+            var txNumber = Convert.ToInt32(tbTxNumber.Text);
+            _decoders.SendPassing(Decoder.Loop.S2, txNumber);
         }
 
         private void btnTxS3Hit_Click(object sender, EventArgs e)
         {
-            var tx_number = Convert.ToInt32(tbTxNumber.Text);
-            _decoders.SendPassing(Decoder.Loop.S3, tx_number);
+            var txNumber = Convert.ToInt32(tbTxNumber.Text);
+            _decoders.SendPassing(Decoder.Loop.S3, txNumber);
         }
 
         private void btnCell_Click(object sender, EventArgs e)
@@ -312,7 +312,7 @@ namespace TranxDecoderSimulator
                 _decoders.SendAux(Decoder.Loop.SF, Decoder.AuxChannel.Photocell1);
         }
 
-        private void Form1_FormClosing(object sender, FormClosingEventArgs e)
+        private void TranxDecoder_FormClosing(object sender, FormClosingEventArgs e)
         {
         }
 
@@ -428,14 +428,14 @@ namespace TranxDecoderSimulator
 
         private void btnPitIn_Click(object sender, EventArgs e)
         {
-            var tx_number = Convert.ToInt32(tbTxNumber.Text);
-            _decoders.SendPassing(Decoder.Loop.PIn, tx_number);
+            var txNumber = Convert.ToInt32(tbTxNumber.Text);
+            _decoders.SendPassing(Decoder.Loop.PIn, txNumber);
         }
 
         private void btnPitOut_Click(object sender, EventArgs e)
         {
-            var tx_number = Convert.ToInt32(tbTxNumber.Text);
-            _decoders.SendPassing(Decoder.Loop.POut, tx_number);
+            var txNumber = Convert.ToInt32(tbTxNumber.Text);
+            _decoders.SendPassing(Decoder.Loop.POut, txNumber);
         }
 
         private void SetupDecoders_Click(object sender, EventArgs e)
@@ -492,11 +492,11 @@ namespace TranxDecoderSimulator
             // appear in the log.
             _decoderSubscriptions.Add(_decoders.MessageSent
                 .Where(x => x.Item1 == Decoder.Loop.SF)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.SF, StartFinishStatus, msg.Item2)));
+                .Subscribe(msg => OnDecoderMessage(Decoder.Loop.SF, StartFinishStatus, msg.Item2)));
 
             _decoderSubscriptions.Add(_decoders.MessageReceived
                 .Where(x => x.Item1 == Decoder.Loop.SF)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.SF, StartFinishStatus, msg.Item2)));
+                .Subscribe(msg => OnDecoderMessage(Decoder.Loop.SF, StartFinishStatus, msg.Item2)));
 
 
             if (firstSetup) PitInEnabled.CheckedChanged += (s, args) =>
@@ -505,11 +505,11 @@ namespace TranxDecoderSimulator
 
             _decoderSubscriptions.Add(_decoders.MessageSent
                 .Where(x => x.Item1 == Decoder.Loop.PIn)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.PIn, PitInStatus, msg.Item2)));
+                .Subscribe(msg => OnDecoderMessage(Decoder.Loop.PIn, PitInStatus, msg.Item2)));
 
             _decoderSubscriptions.Add(_decoders.MessageReceived
                 .Where(x => x.Item1 == Decoder.Loop.PIn)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.PIn, PitInStatus, msg.Item2)));
+                .Subscribe(msg => OnDecoderMessage(Decoder.Loop.PIn, PitInStatus, msg.Item2)));
 
 
             if (firstSetup) PitOutEnabled.CheckedChanged += (s, args) =>
@@ -518,11 +518,11 @@ namespace TranxDecoderSimulator
 
             _decoderSubscriptions.Add(_decoders.MessageSent
                 .Where(x => x.Item1 == Decoder.Loop.POut)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.POut, PitOutStatus, msg.Item2)));
+                .Subscribe(msg => OnDecoderMessage(Decoder.Loop.POut, PitOutStatus, msg.Item2)));
 
             _decoderSubscriptions.Add(_decoders.MessageReceived
                 .Where(x => x.Item1 == Decoder.Loop.POut)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.POut, PitOutStatus, msg.Item2)));
+                .Subscribe(msg => OnDecoderMessage(Decoder.Loop.POut, PitOutStatus, msg.Item2)));
 
 
             if (firstSetup) Split1Enabled.CheckedChanged += (s, args) =>
@@ -531,11 +531,11 @@ namespace TranxDecoderSimulator
 
             _decoderSubscriptions.Add(_decoders.MessageSent
                 .Where(x => x.Item1 == Decoder.Loop.S1)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.S1, Split1Status, msg.Item2)));
+                .Subscribe(msg => OnDecoderMessage(Decoder.Loop.S1, Split1Status, msg.Item2)));
 
             _decoderSubscriptions.Add(_decoders.MessageReceived
                 .Where(x => x.Item1 == Decoder.Loop.S1)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.S1, Split1Status, msg.Item2)));
+                .Subscribe(msg => OnDecoderMessage(Decoder.Loop.S1, Split1Status, msg.Item2)));
 
 
             if (firstSetup) Split2Enabled.CheckedChanged += (s, args) =>
@@ -544,11 +544,11 @@ namespace TranxDecoderSimulator
 
             _decoderSubscriptions.Add(_decoders.MessageSent
                 .Where(x => x.Item1 == Decoder.Loop.S2)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.S2, Split2Status, msg.Item2)));
+                .Subscribe(msg => OnDecoderMessage(Decoder.Loop.S2, Split2Status, msg.Item2)));
 
             _decoderSubscriptions.Add(_decoders.MessageReceived
                 .Where(x => x.Item1 == Decoder.Loop.S2)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.S2, Split2Status, msg.Item2)));
+                .Subscribe(msg => OnDecoderMessage(Decoder.Loop.S2, Split2Status, msg.Item2)));
 
 
             if (firstSetup) Split3Enabled.CheckedChanged += (s, args) =>
@@ -557,11 +557,11 @@ namespace TranxDecoderSimulator
 
             _decoderSubscriptions.Add(_decoders.MessageSent
                 .Where(x => x.Item1 == Decoder.Loop.S3)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.S3, Split3Status, msg.Item2)));
+                .Subscribe(msg => OnDecoderMessage(Decoder.Loop.S3, Split3Status, msg.Item2)));
 
             _decoderSubscriptions.Add(_decoders.MessageReceived
                 .Where(x => x.Item1 == Decoder.Loop.S3)
-                .Subscribe(msg => DecoderMessageSent(Decoder.Loop.S3, Split3Status, msg.Item2)));
+                .Subscribe(msg => OnDecoderMessage(Decoder.Loop.S3, Split3Status, msg.Item2)));
             #endregion
 
         }

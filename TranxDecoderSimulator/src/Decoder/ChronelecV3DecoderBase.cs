@@ -53,8 +53,8 @@ namespace TranxDecoderSimulator.Decoder
 								dataArray[idx] = (byte) (rnd.Next(256) & 0xff);
 							}
 	
-							var tbVersion = crc.CalculateCrCbyTable(dataArray, len);
-							var dirVersion = crc.CalculateCrCdirect(dataArray, len);
+							var tbVersion = crc.CalculateCrcByTable(dataArray, len);
+							var dirVersion = crc.CalculateCrcDirect(dataArray, len);
 	
 							if (tbVersion != dirVersion)
 							{
@@ -168,7 +168,7 @@ namespace TranxDecoderSimulator.Decoder
 	
 					for (var j = 0; j < 8; ++j)
 					{
-						var bit = (UInt64)(r & _crcHighBitMask);
+						var bit = r & _crcHighBitMask;
 						r <<= 1;
 						if (bit != 0)
 						    r ^= _params.Polynom;
@@ -183,7 +183,7 @@ namespace TranxDecoderSimulator.Decoder
 				}
 			}
 	
-			UInt64 CalculateCrCbyTable(byte[] data, int length)
+			UInt64 CalculateCrcByTable(byte[] data, int length)
 			{
 				var crc = _params.Init;
 	
@@ -220,7 +220,7 @@ namespace TranxDecoderSimulator.Decoder
 			/// Reference bit-at-a-time version with a non-reflected register. Each data bit is
 			/// XORed into the outgoing high bit before deciding whether to apply the polynomial.
 			/// </summary>
-			UInt64 CalculateCrCdirect(byte[] data, int length)
+			UInt64 CalculateCrcDirect(byte[] data, int length)
 			{
 				UInt64 crc2;
 				UInt64 c;
@@ -256,7 +256,7 @@ namespace TranxDecoderSimulator.Decoder
 			
 			public UInt64 CalculateCrc(byte[] data, int length)
 			{
-				return _params.Width > 7 ? CalculateCrCbyTable(data, length) : CalculateCrCdirect(data, length);
+				return _params.Width > 7 ? CalculateCrcByTable(data, length) : CalculateCrcDirect(data, length);
 			}
 	
 			public UInt64 CalculateCrc(string data)
@@ -366,12 +366,12 @@ namespace TranxDecoderSimulator.Decoder
 
         private readonly BlockingCollection<String> _passingQueue = new BlockingCollection<string>(new ConcurrentQueue<string>());
 
-        private readonly Subject<Unit> _acknowledgementRecevied = new Subject<Unit>();
+        private readonly Subject<Unit> _acknowledgementReceived = new Subject<Unit>();
 
         private readonly Subject<Tuple<Loop, String>> _messageSent = new Subject<Tuple<Loop, String>>();
         private readonly Subject<Tuple<Loop, String>> _messageReceived = new Subject<Tuple<Loop, String>>();
 
-        CancellationTokenSource _cancellationToken;
+        CancellationTokenSource _cancellationTokenSource;
         bool _running;
         bool _started;
         DateTime _startTime;
@@ -428,7 +428,7 @@ namespace TranxDecoderSimulator.Decoder
         public void SendCell(ChronelecChannel channel, UInt32 tx, long? timestamp)
         {
             // An explicit timestamp is in milliseconds. Example: 3725500 gives 3725.5 s.
-            var ts = timestamp.HasValue ? ((double)timestamp.Value) / 1000d : CurrentTimestamp();
+            var ts = timestamp.HasValue ? timestamp.Value / 1000d : CurrentTimestamp();
             SendPassing(channel, tx, ts, 0, 0, 0);
         }
 
@@ -484,14 +484,14 @@ namespace TranxDecoderSimulator.Decoder
 
             InternalStart();
 
-            _cancellationToken = new CancellationTokenSource();
+            _cancellationTokenSource = new CancellationTokenSource();
             Task.Factory.StartNew(() => PassingProcessor(), TaskCreationOptions.LongRunning);
             _started = true;
         }
 
         private void PassingProcessor()
         {
-            var tok = _cancellationToken.Token;
+            var tok = _cancellationTokenSource.Token;
             // Sends one queued passing at a time. The next is taken only after an ACK for the
             // current one.
             while (!tok.IsCancellationRequested)
@@ -512,7 +512,7 @@ namespace TranxDecoderSimulator.Decoder
                         // Keep this before SendMsg. A Subject does not replay, so an ACK published
                         // before the subscription would be lost. The timeout leads to a resend
                         // after 2 s.
-                        var ackAwaiter = _acknowledgementRecevied.Take(1).Timeout(TimeSpan.FromSeconds(2)).AwaitFirst();
+                        var ackAwaiter = _acknowledgementReceived.Take(1).Timeout(TimeSpan.FromSeconds(2)).AwaitFirst();
 
                         // Used as the reference point for the ACK round-trip time logged in
                         // OnDataReceived.
@@ -578,7 +578,7 @@ namespace TranxDecoderSimulator.Decoder
                     var elapsed = DateTime.Now - _lastPassingTime;
                     _messageReceived.OnNext(Tuple.Create(Loop.SF, $"[{_seq}] ACK: {string.Join(" ", all.Skip(i).Take(2).Select(x => x.ToString("X2")))} ({elapsed.TotalMilliseconds:#.000}ms)"));
 
-                    _acknowledgementRecevied.OnNext(Unit.Default);
+                    _acknowledgementReceived.OnNext(Unit.Default);
                     // Any bytes after the command in this chunk are discarded too.
                     _receiveBuffer = Enumerable.Empty<byte>(); //Consume the entire buffer
                     return;

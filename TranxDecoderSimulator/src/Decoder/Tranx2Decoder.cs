@@ -20,7 +20,7 @@ namespace TranxDecoderSimulator.Decoder
     /// </summary>
     public class Tranx2Decoder : IDisposable
     {
-        private static readonly DateTime Epoc = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+        private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
         private const char SOR = (char) 1;
 
@@ -46,7 +46,7 @@ namespace TranxDecoderSimulator.Decoder
         private readonly List<Tuple<int, string>> _sentRecords = new List<Tuple<int, string>>();
         private readonly List<string> _sentPassings = new List<string>();
         private readonly Subject<string> _messageSent = new Subject<string>();
-        private readonly Subject<string> _messageRecevied = new Subject<string>();
+        private readonly Subject<string> _messageReceived = new Subject<string>();
         private int _recordSequence = 0;
 
         private readonly List<int> _suspendedTransponders = new List<int>();
@@ -66,7 +66,7 @@ namespace TranxDecoderSimulator.Decoder
             _rnd = new Random((int) DateTime.Now.Ticks * port * 1000);
             _listener = new TcpListener(IPAddress.Any, port);
             _clockOffset = clockOffset;
-            ReceivedCommands = new List<DecoderComand>();
+            ReceivedCommands = new List<DecoderCommand>();
             // AutoReset is off and Tick restarts the timer, so a slow ping never overlaps the next
             // one and Stop ends the cycle once _running is false.
             _pingTimer = new System.Timers.Timer(5000) {AutoReset = false};
@@ -74,7 +74,7 @@ namespace TranxDecoderSimulator.Decoder
             ResetTime();
         }
 
-        public IList<DecoderComand> ReceivedCommands { get; private set; }
+        public IList<DecoderCommand> ReceivedCommands { get; private set; }
 
         public bool IsTimeSynchronised { get; set; }
 
@@ -85,7 +85,7 @@ namespace TranxDecoderSimulator.Decoder
             if (_startTime == DateTime.MinValue) ResetTime();
             ReceivedCommands.Clear();
             _listener.Start();
-            _listener.BeginAcceptTcpClient(AddListener, _listener);
+            _listener.BeginAcceptTcpClient(AcceptClient, _listener);
             _running = true;
             _pingTimer.Start();
         }
@@ -159,11 +159,11 @@ namespace TranxDecoderSimulator.Decoder
                 if (msg.IndexOf("{seq}", StringComparison.Ordinal) < 0) throw new InvalidMessageException("{seq} placeholder is missing", msg);
                 // Interlocked keeps numbers unique because pings come from the timer thread while
                 // responses come from receive callbacks. The first message is numbered 1.
-                var num = Interlocked.Increment(ref _recordSequence);
-                msg = msg.Replace("{seq}", num.ToString());
+                var sequence = Interlocked.Increment(ref _recordSequence);
+                msg = msg.Replace("{seq}", sequence.ToString());
                 // Passing records start with "@". They are kept in full so they can be resent.
                 if (msg.StartsWith("@")) _sentPassings.Add(msg);
-                _sentRecords.Add(new Tuple<int, string>(num, msg));
+                _sentRecords.Add(new Tuple<int, string>(sequence, msg));
                 while (_sentRecords.Count > 16) _sentRecords.RemoveAt(0);
             }
 
@@ -238,7 +238,7 @@ namespace TranxDecoderSimulator.Decoder
         {
             // Hits and signal are random values: hits are in 1..199 and signal in 50..199, because
             // the upper bound of Random.Next is exclusive.
-            SendPassing(transponderId, (short) GetHits(), (int) GetSignal(), timestamp);
+            SendPassing(transponderId, GetHits(), GetSignal(), timestamp);
         }
 
         public void SendPassing(int transponderNumber, short hits, int signal, double timestamp, ushort? status = null, ushort? crcOverride = null, bool utc = false, bool gpsSync = false)
@@ -246,17 +246,17 @@ namespace TranxDecoderSimulator.Decoder
             // Mapping is applied before the suspension check, so Suspend must be given the mapped
             // ID to block a remapped transponder.
             var mappedTxId = GetMappedTransponderId(transponderNumber);
-            ushort s = status ?? 0;
+            ushort passingStatus = status ?? 0;
             // Bit 4 marks a UTC timestamp and bit 5 marks GPS sync; both are ORed into any status
             // value passed in.
-            if (utc) s |= (ushort)(1 << 4);
-            if (gpsSync) s |= (ushort)(1 << 5);
+            if (utc) passingStatus |= (ushort)(1 << 4);
+            if (gpsSync) passingStatus |= (ushort)(1 << 5);
 
             var txHit = new TxHit(mappedTxId, timestamp)
             {
                 Hits = hits,
                 Signal = signal,
-                Status = s
+                Status = passingStatus
             };
             SendPassing(txHit, crcOverride);
         }
@@ -274,7 +274,7 @@ namespace TranxDecoderSimulator.Decoder
         #endregion
 
         #region tranx2 decoder protocol handling
-        private void AddListener(IAsyncResult result)
+        private void AcceptClient(IAsyncResult result)
         {
             try
             {
@@ -292,7 +292,7 @@ namespace TranxDecoderSimulator.Decoder
 
             }
 
-            lock (_listener) if (_running) _listener.BeginAcceptTcpClient(AddListener, _listener);
+            lock (_listener) if (_running) _listener.BeginAcceptTcpClient(AcceptClient, _listener);
         }
 
         private void ReceiveCallback(IAsyncResult ar)
@@ -357,7 +357,7 @@ namespace TranxDecoderSimulator.Decoder
 
                 foreach (var message in messages)
                 {
-                    _messageRecevied.OnNext(message);
+                    _messageReceived.OnNext(message);
                     var crcIndex = message.LastIndexOf(Separator);
                     var providedCrc = message.Substring(crcIndex + 1);
                     // The CRC covers everything up to and including the last tab, and the provided
@@ -379,9 +379,9 @@ namespace TranxDecoderSimulator.Decoder
                         var commandParams = parts.Skip(4).ToArray();
                         // Every valid command is recorded, including ones that produce no reply,
                         // so tests can assert on what was received.
-                        ReceivedCommands.Add(new DecoderComand
+                        ReceivedCommands.Add(new DecoderCommand
                         {
-                            Command = command, parameters = commandParams
+                            Command = command, Parameters = commandParams
                         });
                         switch (command)
                         {
@@ -537,20 +537,20 @@ namespace TranxDecoderSimulator.Decoder
         public Loop Id { get; set; }
 
         public bool IsRunning => _running;
-        private bool _gpsSychronised;
-        public bool GpsSychronised
+        private bool _gpsSynchronised;
+        public bool GpsSynchronised
         {
-            get => _gpsSychronised;
+            get => _gpsSynchronised;
             set
             {
-                _gpsSychronised = value;
+                _gpsSynchronised = value;
                 if (value)
                 {
                     _gpsLatLong = Tuple.Create(51.450333f, 0.286022f);
                     // With GPS sync the clock counts from the Unix epoch, so timestamps become
                     // seconds since 1970 UTC. Turning GPS sync off keeps the position and the
                     // start time.
-                    _startTime = Epoc;
+                    _startTime = Epoch;
                 }
             }
         }
@@ -605,7 +605,7 @@ namespace TranxDecoderSimulator.Decoder
 
         public IObservable<string> MessageSent => _messageSent;
 
-        public IObservable<string> MessageReceived => _messageRecevied;
+        public IObservable<string> MessageReceived => _messageReceived;
 
         public void Dispose()
         {
@@ -686,9 +686,9 @@ namespace TranxDecoderSimulator.Decoder
         }
     }
 
-    public class DecoderComand
+    public class DecoderCommand
     {
         public EnhancedProtocolCommand Command { get; set; }
-        public string[] parameters { get; set; }
+        public string[] Parameters { get; set; }
     }
 }

@@ -31,7 +31,7 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
         private readonly Dictionary<int, int> _mappedTransponders = new Dictionary<int, int>();
         private readonly Timer _pingTimer;
         private readonly Random _rnd;
-        private readonly Subject<string> _messageRecevied = new Subject<string>();
+        private readonly Subject<string> _messageReceived = new Subject<string>();
         private readonly Subject<string> _messageSent = new Subject<string>();
         private readonly List<TxHit> _passings = new List<TxHit>();
         private readonly uint _decoderId;
@@ -64,7 +64,7 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
         public bool IsRunning { get; private set; }
 
         private P3GpsState? _gps;
-        private bool _gpsSychronised;
+        private bool _gpsSynchronised;
         private bool _gpsConnected;
         private Tuple<float, float> _gpsLatLong;
 
@@ -72,24 +72,24 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
         /// Setting true also marks GPS as connected and fixes a position; setting false clears the
         /// synchronisation and keeps the connection and position.
         /// </summary>
-        public bool GpsSychronised {
-            get => _gpsSychronised;
+        public bool GpsSynchronised {
+            get => _gpsSynchronised;
             set {
                 _gpsConnected |= value;
-                _gpsSychronised = value;
+                _gpsSynchronised = value;
                 if (value) {
                     _gpsLatLong = Tuple.Create(51.450333f, 0.286022f);
                 }
 
                 var lat = _gpsLatLong?.Item1 ?? 0;
                 var lon = _gpsLatLong?.Item2 ?? 0;
-                _gps = new P3GpsState(_gpsConnected, _gpsSychronised, lat, lon, 3);
+                _gps = new P3GpsState(_gpsConnected, _gpsSynchronised, lat, lon, 3);
             }
         }
 
         public int Port { get; }
         public IObservable<string> MessageSent => _messageSent;
-        public IObservable<string> MessageReceived => _messageRecevied;
+        public IObservable<string> MessageReceived => _messageReceived;
         public bool RecordResendRequested { get; private set; }
 
         public void Dispose() {
@@ -101,9 +101,9 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
         public void Start() {
             ReceivedCommands.Clear();
             _listener.Start();
-            // Accepting begins before IsRunning is set; AddListener rearms the accept only while
+            // Accepting begins before IsRunning is set; AcceptClient rearms the accept only while
             // running.
-            _listener.BeginAcceptTcpClient(AddListener, _listener);
+            _listener.BeginAcceptTcpClient(AcceptClient, _listener);
             IsRunning = true;
             _pingTimer.Start();
         }
@@ -153,12 +153,12 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
                             brokenClients.Add(client);
                         }
                         else {
-                            var readStream = client.GetStream();
-                            readStream.Write(data, 0, data.Length);
-                            readStream.Flush();
+                            var stream = client.GetStream();
+                            stream.Write(data, 0, data.Length);
+                            stream.Flush();
                         }
                     }
-                    catch (Exception ex) {
+                    catch (Exception) {
                     }
 
                 foreach (var brokenClient in brokenClients) _clients.Remove(brokenClient);
@@ -167,24 +167,23 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
         }
 
         public void SendNoise(ushort noise) {
-            SendMessage(CreateStatusMessage(noise, _gpsConnected, _gpsSychronised, 25,
+            SendMessage(CreateStatusMessage(noise, _gpsConnected, _gpsSynchronised, 25,
                 (byte) (_gpsLatLong == null ? 0 : 3), 12.1f));
         }
 
         private P3Message CreateStatusMessage(ushort noise, bool gps, bool gpsLocked, short temp,
-            byte numberOfSatallites, float voltage) {
-            var msg = new P3Message(P3RecordType.Status, new P3Field[] {
+            byte numberOfSatellites, float voltage) {
+            return new P3Message(P3RecordType.Status, new P3Field[] {
                 new P3WordField("Noise", 0x1, noise),
                 new P3ByteField("GPS", 0x06, (byte) (gps & gpsLocked ? 3 : gps ? 1 : 0)),
                 new P3ShortField("Temp", 0x07, temp),
-                new P3ByteField("Sats", 0x0a, numberOfSatallites),
+                new P3ByteField("Sats", 0x0a, numberOfSatellites),
                 new P3ByteField("Volt", 0x0c, (byte) (voltage * 10))
             });
-            return msg;
         }
 
         public void SendPassing(int transponderId) {
-            SendPassing(transponderId, (ushort) GetHits(), GetSignal(), GetTimestamp());
+            SendPassing(transponderId, GetHits(), GetSignal(), GetTimestamp());
         }
 
         /// <param name="timestamp">milli seconds</param>
@@ -251,20 +250,20 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
             if (!isResend) _passings.Add(txHit);
         }
 
-        private void AddListener(IAsyncResult result) {
+        private void AcceptClient(IAsyncResult result) {
             try {
                 var listener = result.AsyncState as TcpListener;
                 var client = listener.EndAcceptTcpClient(result);
                 lock (_clients) _clients.Add(client);
                 ReadSocket(client).NotAwaited(NullLogger.Instance);
             }
-            catch (Exception ex) {
+            catch (Exception) {
                 /* expected */
             }
 
             // Rearms the accept after a failure too, so one bad connection does not stop
             // listening; Stop clears IsRunning under the same lock.
-            lock (_listener) if (IsRunning) _listener.BeginAcceptTcpClient(AddListener, _listener);
+            lock (_listener) if (IsRunning) _listener.BeginAcceptTcpClient(AcceptClient, _listener);
         }
 
         private async Task ReadSocket(TcpClient client) {
@@ -293,7 +292,7 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
                             continue;
                         }
 
-                        _messageRecevied.OnNext(cmd.ToString());
+                        _messageReceived.OnNext(cmd.ToString());
                         switch (cmd.Type) {
                             case P3RecordType.GetTime:
                                 SendMessage(CreateTimeMessage(cmd.Fields));
@@ -341,8 +340,7 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
             }
 
             // The reply carries no passing fields; the passings go out as separate resend records.
-            var response = CreateCommandResponse(P3RecordType.Resend, passingFields, requestFields);
-            return response;
+            return CreateCommandResponse(P3RecordType.Resend, passingFields, requestFields);
         }
 
         private P3Message CreateSessionMessage(List<P3Field> requestFields) {
@@ -384,8 +382,7 @@ namespace TranxDecoderSimulator.Decoder.Tranx3 {
         /// </summary>
         private P3Message CreateCommandResponse(P3RecordType recordType, IEnumerable<P3Field> fields, ICollection<P3Field> requestFields) {
             var fieldIds = requestFields.OfType<P3RequestField>().Select(x => x.TypeOfField).ToList();
-            var response = new P3Message(recordType, fields.Where(f => fieldIds.Contains(f.TypeOfField)).ToArray());
-            return response;
+            return new P3Message(recordType, fields.Where(f => fieldIds.Contains(f.TypeOfField)).ToArray());
         }
 
         public byte GetSignal() {
