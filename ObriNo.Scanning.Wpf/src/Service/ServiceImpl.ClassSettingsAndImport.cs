@@ -214,8 +214,8 @@ namespace ObriNo.Scanning.Wpf.Service
 
                             // The competitor's race number is looked up per changed tyre for the
                             // online record's race number; its licence number comes from the tyre.
-                            var licNo = db.ExecuteScalar<string>("select Number from Competitor where CompetitorId=@0", tyre.CompetitorId);
-                            var omsTyre = MapTmsTyreInfo(tyre, licNo);
+                            var competitorNumber = db.ExecuteScalar<string>("select Number from Competitor where CompetitorId=@0", tyre.CompetitorId);
+                            var omsTyre = MapTmsTyreInfo(tyre, competitorNumber);
                             // The push to the online system is given this transaction, so a
                             // failure on any tyre aborts every local change as well.
                             _omsClient.UpdateTyreInTransaction(omsTyre, db);
@@ -318,14 +318,14 @@ namespace ObriNo.Scanning.Wpf.Service
         }
 
         /// <summary>
-        /// With no earlier group (null or 0), the event's pseudo-random number seeds a fresh block.
+        /// With no earlier group (null or 0), the event's account id seeds a fresh block.
         /// For example, 42 gives 42001, and later resets give 42002, 42003 and so on.
         /// </summary>
         private int GetRestrictionGroupId(int eventId, bool resetRestrictionGroup, Database db)
         {
-            var (latest, eventTmsIdPseudoRandom) = GetLatestRestrictionId(eventId, db);
+            var (latest, accountId) = GetLatestRestrictionId(eventId, db);
             if (latest == null || latest == 0)
-                return eventTmsIdPseudoRandom * 1000 + 1;
+                return accountId * 1000 + 1;
 
             // A reset moves to the next number after the latest group. Otherwise the latest group
             // is reused.

@@ -257,7 +257,7 @@ namespace ObriNo.Scanning.Wpf.Service
 
                     UnregisterTyre(unregisteredTimestamp, tyre, db);
 
-                    competitor = competitor = db.SingleOrDefault<Competitor>("SELECT * FROM Competitor WHERE CompetitorId=@0", tyre.CompetitorId);
+                    competitor = db.SingleOrDefault<Competitor>("SELECT * FROM Competitor WHERE CompetitorId=@0", tyre.CompetitorId);
                     db.CompleteTransaction();
                 }
                 catch (Exception ex)
@@ -294,7 +294,7 @@ namespace ObriNo.Scanning.Wpf.Service
 
                     UnregisterTyre(unregisteredTimestamp, tyre, db);
 
-                    competitor = competitor = db.SingleOrDefault<Competitor>("SELECT * FROM Competitor WHERE CompetitorId=@0", tyre.CompetitorId);
+                    competitor = db.SingleOrDefault<Competitor>("SELECT * FROM Competitor WHERE CompetitorId=@0", tyre.CompetitorId);
                     db.CompleteTransaction();
                 }
                 catch (Exception ex)

@@ -100,7 +100,7 @@ namespace ObriNo.Scanning.Wpf.Service
 							// flag and 0 for every threshold and limit, RestrictionGroupId
 							// included.
 							var sett = clsSettings.FirstOrDefault(s => s.RaceClassId == c.RaceClassId);
-                            var a = new Service.Contracts.ClassTyreLimitsInfo
+                            var limits = new Service.Contracts.ClassTyreLimitsInfo
                             {
                                 Class = c.ToRaceClassInfo(),
                                 IsRacing = sett?.IsRacing ?? false,
@@ -118,8 +118,8 @@ namespace ObriNo.Scanning.Wpf.Service
                                 MaxWetFrontsPerChamp = sett?.MaxWetFrontsPerChamp ?? 0,
                                 MaxWetRearsPerChamp = sett?.MaxWetRearsPerChamp ?? 0
                             };
-                            a.RestrictionGroupId = sett?.RestrictionGroupId ?? 0;
-							return a;
+                            limits.RestrictionGroupId = sett?.RestrictionGroupId ?? 0;
+							return limits;
                         }).ToList();
 						scope.CompleteTransaction();
 						return Task.FromResult<IEnumerable<Service.Contracts.ClassTyreLimitsInfo>>(ret);
