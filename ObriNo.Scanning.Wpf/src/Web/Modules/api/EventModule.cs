@@ -44,7 +44,7 @@ namespace ObriNo.Scanning.Wpf.Web.Modules.api
 				var current = events.FirstOrDefault(e => e.IsCurrentEvent);
 				// When any event is flagged current, only that one is returned, even though others
 				// matched the range.
-				return Response.AsJson(current != null ? new[] { current } : events.ToArray(), HttpStatusCode.OK);
+				return Response.AsJson(current != null ? new[] { current } : events, HttpStatusCode.OK);
 			};
 			this.Get["/api/event/{eventid:int}/competitors", runAsync: true] = async (x, ct) =>
 			{
@@ -94,8 +94,8 @@ namespace ObriNo.Scanning.Wpf.Web.Modules.api
 			
 			this.Get["/api/event/{eventid:int}/tyreUsageHistory", runAsync: true] = async (x, ct) =>
 			{
-				var competitors = await service.GetTyreHistory();
-				return Response.AsJson(competitors.ToArray(), HttpStatusCode.OK);
+				var tyreHistory = await service.GetTyreHistory();
+				return Response.AsJson(tyreHistory.ToArray(), HttpStatusCode.OK);
 			};
 			
 			this.Post["/api/event/{eventid:int}/registerTyre", runAsync: true] = async (x, ct) => 
@@ -141,8 +141,8 @@ namespace ObriNo.Scanning.Wpf.Web.Modules.api
 			// the logging does.
 			this.Post["/api/event/{eventid:int}/logScan"] = x => 
 			{
-				var eventInfo = this.Bind<ScanLogInfo>();
-				service.LogScan(eventInfo, DeviceId);
+				var scanLog = this.Bind<ScanLogInfo>();
+				service.LogScan(scanLog, DeviceId);
 				
 				return HttpStatusCode.OK;
 			};
