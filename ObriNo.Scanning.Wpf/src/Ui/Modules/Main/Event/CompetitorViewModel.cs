@@ -53,7 +53,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
             _service     = service;
             _messenger   = messenger; 
             // Unregister is possible only for a selected tyre that is not already unregistered.
-            _unregisterTyre = new RelayCommand(async () => await MarkTyreAsReomved(SelectedTyre), () => SelectedTyre != null && SelectedTyre.IsUnregistered == false);
+            _unregisterTyre = new RelayCommand(async () => await MarkTyreAsRemoved(SelectedTyre), () => SelectedTyre != null && SelectedTyre.IsUnregistered == false);
             // Delete is possible only for a selected tyre registered for this event.
             _deleteTyre = new RelayCommand(() => ShowConfirmDeleteTyre(SelectedTyre), () => SelectedTyre != null && SelectedTyre.RegisteredForThisEvent == true);
             _cancelDeleteTyre = new RelayCommand(() => HideConfirmDeleteTyre(), () => ShowConfirmDelete == true);
@@ -83,7 +83,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
 
         public ICommand ConfirmDeleteTyre => _confirmDeleteTyre;
 
-        private async Task MarkTyreAsReomved(TyreInfoViewModel tyre)
+        private async Task MarkTyreAsRemoved(TyreInfoViewModel tyre)
         {
             try
             {
@@ -485,12 +485,12 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
                 var tyreHistory = await Task.Run(() => _service.GetAccountTyresForCompetitor(CompetitorId, TyreBarcode));
                 // If this tyre was unregistered earlier in the same event, it is re-registered
                 // instead of being registered as a new tyre.
-                var currentEvent = tyreHistory.FirstOrDefault(x => x.Unregistered && x.TmsEventId == Event.TmsEventId);
-                if (currentEvent != null)
+                var unregisteredTyre = tyreHistory.FirstOrDefault(x => x.Unregistered && x.TmsEventId == Event.TmsEventId);
+                if (unregisteredTyre != null)
                 {
                     var newTyreHistory = new AccountTyreHistoryInfo
                                          {
-                                             TyreHistoryId = currentEvent.TyreHistoryId,
+                                             TyreHistoryId = unregisteredTyre.TyreHistoryId,
                                              ItemType = ItemType.Tyre,
                                              Barcode = TyreBarcode,
                                              TyreType = SelectedTyreLocation.Item,
