@@ -146,7 +146,7 @@ namespace ObriNo.Tests.Scanning
                 var closed = false;
                 var change = app.Container.Resolve<ReRegisterItemsViewModel>();
                 await change.Initialize(evt, () => closed = true);
-                var types = change.PreviousTyreTypes.ToDictionary(t => t.ItemType);
+                var types = change.PreviousTyreTypes.ToDictionary(t => t.TyreType);
                 Assert.Equal("Dry, Wet, Practice", string.Join(", ", types.Keys));
 
                 change.SelectedPreviousTyreType = types[TyreType.Wet];

@@ -56,22 +56,22 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
         /// </summary>
         private IEnumerable<RegistrationTyreType> BuildTyreTypes(bool includePractice, bool includeWet)
         {   
-            var typeTypes = new List<RegistrationTyreType>
+            var tyreTypes = new List<RegistrationTyreType>
             {
                 new RegistrationTyreType(TyreType.Dry, "Dry Race Tyre")
             };
 
             if (includeWet)
             {
-                typeTypes.Add(new RegistrationTyreType(TyreType.Wet, "Wet Race Tyre"));
+                tyreTypes.Add(new RegistrationTyreType(TyreType.Wet, "Wet Race Tyre"));
             }
 
             if (includePractice)
             {
-                typeTypes.Add(new RegistrationTyreType(TyreType.Practice, "Dry Practice Tyre"));
+                tyreTypes.Add(new RegistrationTyreType(TyreType.Practice, "Dry Practice Tyre"));
             }
 
-            return typeTypes;
+            return tyreTypes;
         }
 
         public IObservableCollection<EventClassViewModel> Classes { get; }
@@ -193,17 +193,17 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
 
             // A null selection counts as not wet here, so a wet type against an empty side is
             // still rejected.
-            if (SelectedPreviousTyreType?.ItemType == TyreType.Wet)
+            if (SelectedPreviousTyreType?.TyreType == TyreType.Wet)
             {
-                if (SelectedNewTyreType?.ItemType != TyreType.Wet)
+                if (SelectedNewTyreType?.TyreType != TyreType.Wet)
                 {
                     ValidationMessage = "Cannot change a wet tyre to a dry tyre" ;
                     return;
                 }
             }
-            if (SelectedNewTyreType?.ItemType == TyreType.Wet)
+            if (SelectedNewTyreType?.TyreType == TyreType.Wet)
             {
-                if (SelectedPreviousTyreType?.ItemType != TyreType.Wet)
+                if (SelectedPreviousTyreType?.TyreType != TyreType.Wet)
                 {
                     ValidationMessage = "Cannot change a dry tyre to a wet tyre";
                     return;
@@ -227,7 +227,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
             {
                 await Task.Run(async () =>
                 {
-                    await _service.ReregisterTyres(_eventInfo.EventId, SelectedPreviousTyreType.ItemType, SelectedNewTyreType.ItemType, SelectedClasse.RaceClassIds);
+                    await _service.ReregisterTyres(_eventInfo.EventId, SelectedPreviousTyreType.TyreType, SelectedNewTyreType.TyreType, SelectedClasse.RaceClassIds);
                 });
 
                 _closeAction?.Invoke();
@@ -281,13 +281,13 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
 
         public class RegistrationTyreType
         {
-            public RegistrationTyreType(TyreType itemType, string name)
+            public RegistrationTyreType(TyreType tyreType, string name)
             {
-                ItemType = itemType;
+                TyreType = tyreType;
                 Name = name;
             }
 
-            public TyreType ItemType { get; }
+            public TyreType TyreType { get; }
 
             public string Name { get; }
         }
