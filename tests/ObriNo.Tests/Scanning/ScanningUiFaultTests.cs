@@ -116,7 +116,7 @@ namespace ObriNo.Tests.Scanning
                 select.ImportToDate = new DateTime(2026, 12, 31);
                 select.ImportFromDate = new DateTime(2026, 5, 1);
 
-                Assert.True(await ScanningApp.Eventually(() => !select.LoadimgOmsEvents));
+                Assert.True(await ScanningApp.Eventually(() => !select.LoadingOmsEvents));
                 Assert.Equal(new[] { 502 }, select.OnlineEvents.Select(e => e.OmsEventId));
             }
         }

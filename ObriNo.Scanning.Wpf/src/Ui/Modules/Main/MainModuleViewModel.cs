@@ -51,7 +51,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main
             // subscription are created every time the view changes.
             model.EventClosed.Take(1).Subscribe(x => ShowEventSelection());
 
-            model.SetEvet(evt);
+            model.SetEvent(evt);
 
             ActivateItemAsync(model);
         }

@@ -21,7 +21,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
     {
         private readonly INetworkMonitor _networkMonitor;
 
-        private readonly IObservableCollection<AppDownloadViewModel> _availabiltAdapters =
+        private readonly IObservableCollection<AppDownloadViewModel> _availableAdapters =
             new BindableCollection<AppDownloadViewModel>();
 
         public ConnectScannerViewModel(INetworkMonitor networkMonitor)
@@ -31,7 +31,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
 
         public Action Close { get; set; }
 
-        public IObservableCollection<AppDownloadViewModel> AvailableAdapters => _availabiltAdapters;
+        public IObservableCollection<AppDownloadViewModel> AvailableAdapters => _availableAdapters;
 
         public void CloseOverlay()
         {
@@ -43,9 +43,9 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
             try
             {
                 // Cleared first so calling this again does not duplicate entries.
-                _availabiltAdapters.Clear();
+                _availableAdapters.Clear();
                 var networks = _networkMonitor.FindPrivateNetworks();
-                _availabiltAdapters.AddRange(networks.SelectMany(
+                _availableAdapters.AddRange(networks.SelectMany(
                     n => n.Addresses.Where(a => a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
                         .Select(a => new AppDownloadViewModel($"http://{a}:8088"))));
             }

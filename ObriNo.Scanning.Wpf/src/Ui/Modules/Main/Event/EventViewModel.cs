@@ -45,7 +45,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
 		/// <summary>
 		/// Only the header and competitors panel receive the event.
 		/// </summary>
-		public void SetEvet(EventInfo evt)
+		public void SetEvent(EventInfo evt)
 		{
 			Header.SetEvent(evt);
 			CompetitorsPanel.SetEvent(evt);

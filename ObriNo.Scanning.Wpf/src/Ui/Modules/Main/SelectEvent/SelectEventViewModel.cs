@@ -30,7 +30,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.SelectEvent
 
         private bool _showImportingOverlay;
         private string _importError;
-        private bool _loadimgOmsEvents;
+        private bool _loadingOmsEvents;
         private DateTime _importToDate;
         private DateTime _importFromDate;
         private bool _showFileImportOverlay;
@@ -160,7 +160,7 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.SelectEvent
         {
             // A load that a later one has overtaken leaves the list, the message and the flag to it.
             var load = ++_onlineEventsLoad;
-            LoadimgOmsEvents = true;
+            LoadingOmsEvents = true;
             ImportError = null;
             try
             {
@@ -195,21 +195,21 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.SelectEvent
             finally
             {
                 if (load == _onlineEventsLoad)
-                    LoadimgOmsEvents = false;
+                    LoadingOmsEvents = false;
             }
         }
 
-        public bool LoadimgOmsEvents
+        public bool LoadingOmsEvents
         {
-            get => _loadimgOmsEvents;
+            get => _loadingOmsEvents;
             set
             {
-                Set(ref _loadimgOmsEvents, value);
+                Set(ref _loadingOmsEvents, value);
                 NotifyOfPropertyChange(() => ShowOmsLoadingOverlay);
             }
         }
 
-        public bool ShowOmsLoadingOverlay => LoadimgOmsEvents;
+        public bool ShowOmsLoadingOverlay => LoadingOmsEvents;
 
         /// <summary>
         /// Hides the settings panel, imports, lets the user review settings for the result, then
@@ -272,9 +272,9 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.SelectEvent
         /// <summary>
         /// Used as OpenFunc by list rows: the full event is fetched by id before it is published.
         /// </summary>
-        private async Task OpenEvent(int eid)
+        private async Task OpenEvent(int eventId)
         {
-            OpenEvent(await _service.GetEvent(eid));
+            OpenEvent(await _service.GetEvent(eventId));
         }
 
         private void OpenEvent(EventInfo evt)
