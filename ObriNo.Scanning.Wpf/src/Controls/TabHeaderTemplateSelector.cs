@@ -34,16 +34,16 @@ namespace ObriNo.Scanning.Wpf.Controls
             // resource, so the base template is used.
             if (item != null && BindingProxy != null && BindingProxy.ParentControl != null)
             {
-                var obj = GetBoundValue(BindingPath, item);
-                if (obj != null)
+                var boundValue = GetBoundValue(BindingPath, item);
+                if (boundValue != null)
                 {
                     // For example, a bound value of "Event" gives the key "EventHeaderTemplate".
-                    var resourceKey = string.Format("{0}HeaderTemplate", obj);
-                    var templateRes = BindingProxy.ParentControl.TryFindResource(resourceKey) as DataTemplate;
+                    var resourceKey = string.Format("{0}HeaderTemplate", boundValue);
+                    var template = BindingProxy.ParentControl.TryFindResource(resourceKey) as DataTemplate;
 
-                    if (templateRes != null)
+                    if (template != null)
                     {
-                        return templateRes;
+                        return template;
                     }
                 }
             }

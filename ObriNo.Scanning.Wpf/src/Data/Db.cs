@@ -117,13 +117,13 @@ FROM RaceClass rc", eventId);
                 db.BeginTransaction();
                 // Same counts as GetClasses(eventId) for one class. Returns null when the class id
                 // has no row.
-                var eventClasses = db.FirstOrDefault<EventRaceClass>(@"SELECT rc.*, 
+                var eventClass = db.FirstOrDefault<EventRaceClass>(@"SELECT rc.*, 
 (select count(*) from Competitor c where c.EventId = @0 and c.RaceClassId = rc.RaceClassId and c.IsRacing = 1) as CompetitorCount, 
 (select count(*) from Competitor c where c.EventId = @0 and c.RaceClassId = rc.RaceClassId and c.IsRacing = 1 and exists (select 1 from AccountTyreHistory th where th.CompetitorId = c.CompetitorId and th.ItemType = 1)) as ScannedCompetitorCount, 
 (select count(*) from Competitor c where c.EventId = @0 and c.RaceClassId = rc.RaceClassId and c.IsRacing = 1 and exists (select 1 from AccountTyreHistory th where th.CompetitorId = c.CompetitorId and th.ItemType = 4)) as ScCompetitorCount 
 FROM RaceClass rc WHERE rc.RaceClassId = @1", eventId, raceClassId);
                 db.CompleteTransaction();
-                return eventClasses;
+                return eventClass;
             }
         }
 

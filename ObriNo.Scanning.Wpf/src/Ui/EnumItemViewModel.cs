@@ -14,7 +14,7 @@ namespace ObriNo.Scanning.Wpf.Ui
 
         public T Item { get; }
 
-        public string Name => ((object)Item).Description();
+        public string Name => Item.Description();
 
         /// <summary>
         /// One item per declared value, in Enum.GetValues order, which is ascending underlying

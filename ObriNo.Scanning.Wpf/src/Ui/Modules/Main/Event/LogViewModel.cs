@@ -53,13 +53,13 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
 
 		private void AddMessage(string msg)
 		{
-			var str = $"{DateTime.Now:HH:mm} {msg}";
+			var line = $"{DateTime.Now:HH:mm} {msg}";
 			// Newest entry goes to index 0; for example a registration at 14:05 appears above one
 			// at 13:58.
 			if (Log.Count == 0)
-				Log.Add(str);
+				Log.Add(line);
 			else
-				Log.Insert(0, str);
+				Log.Insert(0, line);
 		}
 
 		public IObservableCollection<string> Log { get; }

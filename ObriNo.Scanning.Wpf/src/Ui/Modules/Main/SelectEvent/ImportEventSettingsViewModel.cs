@@ -88,9 +88,9 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.SelectEvent
                 NotifyOfPropertyChange(nameof(ShowGeneralWetRestrictions));
                 NotifyOfPropertyChange(nameof(ShowSpecificRestrictions));
                 NotifyOfPropertyChange(nameof(ShowSpecificWetRestrictions));
-                foreach (var ctrl in TyreRestrictions)
+                foreach (var restriction in TyreRestrictions)
                 {
-                    ctrl.RestrictTyres = value;
+                    restriction.RestrictTyres = value;
                 }
                 // The rows raise no changes of their own: the grid is told to read them again.
                 TyreRestrictions.Refresh();
