@@ -49,7 +49,7 @@ namespace ObriNo.Scanning.Wpf.OmsInterface
 		private readonly OmsImportMapper _mapper = new OmsImportMapper();
 		private const int Timeout = 30 * 1000;
 		private readonly JsonSerializer _serializer;
-		private readonly AutoResetEvent _queueLock = new AutoResetEvent(false);
+		private readonly AutoResetEvent _queueSignal = new AutoResetEvent(false);
 
 		public OmsClient(ILogger logger, IDb database, IMessenger messenger)
 		{
@@ -320,7 +320,7 @@ namespace ObriNo.Scanning.Wpf.OmsInterface
 						});
 
 						db.CompleteTransaction();
-						_queueLock.Set();
+						_queueSignal.Set();
 					}
 					catch (Exception e)
 					{
@@ -367,7 +367,7 @@ namespace ObriNo.Scanning.Wpf.OmsInterface
 						}
 
 						db.CompleteTransaction();
-						_queueLock.Set();
+						_queueSignal.Set();
 					}
 					catch (Exception e)
 					{
@@ -392,7 +392,7 @@ namespace ObriNo.Scanning.Wpf.OmsInterface
 						db.BeginTransaction();
 						UpdateTyreInTransaction(tyreHistory, db);
 						db.CompleteTransaction();
-						_queueLock.Set();
+						_queueSignal.Set();
 					}
 					catch (Exception e)
 					{
@@ -441,7 +441,7 @@ namespace ObriNo.Scanning.Wpf.OmsInterface
 				QueuedTime = DateTime.UtcNow,
 			});
 
-			_queueLock.Set();
+			_queueSignal.Set();
 		}
 
 		public Task DeleteTyre(Guid tyreHistoryId, ItemType itemType)
@@ -466,7 +466,7 @@ namespace ObriNo.Scanning.Wpf.OmsInterface
 
 						db.CompleteTransaction();
 
-						_queueLock.Set();
+						_queueSignal.Set();
 					}
 					catch (Exception e)
 					{
@@ -492,7 +492,7 @@ namespace ObriNo.Scanning.Wpf.OmsInterface
 						var rows = db.Execute("UPDATE TmsMessage SET Status=1 WHERE Status IN (2,5)");
 						db.CompleteTransaction();
 						if (rows > 0)
-							_queueLock.Set();
+							_queueSignal.Set();
 					}
 					catch (Exception e)
 					{
@@ -509,7 +509,7 @@ namespace ObriNo.Scanning.Wpf.OmsInterface
 		{
 			while (true)
 			{
-				if (_queueLock.WaitOne(60000))
+				if (_queueSignal.WaitOne(60000))
 					_messenger.Send(new TmsUploadProcessing());
 
 				var successCounter = 0;
@@ -656,25 +656,25 @@ namespace ObriNo.Scanning.Wpf.OmsInterface
 
 				uri = new Uri(settings.OmsBaseUri + (uriString.StartsWith("/") ? uriString : "/" + uriString));
 
-				HttpMethod m;
+				HttpMethod httpMethod;
 				switch (method)
 				{
 					case "PUT":
-						m = HttpMethod.Put;
+						httpMethod = HttpMethod.Put;
 						break;
 					case "DELETE":
-						m = HttpMethod.Delete;
+						httpMethod = HttpMethod.Delete;
 						break;
 					case "POST":
-						m = HttpMethod.Post;
+						httpMethod = HttpMethod.Post;
 						break;
 					default:
 						throw new Exception("Unknown method " + method);
 				}
-				var b = body as string;
+				var bodyText = body as string;
 				string json;
-				if (b != null)
-					json = b;
+				if (bodyText != null)
+					json = bodyText;
 				else
 				{
 					var sb = new System.Text.StringBuilder();
@@ -689,20 +689,19 @@ namespace ObriNo.Scanning.Wpf.OmsInterface
 					json = sb.ToString();
 				}
 
-				using (var requestMsg = new HttpRequestMessage(m, uri))
+				using (var requestMsg = new HttpRequestMessage(httpMethod, uri))
 				{
 					requestMsg.Headers.Add("Authorization", "Token token=" + settings.OmsAuthToken);
 					requestMsg.Content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
 					
-					var r = await httpClient.SendAsync(requestMsg);
+					var response = await httpClient.SendAsync(requestMsg);
 
-					if (r != null)
+					if (response != null)
 					{
-						var status = r.StatusCode;
-						if (!r.IsSuccessStatusCode)
+						var status = response.StatusCode;
+						if (!response.IsSuccessStatusCode)
 						{
-							string responseBody = null;
-							responseBody = await r.Content.ReadAsStringAsync();
+							var responseBody = await response.Content.ReadAsStringAsync();
 							if (responseBody.Contains("\"error\":"))
 								throw new OmsException(responseBody, status);
 							throw new OmsException(string.Format("Non-success status returned {0} ({1})", status, (int)status), status);
