@@ -184,11 +184,11 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.SelectEvent
             // Only classes with at least one racing competitor get a row; classes with no racing
             // entrants are left out of the saved settings.
             var eventClasses = competitors.Where(c => c.IsRacing).ToLookup(x => x.RaceClassId);
-            var tyre = settings.GeneralTyreLimits;
-            ApplyRestrictionsForThisEvent = tyre.RestrictTyres;
-            RecordTyrePosition = tyre.RequireTyreType;
-            RecordWetTyres = tyre.RecordWetTyres;
-            RecordPracticeTyres = tyre.RecordPracticeTyres;
+            var generalLimits = settings.GeneralTyreLimits;
+            ApplyRestrictionsForThisEvent = generalLimits.RestrictTyres;
+            RecordTyrePosition = generalLimits.RequireTyreType;
+            RecordWetTyres = generalLimits.RecordWetTyres;
+            RecordPracticeTyres = generalLimits.RecordPracticeTyres;
             TyreRestrictions.Clear();
             // ClassCode comes from the dictionary key, not from the class itself.
             // MaxFrontsPerEvent and MaxRearsPerEvent are left at 0.
@@ -264,16 +264,14 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.SelectEvent
                 // Any GroupId that is not positive, including the -1 new-group entry, asks the
                 // service for an id via GetRestrictionGroupIdAsync.
                 var groupId = SelectedRestrictionGroup.GroupId;
-                int resId;
                 if (groupId > 0)
                 {
-                    resId = groupId;
+                    restrictionId = groupId;
                 }
                 else
                 {
-                    resId = await _service.GetRestrictionGroupIdAsync(_eventInfo.EventId, true);
+                    restrictionId = await _service.GetRestrictionGroupIdAsync(_eventInfo.EventId, true);
                 }
-                restrictionId = resId; 
             }
             var settings = await _service.GetAppSettings();
             List<ClassTyreLimitsInfo> limits = TyreRestrictions.Select(x =>
