@@ -141,7 +141,7 @@ namespace ObriNo.Scanning.Wpf.Reports
                         {
                             // This is only reached for account history, so "unregistered" is never
                             // shown on other rows.
-                            Paragraph unreg = AddTextToCell(document, historyRow.Cells[6], "unregistered", (Unit)8.0, '…');
+                            Paragraph unreg = AddTextToCell(document, historyRow.Cells[6], "unregistered", 8.0, '…');
                             unreg.Format.Font.Italic = true;
                             unreg.Format.Font.Bold = true;
                         }
@@ -175,7 +175,7 @@ namespace ObriNo.Scanning.Wpf.Reports
         private void AddHeaderHeading(Row mainHeader, int ix, string heading)
         {
             Paragraph para = mainHeader.Cells[ix].AddParagraph(heading);
-            para.Format.Font.Size = (Unit)12.0;
+            para.Format.Font.Size = 12.0;
             para.Format.Font.Bold = true;
         }
     }

@@ -33,13 +33,13 @@ namespace ObriNo.Scanning.Wpf.Ui.Modules.Main.Event
 			{
 				// Joins type and location with " - " when both are present, otherwise returns
 				// whichever is non-blank.
-				var tyre = TyreType.ToTypeString();
+				var type = TyreType.ToTypeString();
 				var location = TyreType.ToLocationString();
 
-				if (!string.IsNullOrWhiteSpace(location) && !string.IsNullOrWhiteSpace(tyre))
-					return tyre + " - " + location;
-				if (!string.IsNullOrWhiteSpace(tyre))
-					return tyre;
+				if (!string.IsNullOrWhiteSpace(location) && !string.IsNullOrWhiteSpace(type))
+					return type + " - " + location;
+				if (!string.IsNullOrWhiteSpace(type))
+					return type;
 				return location;
 			}
 		}
