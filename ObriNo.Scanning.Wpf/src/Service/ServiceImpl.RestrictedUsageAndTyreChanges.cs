@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using ObriNo.Core;
@@ -164,24 +163,16 @@ namespace ObriNo.Scanning.Wpf.Service
 
         public Task<IReadOnlyCollection<TmsMessageState>> GetTmsMessageStates()
         {
-            var sw = Stopwatch.StartNew();
             lock (_database.DbLock)
             using (Instrument(() => "", nameof(GetTmsMessageStates)))
             {
-                try
+                using (var db = _database.Database())
                 {
-                    using (var db = _database.Database())
-                    {
-                        // Counts queued messages per status in a single grouped query.
-                        var states = db.Fetch<TmsMessageState>("SELECT Status as State, count() as Count from TmsMessage GROUP BY Status")
-                            .AsReadOnly();
+                    // Counts queued messages per status in a single grouped query.
+                    var states = db.Fetch<TmsMessageState>("SELECT Status as State, count() as Count from TmsMessage GROUP BY Status")
+                        .AsReadOnly();
 
-                        return Task.FromResult((IReadOnlyCollection<TmsMessageState>) states);
-                    }
-                }
-                finally
-                {
-                    sw.Stop();
+                    return Task.FromResult((IReadOnlyCollection<TmsMessageState>) states);
                 }
             }
         }
